@@ -1,0 +1,6 @@
+public enum HealthEventModifierId {
+  /// <summary>
+  /// CheatDeath is the only member, so it is also the default value.
+  /// </summary>
+  CheatDeath
+}

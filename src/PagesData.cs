@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PagesData : MonoBehaviour
+{
+    public IntroManager.Page[] Pages;   
+}

@@ -1,0 +1,102 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Grows an ally by one tile in each dimension and scales its sprite until combat ends.
+/// </summary>
+public class Potion_EnlargePower : BasePower
+{
+    public int ExtraActions = 1;
+    public Color PotionColor = Color.white;
+    private Creature TargetCreatureRef;
+    public Vector3 MagicValueOffset;
+    public float ScaleSize;
+
+    public override void VerifyCaRun(UsePowerArgs args, List<FunctionResultId> errors)
+    {
+        base.VerifyCaRun(args, errors);
+
+        int badFunction = 0;
+
+
+        if (HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition) == null)
+        {
+            errors.Add(FunctionResultId.BAD_NO_TARGET);
+        }
+
+        bool freespace = false;
+        // The three neighbouring tiles checked are taken from the caster's grid position, not the
+        // target's, and each must be standable.
+        if (Queries.CanCreatureStandOnTile(args.Caster, args.Caster.GridPosition + Queries.TopRight_orRIGHT, true)
+            && Queries.CanCreatureStandOnTile(args.Caster, args.Caster.GridPosition + Queries.BottomRight_orBOTTOM, true)
+            && Queries.CanCreatureStandOnTile(args.Caster, args.Caster.GridPosition + Queries.BottomLeft_orLEFT, true))
+        {
+            freespace = true;
+        }
+        if(!freespace)
+        {
+            errors.Add(FunctionResultId.BAD_NO_TARGET);
+        }
+
+        if (badFunction != 0)
+        {
+            errors.Add(FunctionResultId.FAILED_TILE_BLOCKED_BY_MAP_OBJECT);
+        }
+    }
+
+    public override void Initialize()
+    {
+        // The exit handler is subscribed once at initialization rather than per use, so it only
+        // acts while TargetCreatureRef is set.
+        SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
+    }
+
+    private void ExitCombat(EventArguments args)
+    {
+        if (TargetCreatureRef != null)
+        {
+            // The map object is removed before its Size changes and inserted again afterwards, so
+            // the map area registers it with its new footprint.
+            SingletonMonoBehaviour<Map>.Instance.MapAreaRef.RemoveMapObject(TargetCreatureRef.AsMapObject);
+            TargetCreatureRef.AsMapObject.Size -= new Vector2Int(1, 1);
+
+            // Restores unit scale and zero offset outright rather than dividing by ScaleSize.
+            TargetCreatureRef.GetComponent<CreaturePresentation>().SortedRoot.transform.localScale = Vector3.one;
+            TargetCreatureRef.GetComponent<CreaturePresentation>().SortedRoot.transform.localPosition = Vector3.zero;
+            TargetCreatureRef.GetComponent<GlowColorManager>().SetGroundHighlightSize(TargetCreatureRef.AsMapObject.Size.x);
+
+            SingletonMonoBehaviour<Map>.Instance.MapAreaRef.InsertMapObject(TargetCreatureRef.AsMapObject);
+
+            // Clearing the reference keeps a later ExitCombat from shrinking the creature a second
+            // time.
+            TargetCreatureRef = null;
+        }
+    }
+
+    protected override IEnumerator UseRoutine(UsePowerArgs args)
+    {
+        SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Add(this);
+
+        yield return null;
+
+        TargetCreatureRef = HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition);
+
+
+        SingletonMonoBehaviour<Map>.Instance.MapAreaRef.RemoveMapObject(TargetCreatureRef.AsMapObject);
+        // For example, a 1x1 creature becomes 2x2; the ground highlight is sized from the new
+        // width.
+        TargetCreatureRef.AsMapObject.Size += new Vector2Int(1, 1);
+
+        TargetCreatureRef.GetComponent<CreaturePresentation>().SortedRoot.transform.localScale *= ScaleSize;
+        TargetCreatureRef.GetComponent<CreaturePresentation>().SortedRoot.transform.localPosition = MagicValueOffset;
+        TargetCreatureRef.GetComponent<GlowColorManager>().SetGroundHighlightSize(TargetCreatureRef.AsMapObject.Size.x);
+
+        SingletonMonoBehaviour<Map>.Instance.MapAreaRef.InsertMapObject(TargetCreatureRef.AsMapObject);
+
+
+        SingletonMonoBehaviour<VisualEffectsManagement>.Instance.PlayEffect("DrinkPotionGeneric", TargetCreatureRef.transform.position + new Vector3(0f, -0.1f, 0f)).GetComponentInChildren<SpriteRenderer>().color = PotionColor;
+
+        SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Remove(this);
+    }
+}

@@ -1,0 +1,10 @@
+public enum PowerModifierId : byte
+{
+  /// <summary>
+  /// Backed by a byte; Blocked is zero and so is the default modifier.
+  /// </summary>
+  Blocked,
+  WeaponKilled,
+  DoubleAttack,
+  BloodThirsty
+}

@@ -1,0 +1,164 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Rune that spawns a ghostly copy of its caster; copies are tracked so they can be removed later.
+/// </summary>
+public class Rune_MirrorPower : BasePower
+{
+	private List<Creature> SpawnedObjects = new List<Creature>();
+
+	public override void VerifyCaRun(UsePowerArgs args, List<FunctionResultId> errors)
+	{
+		base.VerifyCaRun(args, errors);
+	}
+
+	public override void Initialize()
+	{
+		SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ChangeFloor, ChangeFloor, this);
+		SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, OnCombatExit, this);
+	}
+
+	/// <summary>
+	/// Copies left alive on a floor change die for good and are not resurrected.
+	/// </summary>
+	private void ChangeFloor(EventArguments eventArgs)
+	{
+		for (int i = 0; i < SpawnedObjects.Count; i++)
+		{
+			if (!SpawnedObjects[i].GetComponent<Health>().IsDead)
+			{
+				SpawnedObjects[i].GetComponent<Creature>().DieManually(resurrect: false);
+			}
+		}
+		SpawnedObjects.Clear();
+	}
+
+	/// <summary>
+	/// On leaving combat, living copies die with resurrect set, and the list is emptied either way.
+	/// </summary>
+	private void OnCombatExit(EventArguments eventArgs)
+	{
+		for (int i = 0; i < SpawnedObjects.Count; i++)
+		{
+			if (!SpawnedObjects[i].GetComponent<Health>().IsDead)
+			{
+				SpawnedObjects[i].GetComponent<Creature>().DieManually(resurrect: true);
+			}
+		}
+		SpawnedObjects.Clear();
+	}
+
+	protected override IEnumerator UseRoutine(UsePowerArgs args)
+	{
+		SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Add(this);
+		yield return null;
+		Creature item = Duplicate(args.Caster.GetComponent<Creature>(), args.Caster.GetComponent<Creature>().PlayerOwnerRef, args.Caster.GetComponent<Creature>().Team, copyHeroCards: true);
+		// Duplicate can return null when no cell is free, so this list may hold null entries.
+		SpawnedObjects.Add(item);
+		SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Remove(this);
+	}
+
+	/// <summary>
+	/// Builds a copy of sourceCreature on the nearest free explored floor cell and hands it to
+	/// newPlayer. Returns null if none of the cells searched is free.
+	/// </summary>
+	public static Creature Duplicate(Creature sourceCreature, Player newPlayer, CreatureTeamId team, bool copyHeroCards)
+	{
+		Vector2Int gridPosition = sourceCreature.GetComponent<MapObject>().GridPosition;
+		Vector2Int? vector2Int = null;
+		// Searches outward along the adjacent directions at distances 1 to 9, stopping at the
+		// first ring that yields a valid cell.
+		int num;
+		for (num = 1; vector2Int == null && num < 10; num++)
+		{
+			for (int i = 0; i < Queries.AdjacentCells.Length; i++)
+			{
+				Vector2Int vector2Int2 = gridPosition + Queries.AdjacentCells[i] * num;
+				if (SingletonMonoBehaviour<Map>.Instance.MapAreaRef.HasFloorThatIsNotStaticBlockedAndIsExplored(vector2Int2) && !SingletonMonoBehaviour<Map>.Instance.MapAreaRef.HasBlockingDoor(vector2Int2) && !SingletonMonoBehaviour<Map>.Instance.MapAreaRef.TileAt<Creature>(vector2Int2))
+				{
+					vector2Int = vector2Int2;
+					break;
+				}
+			}
+		}
+		if (!vector2Int.HasValue)
+		{
+			Debug.Log("No available position to spawn copy of creature: " + sourceCreature.name);
+			return null;
+		}
+		// A fresh prefab instance is configured before spawning so the spawned creature picks up
+		// the team and category.
+		GameObject gameObject = Object.Instantiate(SingletonMonoBehaviour<PrefabLibrary>.Instance.Find(sourceCreature.GetComponentInChildren<GlobalAssetId>().Id));
+		CreatureClothes componentInChildren = gameObject.GetComponentInChildren<CreatureClothes>();
+		componentInChildren.StartingTeam = team;
+		// Monster copies become minions without an automatic end-turn card.
+		if (team == CreatureTeamId.Monsters)
+		{
+			componentInChildren.Category = CreatureCategoryId.Minion;
+			componentInChildren.AutoAddEndTurnCard = false;
+		}
+		GameObject gameObject2 = SingletonMonoBehaviour<Map>.Instance.MapAreaRef.Spawn(gameObject, vector2Int.Value);
+		// Powers whose asset id matches this one are never copied onto the clone.
+		AssetId assetId = new AssetId(133944563189153321L);
+		for (int j = 0; j < sourceCreature.Powers.Count; j++)
+		{
+			bool flag = false;
+			AssetId id = sourceCreature.Powers[j].PowerPrefabInstance.GetComponent<GlobalAssetId>().Id;
+			if (id == assetId)
+			{
+				continue;
+			}
+			// Skips powers the spawned creature already has, so none are added twice.
+			for (int k = 0; k < gameObject2.GetComponent<Creature>().Powers.Count; k++)
+			{
+				if (gameObject2.GetComponent<Creature>().Powers[k].OriginalPrefabRef.GetComponent<GlobalAssetId>().Id == id)
+				{
+					flag = true;
+					break;
+				}
+			}
+			if (flag)
+			{
+				continue;
+			}
+			// Without copyHeroCards, powers already listed in the clone's own hero cards are left
+			// out.
+			if (!copyHeroCards)
+			{
+				bool flag2 = false;
+				CreatureClothes componentInChildren2 = gameObject2.GetComponentInChildren<CreatureClothes>();
+				for (int l = 0; l < componentInChildren2.HeroCards.Length; l++)
+				{
+					if (componentInChildren2.HeroCards[l].GetComponent<GlobalAssetId>().Id == id)
+					{
+						flag2 = true;
+						break;
+					}
+				}
+				if (flag2)
+				{
+					continue;
+				}
+			}
+			// Only hero and attack cards are copied; other card groups are dropped.
+			if (sourceCreature.Powers[j].PowerPrefabInstance.Group == CardGroupId.HeroCard || sourceCreature.Powers[j].PowerPrefabInstance.Group == CardGroupId.AttackCard)
+			{
+				gameObject2.GetComponent<Creature>().AddNewPower(sourceCreature.Powers[j].OriginalPrefabRef);
+			}
+		}
+		// The configured template is only a source for Spawn and is destroyed afterwards.
+		Object.Destroy(gameObject);
+		newPlayer.AddCreatureToMyCommand(gameObject2.GetComponent<Creature>());
+		gameObject2.GetComponent<Creature>().RegisterWithTurnSystem();
+		SingletonMonoBehaviour<Map>.Instance.MapAreaRef.InsertMapObject(gameObject2.GetComponent<MapObject>());
+		// The copy starts with the source's current health, not its maximum.
+		gameObject2.GetComponent<Health>().Set(sourceCreature.GetComponent<Health>().Amount);
+		Mirror.SetGhostMaterial(gameObject2.GetComponentInChildren<CreatureClothes>());
+		gameObject2.GetComponent<CreatureAnimations>().SpawnFall();
+		gameObject2.GetComponentInChildren<CreatureClothes>().IsSummon = true;
+		SingletonMonoBehaviour<MapEvents>.Instance.RaiseWorldEvent(GameServerObjectEventId.OnSummoned);
+		return gameObject2.GetComponent<Creature>();
+	}
+}

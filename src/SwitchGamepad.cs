@@ -1,0 +1,10 @@
+using BrinoVia.Cavernous;
+using UnityEngine;
+
+/// <summary>
+/// No behaviour of its own; everything comes from GamepadInput.
+/// </summary>
+public class SwitchGamepad : GamepadInput
+{
+ 
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members or behaviour.
+/// </summary>
+public class UserManager
+{
+    
+    
+}

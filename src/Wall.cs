@@ -1,0 +1,10 @@
+using System;
+using TMPro;
+using UnityEngine;
+
+public class Wall : MonoBehaviour
+{
+    [NonSerialized]
+    public WallSkin ActiveSkinRef;
+    public Transform SkinRoot;
+}
