@@ -507,7 +507,7 @@ public class AbstractStorage
                 bytes = new byte[] { (byte)valueData };
                 break;
             case DataTypeId.SByte:
-                bytes = BitConverter.GetBytes((sbyte)valueData);
+                bytes = new byte[] { (byte)(sbyte)valueData };
                 break;
             // This writes 2 bytes, but the Char read takes only the first one as the character.
             case DataTypeId.Char:

@@ -2,7 +2,6 @@ using DG.Tweening;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static OnPlayerMovement;
 
 /// <summary>
 /// Bobs the object up and down by Distance local units, looping forever with a yoyo.

@@ -42,7 +42,7 @@ public class Artifact_LightingOrbPower : BasePower
     {
         DamageSourceEventArgs args = (DamageSourceEventArgs)sourceArgs;
         List<Creature> targets = new List<Creature>();
-        List<Creature> allCreaturesOnDamageEvent = Queries.GetAllCreaturesWithAlignment(args.AttackerTeamDuringDamageEvent, TeamAlignmentId.Enemies);
+        List<Creature> allCreaturesOnDamageEvent = Queries.GetAllCreaturesWithAlignment(args.AttackerTeamDuringDamageEvent, Queries.TeamAlignmentId.Enemies);
         for (int i = 0; i < allCreaturesOnDamageEvent.Count; i++)
         {
             if (allCreaturesOnDamageEvent[i].CanBeTargetedIndirectly() && allCreaturesOnDamageEvent[i] != OwnerRef.GetComponent<Creature>())

@@ -345,7 +345,10 @@ public abstract class BasePower : MonoBehaviour
     /// </summary>
     /// <param name="args"></param>
     /// <returns></returns>
-    protected abstract IEnumerator UseRoutine(UsePowerArgs args);
+    protected virtual IEnumerator UseRoutine(UsePowerArgs args)
+    {
+        yield break;
+    }
 
 
     /// <summary>

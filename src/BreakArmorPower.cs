@@ -78,7 +78,7 @@ public class BreakArmorPower : BasePower
         if (source.Attacker == OwnerRef &&
             source.CardUsed != null &&
             source.CardUsed.IsDefaultNormalWeaponCard() &&
-            source.AttackDamageId == AttackDamageId.Normal) // we don't want double damage on these
+            source.AttackDamageId == DamageId.Body) // we don't want double damage on these
         {
             // Check if this defender is already debuffed
             StackData foundStack = null;

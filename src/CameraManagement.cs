@@ -91,6 +91,21 @@ public class CameraManagement : SingletonMonoBehaviour<CameraManagement>
     /// </summary>
     private KeyCode[] KeyBindings = new KeyCode[12];
 
+    public enum Binding
+    {
+        LookDown,
+        LookLeft,
+        LookRight,
+        LookUp,
+        LookDownJoystick,
+        LookLeftJoystick,
+        LookRightJoystick,
+        LookUpJoystick,
+        RotatePlus,
+        RotateMinus,
+        DismissUIScreen,
+    }
+
     public float MaximumZoom = 8f;
 
     public float MinimumZoom = 4f;

@@ -318,7 +318,7 @@ public class CharacterTurnSystem : SingletonMonoBehaviour<CharacterTurnSystem>
 
                 case TurnBasedStateId.None:
                     {                        
-                        bool areThereEnemiesLeft = this.AreTeamCreaturesRegistered(CreatureTeamId.Monsters);
+                        areThereEnemiesLeft = this.AreTeamCreaturesRegistered(CreatureTeamId.Monsters);
 
                         if (areThereEnemiesLeft)
                         {

@@ -18,7 +18,10 @@ public class ChestSpecialItems : Searchable
         None,
         SilverKey,
         GoldKey,
-        MirrorKey
+        MirrorKey,
+        VeziLootChest,
+        IdolTowerChest,
+        SpecialChest
     }
 
     public AudioClip[] OpenSound;
@@ -78,7 +81,7 @@ public class ChestSpecialItems : Searchable
         {
             // Any rotation other than the default mirrors the item on X, so the key faces the
             // right way on a rotated chest.
-            if (GetComponent<MapObjectRotation>().ActiveRotationIndex != default(RotationId))
+            if (GetComponent<MapObjectRotation>().ActiveRotationIndex != default(byte))
             {
                 return new Vector3(-1f, 1, 1);
             }

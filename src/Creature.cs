@@ -417,11 +417,11 @@ public class Creature : MonoBehaviour
 
     public bool AreEnemies(Creature other)
     {
-        return Queries.IsAlignment(Team, other.Team, TeamAlignmentId.Enemies);
+        return Queries.IsAlignment(Team, other.Team, Queries.TeamAlignmentId.Enemies);
     }    
     
     public bool AreAllies(Creature other)
     {
-        return Queries.IsAlignment(Team, other.Team, TeamAlignmentId.Friends);
+        return Queries.IsAlignment(Team, other.Team, Queries.TeamAlignmentId.Friends);
     }
 }

@@ -167,7 +167,7 @@ public class CreatureAI : MonoBehaviour
     /// Passive powers are left out, and so are once-per-battle powers that were already used.
     /// Powers are sorted by group, but only the attack group is actually tried here.
     /// </summary>
-    public bool TryUsePower(PowerSlot useSpecificPower, bool isPlayerAction, List<PowerModifierId> modifiers)
+    public bool TryUsePower(PowerSlot useSpecificPower, bool isPlayerAction = false, List<PowerModifierId> modifiers = null)
     {
         Creature CasterCreature = GetComponent<Creature>();
 

@@ -5,5 +5,6 @@ public enum DamageId : byte
 	/// </summary>
 	Body,
 	Magic,
-	Chaos
+	Chaos,
+	Stun
 }

@@ -123,7 +123,7 @@ public class DoubleAttackPassivePower : BasePower
                             // next preview.
                             RemoveAsActiveStatusPower();
                             SingletonMonoBehaviour<AudioManager>.Instance.PlaySfx(SoundFxGroup1);
-                            yield return StartCoroutine(BasePower.PlaySpellCastAnimationImediatelyOnly(OwnerRef, 0.8f));
+                            yield return StartCoroutine(PlaySpellCastAnimationImediatelyOnly(OwnerRef, 0.8f));
                             ownerAI.TryUsePower(weapons[0], false, new List<PowerModifierId>() { PowerModifierId.NoDoubleTriggerDataTag });
                             SingletonMonoBehaviour<AudioManager>.Instance.PlaySfx(SoundFxGroup1);
                         }

@@ -55,7 +55,7 @@ public class Equipment : BasePower
                     for (int ii = 0; ii < creature.Powers.Count; ii++)
                     {
                         Damage comp = creature.Powers[ii].PowerPrefabInstance.GetComponent<Damage>();
-                        if (comp != null && comp.Id == DamageId.Physical)
+                        if (comp != null && comp.Id == DamageId.Body)
                         {
                             comp.MinAmount += Attributes[i].Amount;
                             comp.MaxAmount += Attributes[i].Amount;

@@ -1001,7 +1001,7 @@ public class GameGamepadInput : SingletonMonoBehaviour<GameGamepadInput>
                         UIHeroScreen.Instance.Show(hudScreenTarget);
                         Index_HeroScreen = 0;
                     }
-                    else if (hudScreenTarget.Category == MonsterCategory.Monster)
+                    else if (hudScreenTarget.Category == CreatureCategoryId.Minion)
                     {
                         UIMonsterScreen.Instance.Show(hudScreenTarget);
                         Index_MonsterScreen = 0;

@@ -4,36 +4,10 @@ using System.IO;
 using UnityEngine.Rendering.Universal;
 using UnityEngine;
 
-public enum HotkeyId
-{
-    OpenOrCloseMenu,
-    OpenOrCloseInventory,
-    AcceptInput,
-    QuickinteractWithPlaytrace,
-    OpenCurrentlyExamined,
-    HoldToSeeAllInteractablePrompts,
-
-}
-
 public enum ToggleOption
 {
     Off = 0,
     On = 1,
-}
-
-[System.Serializable]
-public enum CardsVisibilityHeightMode
-{
-    Standard,
-    Bottom,        // Put to bottom
-    Hidden,         // Hidden
-}
-    
-[System.Serializable]
-public enum GamepadMovementType
-{
-    ClickToMove,
-    RunUntilCollision,
 }
 
 public class GameSettings : SingletonMonoBehaviour<GameSettings>

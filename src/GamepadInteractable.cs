@@ -37,7 +37,7 @@ public class GamepadInteractable : MonoBehaviour
 
                 TriggerSecondary = () =>
                 {
-                    SingletonMonoBehaviour<UIHeroScreen>.Instance.Show(creatureClothes, showNextCreature: true);
+                    SingletonMonoBehaviour<UIHeroScreen>.Instance.Show(creatureClothes, true);
                 };
             }
         }

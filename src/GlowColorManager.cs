@@ -15,6 +15,7 @@ public class GlowColorManager : MonoBehaviour
         Active = 4,
         Disabled = 5,
         NextMonster = 6,
+        AsPassable = 7,
     }
 
     public Color Golden;

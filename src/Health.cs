@@ -29,13 +29,13 @@ public class Health : MonoBehaviour
         Amount = health;
     }
 
-    public DamageSourceEventArgs ReceiveDamageSource(BasePower cardUsed, MapObject attacker, CreatureTeamId team, List<DamageSourceModifierId> attackModifiers)
+    public DamageSourceEventArgs ReceiveDamageSource(BasePower cardUsed, MapObject attacker, CreatureTeamId team, List<DamageSourceModifierId> attackModifiers = null)
     {
         Damage dmg = cardUsed.GetComponent<Damage>();
         return ReceiveDamageSource(cardUsed, dmg.GetNextDamageAndRoll(), attacker, dmg.Id, team, attackModifiers);
     }
 
-    public DamageSourceEventArgs ReceiveDamageSource(BasePower cardUsed, MapObject attacker, List<DamageSourceModifierId> attackModifiers)
+    public DamageSourceEventArgs ReceiveDamageSource(BasePower cardUsed, MapObject attacker, List<DamageSourceModifierId> attackModifiers = null)
     {
         Damage dmg = cardUsed.GetComponent<Damage>();
         CreatureTeamId activeTeam = CreatureTeamId.Neutral;
@@ -44,7 +44,7 @@ public class Health : MonoBehaviour
         return ReceiveDamageSource(cardUsed, dmg.GetNextDamageAndRoll(), attacker, dmg.Id, activeTeam, attackModifiers);
     }
 
-    public DamageSourceEventArgs ReceiveDamageSource(BasePower cardUsed, int damage, MapObject attacker, DamageId DamageId, CreatureTeamId attackerTeam, List<DamageSourceModifierId> attackModifiers)
+    public DamageSourceEventArgs ReceiveDamageSource(BasePower cardUsed, int damage, MapObject attacker, DamageId DamageId, CreatureTeamId attackerTeam, List<DamageSourceModifierId> attackModifiers = null)
     {
         DamageSourceEventArgs request = new DamageSourceEventArgs(damage);
         if (attackModifiers != null) request.DamageModifiers = attackModifiers;
@@ -150,7 +150,7 @@ public class Health : MonoBehaviour
         return args;
     }
 
-    public void ReceiveHealSource(int heal, MapObject healer, BasePower cardUsed)
+    public void ReceiveHealSource(int heal, MapObject healer = null, BasePower cardUsed = null)
     {
         if (IsDead) return;
 

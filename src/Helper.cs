@@ -334,7 +334,7 @@ public static class Helper
         return !returnValue;
     }
 
-    public static bool IsRectFullyOnScreen(RectTransform rectTransform, Camera canvasCamera)
+    public static bool IsRectFullyOnScreen(RectTransform rectTransform, Camera canvasCamera = null)
     {
         Vector3[] corners = new Vector3[4];
         rectTransform.GetWorldCorners(corners);

@@ -95,7 +95,7 @@ public class HeroCampGamepadInput : SingletonMonoBehaviour<HeroCampGamepadInput>
                 ShopTrigger shop = Interactables[i].GetComponent<ShopTrigger>();
                 // The hand starts on the active alchemist shop. If none is active, it keeps its
                 // scene position.
-                if (shop && shop.Id == ShopId.Alchemist)
+                if (shop && shop.Id == ShopTriggerId.Alchemist)
                 {
                     HandIndicator.position = Interactables[i].transform.position;
                     break;

@@ -52,7 +52,7 @@ public class Interact : MonoBehaviour
 
 		for (int t = 0; t < possibleTargets.Count; t++)
 		{
-			var q = Queries.FindPathTo(GetComponent<MapObject>(), possibleTargets[t], PathSearchStyleId.AStarSimple, new List<Vector2Int>() { targetPoint }, null, true);
+			var q = Queries.FindPathTo(GetComponent<MapObject>(), possibleTargets[t], PathSearchStyleId.NoWalkingOverAllies, new List<Vector2Int>() { targetPoint }, null, true);
 			if (q != null)
 			{
 				queries.Add(q);

@@ -54,7 +54,7 @@ public class Lever : MonoBehaviour
 		WaitingEventData data = new WaitingEventData();
 		data.ActionRef = OnWaitingEventExecuted;
 		data.Args = new SearchArgs();
-		data.Args.CreatureRef = creature;
+		((SearchArgs)data.Args).CreatureRef = creature;
 		SingletonMonoBehaviour<CharacterTurnSystem>.Instance.WaitingEvents.Add(data);
 	}
 	public void OnWaitingEventExecuted(EventArguments sourceArgs)

@@ -114,7 +114,7 @@ public class LineOfSightManager : SingletonMonoBehaviour<LineOfSightManager>
 
                         // Line of sight from walk path position to all collected targets:
                         
-                        CharacterLogic activeTurnCharacter = CharacterTurnSystem.Instance.ActiveTurnCharacter;
+                        Creature activeTurnCharacter = CharacterTurnSystem.Instance.ActiveTurnCharacter;
                         WalkPath.Instance.ShowFor(gridPositionMouseover, activeTurnCharacter.AsMapObject);
                         DrawLineOfSight(fromGridPos:gridPositionMouseover, toGridPos:gridPositionClickedThisTarget, lineRendererIndex:0, checkWalkPath:true);
                         WalkPathWasUsed = true;

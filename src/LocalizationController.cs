@@ -18,7 +18,7 @@ public class TextData
     {
     }
 
-    public TextData(string textKey, FontType type)
+    public TextData(string textKey, FontType type = FontType.Primary)
     {
         this.TextKey = textKey;
         this.Type = type;

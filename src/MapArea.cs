@@ -388,7 +388,7 @@ public class MapArea : MonoBehaviour
             {
                 continue;
             }
-            if (objs[i].IsPathBlocker != PathBlockingType.NoBlocker)
+            if (objs[i].IsPathBlocker != PathBlockingType.None)
             {
                 return true;
             }
@@ -508,7 +508,7 @@ public class MapArea : MonoBehaviour
         return null;
     }
 
-    public T TileAt<T>(Vector2Int newPosition, bool shouldVeVisible = false) where T : MonoBehaviour
+    public T TileAt<T>(Vector2Int newPosition, bool shouldBeVisible = false) where T : MonoBehaviour
     {
         if (newPosition.x < 0 || newPosition.y < 0)
         {
@@ -523,7 +523,7 @@ public class MapArea : MonoBehaviour
 
         for (int i = 0; i < mapObjects.Count; i++)
         {
-            if (shouldVeVisible && !mapObjects[i].gameObject.activeSelf)
+            if (shouldBeVisible && !mapObjects[i].gameObject.activeSelf)
             {
                 continue;
             }

@@ -1,6 +1,5 @@
 using System.Collections;
 using DG.Tweening;
-using GridMapping;
 using UnityEngine;
 
 /// <summary>

@@ -42,9 +42,9 @@ public class MarchPower : BasePower
 			{
 				// Heroes and everyone else use different pathfinding styles, so the path check
 				// matches how each one actually moves.
-				PathSearchStyleId pathStyle = (creatureToMove.Team == CreatureTeamId.Heroes) ? PathSearchStyleId.BucketBasedPathfinding : PathSearchStyleId.OneOffPathfinding;
+				PathSearchStyleId pathStyle = (creatureToMove.Team == CreatureTeamId.Heroes) ? PathSearchStyleId.WalkOverAllies : PathSearchStyleId.NoWalkingOverAllies;
 				
-				List<Vector2Int> pathExists = Queries.FindPathTo(creatureToMove.GetComponent<MapObject>(), secondTarget, pathStyle);
+				List<Vector2Int> pathExists = Queries.FindPathTo(creatureToMove.GetComponent<MapObject>(), secondTarget, pathStyle)?.CalculatedPath;
 				
 				if (pathExists == null)
 				{

@@ -558,7 +558,7 @@ public class PlayerInput : SingletonMonoBehaviour<PlayerInput>
                         {
                             SingletonMonoBehaviour<UIHeroScreen>.Instance.Show(cc);
                         }
-                        else if (cc.Category == CreatureCategoryId.Monster)
+                        else if (cc.Category == CreatureCategoryId.Minion)
                         {
                             SingletonMonoBehaviour<UIMonsterScreen>.Instance.Show(cc);
                         }
@@ -1514,7 +1514,7 @@ public class PlayerInput : SingletonMonoBehaviour<PlayerInput>
 
         //Highlight the creature under the cursor
         Creature highlighted = SingletonMonoBehaviour<Map>.Instance.MapAreaRef.TileAt<Creature>(topMostObject.GridPosition,false);
-        if (highlighted != null && highlighted.GetComponent<GlowColorManager>().Id != GlowColorManager.TypeId.AsPassable)
+        if (highlighted != null && highlighted.GetComponent<GlowColorManager>().Id != GlowColorManager.GlowColorStateId.AsPassable)
         {
             highlighted.GetComponent<CreaturePresentation>().SetHealthBarFront();
             highlighted.GetComponent<GlowColorManager>().IsCursorHighlighted = true;

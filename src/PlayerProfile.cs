@@ -72,7 +72,7 @@ public class PlayerProfile : SingletonMonoBehaviour<PlayerProfile>
     public class SessionData : IAbstractStorageDataClass
     {
         [AbstractStorageField]
-        public AssetId LastQuestId = null;
+        public AssetId LastQuestId = AssetId.Nill;
         [AbstractStorageField]
         public List<AssetId> TreasureCardsFound = new List<AssetId>();
     }

@@ -6,5 +6,10 @@ public enum PowerModifierId : byte
   Blocked,
   WeaponKilled,
   DoubleAttack,
-  BloodThirsty
+  BloodThirsty,
+  InvalidForCounterAttack,
+  WeaponFuryTurnStarted,
+  WeaponFuryPostAttackTriggered,
+  NoDoubleTriggerDataTag,
+  Shield
 }

@@ -690,7 +690,7 @@ public static class Queries
     /// This mutates the ignoreMapObjects list it is given by adding mapObject. Calling again with
     /// the same list adds mapObject again.
     /// </summary>
-    public static AStarSearchQuery FindPathTo(MapObject mapObject, Vector2Int target, PathSearchStyleId searchId, List<Vector2Int> ignorecells, List<MapObject> ignoreMapObjects, bool calculateDynamicBlockers = true)
+    public static AStarSearchQuery FindPathTo(MapObject mapObject, Vector2Int target, PathSearchStyleId searchId, List<Vector2Int> ignorecells = null, List<MapObject> ignoreMapObjects = null, bool calculateDynamicBlockers = true)
     {
         if (ignoreMapObjects == null)
         {

@@ -27,7 +27,7 @@ public class Rune_BodyDamagePower : BasePower
                     for (int i = 0; i < target.Powers.Count; ++i)
                     {
                         Damage oldDamage = target.Powers[i].PowerPrefabInstance.GetComponent<Damage>();
-                        if (oldDamage != null && oldDamage.Id == ProjectileDamageId.GeneralAttack)
+                        if (oldDamage != null && oldDamage.Id == DamageId.Body)
                         {
                             // For example a 1 to 3 attack with BonusDamage 1 becomes 2 to 4.
                             oldDamage.MinAmount += BonusDamage;

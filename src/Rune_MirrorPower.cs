@@ -29,7 +29,7 @@ public class Rune_MirrorPower : BasePower
 		{
 			if (!SpawnedObjects[i].GetComponent<Health>().IsDead)
 			{
-				SpawnedObjects[i].GetComponent<Creature>().DieManually(resurrect: false);
+				SpawnedObjects[i].GetComponent<Creature>().DieManually(false, false);
 			}
 		}
 		SpawnedObjects.Clear();
@@ -44,7 +44,7 @@ public class Rune_MirrorPower : BasePower
 		{
 			if (!SpawnedObjects[i].GetComponent<Health>().IsDead)
 			{
-				SpawnedObjects[i].GetComponent<Creature>().DieManually(resurrect: true);
+				SpawnedObjects[i].GetComponent<Creature>().DieManually(true, false);
 			}
 		}
 		SpawnedObjects.Clear();

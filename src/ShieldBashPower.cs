@@ -32,7 +32,7 @@ public class ShieldBashPower : BasePower
 			if (Dice.Roll())
 			{
 				(args as DamageSourceEventArgs).Defender.GetComponent<Creature>().PrimaryActions.SetToZero();
-				(args as DamageSourceEventArgs).Defender.GetComponent<GlowColorManager>().ApplyHighlights(muteHighlights: false);
+				(args as DamageSourceEventArgs).Defender.GetComponent<GlowColorManager>().ApplyHighlights(false);
 			}
 			// The icon is refreshed after each roll to match the next outcome.
 			RemoveAsActiveStatusPower();

@@ -1,4 +1,3 @@
-using BrinoVia.Cavernous;
 using UnityEngine;
 
 /// <summary>

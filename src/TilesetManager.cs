@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System;
 using EPOOutline;
 using NaughtyAttributes;
-using Direction = Tile.Direction;
 using Assets.SimpleLocalization.Scripts;
 using TMPro;
 using UnityEngine.SceneManagement;

@@ -5,7 +5,6 @@ using UnityEngine.Events;
 using System;
 using EPOOutline;
 using NaughtyAttributes;
-using Direction = Tile.Direction;
 using Assets.SimpleLocalization.Scripts;
 using TMPro;
 using UnityEngine.SceneManagement;

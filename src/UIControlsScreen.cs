@@ -107,7 +107,7 @@ public class UIControlsScreen : SingletonMonoBehaviour<UIControlsScreen>
         RootScreen.GetComponent<UIScreenFader>().FadeOut(true);
         
         // Closing this screen always reopens the global menu.
-        SingletonMonoBehaviour<UIGlobalMenu>.Instance.Show(withAudioFeedback: true);
+        SingletonMonoBehaviour<UIGlobalMenu>.Instance.Show(withSound: true);
     }
 
     public void HandleInputForGamepad(GamepadButtonId buttonId)

@@ -17,9 +17,9 @@ public class UIGamepadSelector : MonoBehaviour
         if (SingletonMonoBehaviour<GameBoot>.Instance.GamepadDetectedOnPC())
         {
             // The player is required to select an input mode.
-            while (SingletonMonoBehaviour<GameBoot>.Instance.PcInputPreference == GamepadPreference.Unselected)
+            while (SingletonMonoBehaviour<GameBoot>.Instance.PcInputPreference == GameBoot.PcUserInputPreference.NoDecision)
             {
-                yield return new WaitUntil(() => SingletonMonoBehaviour<GameBoot>.Instance.PcInputPreference != GamepadPreference.Unselected);
+                yield return new WaitUntil(() => SingletonMonoBehaviour<GameBoot>.Instance.PcInputPreference != GameBoot.PcUserInputPreference.NoDecision);
             }
         }
 

@@ -43,7 +43,7 @@ public class UIGlobalMessageBox : SingletonMonoBehaviour<UIGlobalMessageBox>
         return RootScreen.activeSelf;
     }
 
-    public void Show(string text, Action yesAction, Action noAction, bool useBackButton = false, Action backAction = null)
+    public void Show(string text, Action yesAction = null, Action noAction = null, bool useBackButton = false, Action backAction = null)
     {
         // Back mode is a one-button notice; Yes/No mode is a confirmation. The two button sets are
         // never visible together.

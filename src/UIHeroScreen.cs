@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using Assets.SimpleLocalization.Scripts;
 using DG.Tweening;
-using Equipment;
+using static Equipment;
 using KawaseBlur;
 using NaughtyAttributes;
 using Spine.Unity;
 using TMPro;
-using Player;
 using Steamworks;
 using Unity.VisualScripting;
 using UnityEngine;
@@ -354,9 +353,9 @@ public class UIHeroScreen : SingletonMonoBehaviour<UIHeroScreen>
         {
             GameObject equipmentInLibrary = SingletonMonoBehaviour<PrefabLibrary>.Instance.FindEquipment(equipmentAssetId);
             // Library entries without an Equipment component add nothing.
-            if (equipmentInLibrary.GetComponent<Equipment.Equipment>() != null)
+            if (equipmentInLibrary.GetComponent<Equipment>() != null)
             {
-                foreach (Equipment.Equipment.EquipmentAttributeBonusData equipmentStat in equipmentInLibrary.GetComponent<Equipment.Equipment>().Attributes)
+                foreach (Equipment.EquipmentAttributeBonusData equipmentStat in equipmentInLibrary.GetComponent<Equipment>().Attributes)
                 {
                     if (equipmentStat.Id == equipmentId)
                     {

@@ -78,7 +78,7 @@ public class UIInputPromptsManager : MonoBehaviour
         }
 
         // Use card
-        if (CharacterTurnSystem.Instance.State != CharacterTurnSystem.TurnStateId.FreeToEvaluateCards)
+        if (CharacterTurnSystem.Instance.State != CharacterTurnSystem.TurnBasedStateId.None)
         {
             ShowPrompt(CachedLocal_UseCard);
         }

@@ -267,7 +267,7 @@ public class UIMonsterScreen : SingletonMonoBehaviour<UIMonsterScreen>
 			UICardContainer component = Root_Cards.GetChild(i).GetComponent<UICardContainer>();
 			component.Card.gameObject.SetActive(value: false);
 			component.StoredCardId = AssetId.Nill;
-			component.UpdateIsEquipped(is_equipped: false);
+			component.UpdateIsEquipped(isEquipped: false);
 		}
 		(List<BasePower>, List<BasePower>) currentMonsterStartingCardsData = GetCurrentMonsterStartingCardsData();
 		int num = 0;

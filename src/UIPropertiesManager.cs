@@ -167,14 +167,14 @@ public class UIPropertiesManager : SingletonMonoBehaviour<UIPropertiesManager>
             Root.SetActive(true);
             AudioManager.Instance.PlaySfx(AudioFiles.Instance.UISelectAcceptClip);
             Root.GetComponent<UIScreenFader>().PrepareToFadeIn(Root, CachedStoredObjects_Main);
-            Root.GetComponent<UIScreenFader>().FadeIn(affectSelf: true);
+            Root.GetComponent<UIScreenFader>().FadeIn(fadeBackground: true);
         }
     }
 
     public void Hide()
     {
         AudioManager.Instance.PlaySfx(AudioFiles.Instance.UISelectAcceptClip);
-        Root.GetComponent<UIScreenFader>().FadeOut(affectSelf: true);
+        Root.GetComponent<UIScreenFader>().FadeOut(fadeBackground: true);
         EventSystem.current.SetSelectedGameObject(null);
     }
 }

@@ -167,7 +167,7 @@ public class UISteamChat : SingletonMonoBehaviour<UISteamChat>
         return Root.activeSelf && InputField.gameObject.activeSelf;
     }
 
-    public void ToggleInputField(bool value)
+    public void ToggleInputField(bool value = true)
     {
         // The text is cleared whether opening or closing.
         InputField.text = ""; 

@@ -23,7 +23,7 @@ public class VisualEffectClientObject : IVisualEffect
 
     public bool ManualPlay = false;
 
-    private bool IsPlaying = false;
+    private bool isPlaying = false;
 
     public float MinFramerate = 0;
     public float MaxFramerate = 0;
@@ -139,7 +139,7 @@ public class VisualEffectClientObject : IVisualEffect
                 transform.localScale = new Vector3(-transform.localScale.x, transform.localScale.y, transform.localScale.z);
         }
 
-        IsPlaying = true;
+        isPlaying = true;
 
         if (FadeInOutAnimator != null)
         {
@@ -154,7 +154,7 @@ public class VisualEffectClientObject : IVisualEffect
     // Update is called once per frame
     void Update()
     {
-        if (IsPlaying)
+        if (isPlaying)
         {
             CurrentTexture = (Time.time-StartTime) * Framerate;
 
@@ -175,7 +175,7 @@ public class VisualEffectClientObject : IVisualEffect
             if (!Loop && (int)CurrentTexture >= TexturesLength) {
                 CurrentTexture = TexturesLength - 1;
 
-                IsPlaying = false;
+                isPlaying = false;
                 Stop();
             }
             else
@@ -190,6 +190,11 @@ public class VisualEffectClientObject : IVisualEffect
         }
     }
 
+
+    public override bool IsPlaying()
+    {
+        return isPlaying;
+    }
 
     public override void Stop()
     {

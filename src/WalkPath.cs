@@ -87,7 +87,7 @@ public class WalkPath : SingletonMonoBehaviour<WalkPath>
         // is the start cell and is never chosen, so if no later cell fits, nothing is shown.
         for (int index = lastIndex; index > 0; index--)
         {
-            if (Queries.CanCreatureStandOnTile(mapObject, QueryUsed.CalculatedPath[index], ignoreLastCellForcePath: true))
+            if (Queries.CanCreatureStandOnTile(mapObject, QueryUsed.CalculatedPath[index], true))
             {
                 foundStandableTile = true;
                 // ClampToDistance is run on the query itself, so the caller's query, stored as

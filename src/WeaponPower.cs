@@ -90,7 +90,7 @@ public class WeaponPower : BaseWeaponPower
             if (!weaponAttackResult.HasModifier(directionAttackCreatures[i], PowerModifierId.Blocked))
             {
                 directionAttackCreatures[i].GetComponent<Health>().ReceiveDamageSource(this, OwnerRef, args.TeamDuringDamageEvent);
-                if (directionAttackCreatures[i].GetComponent<Health>().IsDead) weaponAttackResult.AttackModifiers.Add(PowerModifierId.KilledTarget);
+                if (directionAttackCreatures[i].GetComponent<Health>().IsDead) weaponAttackResult.AttackModifiers.Add(PowerModifierId.WeaponKilled);
             }
         }
 

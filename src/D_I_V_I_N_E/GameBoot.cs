@@ -63,7 +63,8 @@ namespace D_I_V_I_N_E
             Xbox,
             PS4,
             Mobile,
-            PS5
+            PS5,
+            Unknown
         }
         
         /// <summary>
@@ -83,12 +84,12 @@ namespace D_I_V_I_N_E
 			// hardware dependent loading of platform-specific back end logic (steam or stadia, maybe others)
 			UnityEngine.SceneManagement.SceneManager.LoadScene(PlatformScene, LoadSceneMode.Additive);
 
-            // Assumes the 2D renderer data holds the blur at index 1 as a KawaseBlur; otherwise
+            // Assumes the 2D renderer data holds the blur at index 1 as a KawaseBlurEffect; otherwise
             // "as" yields null and the next line throws.
-            KawaseBlur.KawaseBlurEffect = RenderPipelineDataRef.rendererFeatures[1] as KawaseBlur;
+            KawaseBlur.KawaseBlurEffect.Instance = RenderPipelineDataRef.rendererFeatures[1] as KawaseBlur.KawaseBlurEffect;
             // Toggling on then off leaves the blur feature disabled at boot.
-            KawaseBlur.KawaseBlurEffect.SetActive(true);
-            KawaseBlur.KawaseBlurEffect.SetActive(false);
+            KawaseBlur.KawaseBlurEffect.Instance.SetActive(true);
+            KawaseBlur.KawaseBlurEffect.Instance.SetActive(false);
         }
         
         void Update()

@@ -1,0 +1,144 @@
+// Stand-in for UnityEngine.Quaternion: rotations (Unity's Euler order Z, X, Y).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Quaternion : IEquatable<Quaternion>
+    {
+        public float x, y, z, w;
+        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        public static Quaternion identity => new Quaternion(0, 0, 0, 1);
+        public float this[int i] { get { switch (i) { case 0: return x; case 1: return y; case 2: return z; case 3: return w; default: throw new IndexOutOfRangeException(); } } set { switch (i) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; case 3: w = value; break; default: throw new IndexOutOfRangeException(); } } }
+        public void Set(float nx, float ny, float nz, float nw) { x = nx; y = ny; z = nz; w = nw; }
+
+        public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
+            a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
+            a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
+            a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
+            a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
+
+        public static Vector3 operator *(Quaternion q, Vector3 p)
+        {
+            float x2 = q.x * 2f, y2 = q.y * 2f, z2 = q.z * 2f;
+            float xx = q.x * x2, yy = q.y * y2, zz = q.z * z2, xy = q.x * y2, xz = q.x * z2, yz = q.y * z2;
+            float wx = q.w * x2, wy = q.w * y2, wz = q.w * z2;
+            return new Vector3(
+                (1f - (yy + zz)) * p.x + (xy - wz) * p.y + (xz + wy) * p.z,
+                (xy + wz) * p.x + (1f - (xx + zz)) * p.y + (yz - wx) * p.z,
+                (xz - wy) * p.x + (yz + wx) * p.y + (1f - (xx + yy)) * p.z);
+        }
+
+        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
+        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
+        public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+        public static float Angle(Quaternion a, Quaternion b) { float d = Math.Min(Math.Abs(Dot(a, b)), 1f); return d > 0.999999f ? 0f : (float)Math.Acos(d) * 2f * Mathf.Rad2Deg; }
+        public static Quaternion Inverse(Quaternion q) { float n = Dot(q, q); if (n == 0f) return identity; return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n); }
+        public static Quaternion Normalize(Quaternion q) { float m = (float)Math.Sqrt(Dot(q, q)); return m < Mathf.Epsilon ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m); }
+        public void Normalize() { this = Normalize(this); }
+        public Quaternion normalized => Normalize(this);
+
+        public static Quaternion AngleAxis(float angle, Vector3 axis)
+        {
+            axis = axis.normalized;
+            float h = angle * Mathf.Deg2Rad * 0.5f, s = (float)Math.Sin(h);
+            return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(h));
+        }
+
+        public void ToAngleAxis(out float angle, out Vector3 axis)
+        {
+            var q = Normalize(this);
+            angle = 2f * (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
+            float s = (float)Math.Sqrt(1f - q.w * q.w);
+            axis = s < 0.0001f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
+        }
+
+        public static Quaternion Euler(float x, float y, float z)
+        {
+            return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
+        }
+        public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
+
+        public Vector3 eulerAngles
+        {
+            get
+            {
+                var q = this;
+                float sinx = 2f * (q.w * q.x - q.y * q.z);
+                float ex, ey, ez;
+                if (Math.Abs(sinx) >= 0.99999f)
+                {
+                    ex = (float)(Math.PI / 2 * Math.Sign(sinx));
+                    ey = (float)Math.Atan2(-2f * (q.x * q.z - q.w * q.y), 1f - 2f * (q.y * q.y + q.z * q.z));
+                    ez = 0f;
+                }
+                else
+                {
+                    ex = (float)Math.Asin(sinx);
+                    ey = (float)Math.Atan2(2f * (q.w * q.y + q.x * q.z), 1f - 2f * (q.x * q.x + q.y * q.y));
+                    ez = (float)Math.Atan2(2f * (q.w * q.z + q.x * q.y), 1f - 2f * (q.x * q.x + q.z * q.z));
+                }
+                return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
+            }
+            set { this = Euler(value); }
+        }
+        private static float Wrap(float a) { a %= 360f; if (a < 0f) a += 360f; if (a >= 359.9999f) a = 0f; return a; }
+
+        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
+        public static Quaternion LookRotation(Vector3 forward, Vector3 up)
+        {
+            forward = forward.normalized;
+            if (forward.sqrMagnitude < 1E-10f) return identity;
+            var right = Vector3.Cross(up, forward);
+            if (right.sqrMagnitude < 1E-10f) right = Vector3.Cross(Vector3.forward, forward).sqrMagnitude > 1E-10f ? Vector3.Cross(Vector3.forward, forward) : Vector3.right;
+            right = right.normalized;
+            up = Vector3.Cross(forward, right);
+            float m00 = right.x, m01 = up.x, m02 = forward.x, m10 = right.y, m11 = up.y, m12 = forward.y, m20 = right.z, m21 = up.z, m22 = forward.z;
+            float tr = m00 + m11 + m22;
+            Quaternion q;
+            if (tr > 0f) { float s = (float)Math.Sqrt(tr + 1f) * 2f; q = new Quaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, 0.25f * s); }
+            else if (m00 > m11 && m00 > m22) { float s = (float)Math.Sqrt(1f + m00 - m11 - m22) * 2f; q = new Quaternion(0.25f * s, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s); }
+            else if (m11 > m22) { float s = (float)Math.Sqrt(1f + m11 - m00 - m22) * 2f; q = new Quaternion((m01 + m10) / s, 0.25f * s, (m12 + m21) / s, (m02 - m20) / s); }
+            else { float s = (float)Math.Sqrt(1f + m22 - m00 - m11) * 2f; q = new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s); }
+            return Normalize(q);
+        }
+
+        public static Quaternion FromToRotation(Vector3 from, Vector3 to)
+        {
+            from = from.normalized; to = to.normalized;
+            float d = Vector3.Dot(from, to);
+            if (d > 0.999999f) return identity;
+            if (d < -0.999999f) { var axis = Vector3.Cross(Vector3.right, from); if (axis.sqrMagnitude < 1E-6f) axis = Vector3.Cross(Vector3.up, from); return AngleAxis(180f, axis); }
+            var c = Vector3.Cross(from, to);
+            return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
+        }
+
+        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
+        {
+            float d = Dot(a, b);
+            if (d < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); d = -d; }
+            if (d > 0.9995f) return LerpUnclamped(a, b, t);
+            float th = (float)Math.Acos(d), s = (float)Math.Sin(th);
+            float wa = (float)Math.Sin((1f - t) * th) / s, wb = (float)Math.Sin(t * th) / s;
+            return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
+        }
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
+        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
+        {
+            if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+            return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
+        }
+        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
+        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
+        {
+            float a = Angle(from, to);
+            return a == 0f ? to : SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / a));
+        }
+
+        public bool Equals(Quaternion o) => x == o.x && y == o.y && z == o.z && w == o.w;
+        public override bool Equals(object o) => o is Quaternion q && Equals(q);
+        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
+    }
+}
