@@ -77,12 +77,12 @@ namespace DG.Tweening
             return s;
         }
 
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false)
+        public static bool IsTweening(object targetOrId)
         {
             for (int i = 0; i < tweens.Count; i++)
             {
                 Tween t = tweens[i];
-                if (t.active && t.Matches(targetOrId) && (!alsoCheckIfIsPlaying || t.isPlaying)) return true;
+                if (t.active && t.Matches(targetOrId)) return true;
             }
             return false;
         }

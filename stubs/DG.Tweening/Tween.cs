@@ -17,10 +17,9 @@ namespace DG.Tweening
         internal AnimationCurve easeCurve;
         internal bool isSpeedBased;
         internal bool isIndependentUpdate;
-        internal TweenCallback onStart, onUpdate, onStepComplete, onComplete;
+        internal TweenCallback onStart, onUpdate, onComplete;
         internal Sequence parent;
 
-        internal bool isPlaying = true;
         internal bool isComplete;
         internal bool startupDone;
         internal bool onStartFired;
@@ -60,7 +59,7 @@ namespace DG.Tweening
 
         internal void Advance(float dt)
         {
-            if (!active || !isPlaying || isComplete) return;
+            if (!active || isComplete) return;
             if (TargetIsGone()) { DoKill(); return; }
             fed += dt;
 
@@ -104,12 +103,10 @@ namespace DG.Tweening
                     position = duration;
                     isComplete = true;
                     if (onUpdate != null) onUpdate();
-                    if (onStepComplete != null) onStepComplete();
                     if (onComplete != null) onComplete();
                     if (parent == null) DoKill();
                     return;
                 }
-                if (onStepComplete != null) onStepComplete();
                 if (duration <= 0f)
                 {
                     position = 0f;
@@ -157,7 +154,6 @@ namespace DG.Tweening
             onStartFired = false;
             fed = 0f;
             elapsedDelay = includeDelay ? 0f : delay;
-            isPlaying = true;
             DOTween.Register(this);
         }
     }
@@ -178,7 +174,6 @@ namespace DG.Tweening
         private readonly List<Item> items = new List<Item>();
         private readonly List<bool> firedCallbacks = new List<bool>();
         private float lastAppendTime;
-        private float lastPosition;
 
         internal Sequence()
         {
@@ -242,7 +237,6 @@ namespace DG.Tweening
                     if (step > 0f || !item.Tween.startupDone) item.Tween.Advance(Math.Max(0f, step));
                 }
             }
-            lastPosition = loopPosition;
         }
 
         internal override void BeginLoop(int loopIndex)
@@ -265,7 +259,6 @@ namespace DG.Tweening
                 t.elapsedDelay = 0f;
                 t.fed = 0f;
             }
-            lastPosition = 0f;
         }
 
         internal override void DoKill()

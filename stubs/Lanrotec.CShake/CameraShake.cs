@@ -27,7 +27,9 @@ namespace Lanrotec.CShake
             public float Amplitude = 1f;
         }
 
+        [NonSerialized]
         private readonly List<ShakeState> shakes = new List<ShakeState>();
+        [NonSerialized]
         private Vector3 appliedLocalOffset;
 
         public Vector3 positionOffset { get; private set; }

@@ -155,7 +155,7 @@ namespace Spine
         public SkeletonData Data { get; private set; }
         public Skin Skin { get; private set; }
         public float ScaleX = 1f, ScaleY = 1f;
-        public float R = 1f, G = 1f, B = 1f, A = 1f;
+        public float A = 1f;
 
         public Slot FindSlot(string slotName)
         {
@@ -190,19 +190,16 @@ namespace Spine
     {
         internal int completedLoops;
 
-        internal TrackEntry(int trackIndex, Animation animation, bool loop)
+        internal TrackEntry(Animation animation, bool loop)
         {
-            TrackIndex = trackIndex;
             Animation = animation;
             Loop = loop;
             AnimationEnd = animation.Duration;
         }
 
-        public int TrackIndex { get; private set; }
         public Animation Animation { get; private set; }
-        public bool Loop { get; set; }
+        internal bool Loop { get; set; }
         public float TrackTime { get; set; }
-        public float TimeScale { get; set; } = 1f;
         public float AnimationEnd { get; set; }
     }
 
@@ -216,11 +213,8 @@ namespace Spine
             this.data = data;
         }
 
-        public event TrackEntryDelegate Start;
         public event TrackEntryDelegate Complete;
         public event TrackEntryDelegate End;
-
-        public float TimeScale { get; set; } = 1f;
 
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
@@ -233,10 +227,9 @@ namespace Spine
         {
             while (tracks.Count <= trackIndex) tracks.Add(null);
             TrackEntry old = tracks[trackIndex];
-            var entry = new TrackEntry(trackIndex, animation, loop);
+            var entry = new TrackEntry(animation, loop);
             tracks[trackIndex] = entry;
             if (old != null && End != null) End(old);
-            if (Start != null) Start(entry);
             return entry;
         }
 
@@ -255,11 +248,10 @@ namespace Spine
 
         public void Update(float delta)
         {
-            delta *= TimeScale;
             for (int i = 0; i < tracks.Count; i++)
             {
                 TrackEntry entry = tracks[i];
-                if (entry != null) entry.TrackTime += delta * entry.TimeScale;
+                if (entry != null) entry.TrackTime += delta;
             }
         }
 

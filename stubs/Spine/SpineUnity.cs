@@ -25,6 +25,7 @@ namespace Spine.Unity
         public float defaultAnimationDuration = 1f;
         public Rect bounds = new Rect(-100f, 0f, 200f, 300f);
 
+        [NonSerialized]
         private SkeletonData skeletonData;
 
         public SkeletonData GetSkeletonData(bool quiet)
@@ -48,7 +49,9 @@ namespace Spine.Unity
         public string initialSkinName;
         public bool initialFlipX, initialFlipY;
 
+        [NonSerialized]
         private Skeleton skel;
+        [NonSerialized]
         private readonly Dictionary<Material, Material> customMaterialOverride = new Dictionary<Material, Material>();
 
         public SkeletonDataAsset SkeletonDataAsset
@@ -92,6 +95,7 @@ namespace Spine.Unity
     {
         public float timeScale = 1f;
 
+        [NonSerialized]
         private AnimationState animationState;
 
         public AnimationState state
@@ -132,9 +136,10 @@ namespace Spine.Unity
         public SkeletonDataAsset skeletonDataAsset;
         public string initialSkinName;
         public bool initialFlipX, initialFlipY;
-        public float timeScale = 1f;
 
+        [NonSerialized]
         private Skeleton skel;
+        [NonSerialized]
         private AnimationState animationState;
 
         public Skeleton Skeleton
@@ -181,7 +186,7 @@ namespace Spine.Unity
 
         private void Update()
         {
-            AnimationState.Update(Time.deltaTime * timeScale);
+            AnimationState.Update(Time.deltaTime);
             AnimationState.Apply(Skeleton);
         }
     }

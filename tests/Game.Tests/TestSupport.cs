@@ -18,7 +18,7 @@ namespace Game.Tests
             Directory.CreateDirectory(Root);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Root, "data"));
             Environment.SetEnvironmentVariable("HOME", Path.Combine(Root, "home"));
-            Directory.CreateDirectory(Path.Combine(Root, "home"));
+            Directory.CreateDirectory(Path.Combine(Root, "home", "Documents"));
             EngineLoop.Reset();
         }
 

@@ -29,7 +29,6 @@ namespace UnityEngine
 
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, R8 = 63, RG16 = 62 }
     public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
 
     public class Texture : Object
     {
@@ -37,23 +36,14 @@ namespace UnityEngine
         public virtual int width { get => m_Width; set => m_Width = value; }
         public virtual int height { get => m_Height; set => m_Height = value; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
         public virtual bool isReadable => true;
         public Vector2 texelSize => new Vector2(m_Width > 0 ? 1f / m_Width : 0f, m_Height > 0 ? 1f / m_Height : 0f);
-        public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
     }
 
     public class Texture2D : Texture
     {
         private Color[] m_Pixels;
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-        public int mipmapCount { get; private set; } = 1;
-        public static Texture2D whiteTexture => Filled(Color.white);
-        public static Texture2D blackTexture => Filled(Color.black);
-        public static Texture2D grayTexture => Filled(Color.gray);
-        private static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); for (int i = 0; i < t.m_Pixels.Length; i++) t.m_Pixels[i] = c; return t; }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
@@ -61,8 +51,6 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, int mipCount, bool linear) : this(width, height, textureFormat, mipCount > 1, linear) { }
 
         public bool Reinitialize(int width, int height) { m_Width = Math.Max(0, width); m_Height = Math.Max(0, height); m_Pixels = new Color[m_Width * m_Height]; return true; }
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Reinitialize(width, height); }
-        public bool Resize(int width, int height) => Reinitialize(width, height);
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = color; }
         public Color GetPixel(int x, int y)
         {
@@ -70,7 +58,6 @@ namespace UnityEngine
             x = Mathf.Clamp(x, 0, m_Width - 1); y = Mathf.Clamp(y, 0, m_Height - 1);
             return m_Pixels[y * m_Width + x];
         }
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * m_Width), (int)(v * m_Height));
         public Color[] GetPixels() => (Color[])m_Pixels.Clone();
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
@@ -209,13 +196,9 @@ namespace UnityEngine
         public static byte[] EncodeToPNG(this Texture2D tex) => tex.EncodePng();
         public static byte[] EncodeToJPG(this Texture2D tex) => tex.EncodePng();
         public static byte[] EncodeToJPG(this Texture2D tex, int quality) => tex.EncodePng();
-        public static byte[] EncodeToTGA(this Texture2D tex) => tex.EncodePng();
         public static bool LoadImage(this Texture2D tex, byte[] data) => tex.DecodeImage(data);
         public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) => tex.DecodeImage(data);
     }
-
-    public enum SpriteMeshType { FullRect, Tight }
-    public enum SpritePackingMode { Tight, Rectangle }
 
     public class Sprite : Object
     {
@@ -224,26 +207,15 @@ namespace UnityEngine
         public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-        public Vector4 border { get; private set; }
-        public bool packed => false;
         public Bounds bounds => new Bounds(new Vector3((rect.width / 2f - pivot.x) / pixelsPerUnit, (rect.height / 2f - pivot.y) / pixelsPerUnit, 0f), new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0.2f));
-        public Vector2[] vertices => new[] { Vector2.zero, new Vector2(rect.width, 0), new Vector2(0, rect.height), new Vector2(rect.width, rect.height) };
-        public Vector2[] uv => new[] { Vector2.zero, Vector2.right, Vector2.up, Vector2.one };
-        public ushort[] triangles => new ushort[] { 0, 2, 1, 2, 3, 1 };
         public Sprite() { texture = new Texture2D(4, 4); rect = new Rect(0, 0, 4, 4); pivot = new Vector2(2, 2); }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) => Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) => Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             if (texture == null) return null;
-            return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, border = border, name = texture.name };
+            return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture.name };
         }
     }
-
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
-    public enum AudioClipLoadType { DecompressOnLoad, CompressedInMemory, Streaming }
 
     public class AudioClip : Object
     {
@@ -251,11 +223,6 @@ namespace UnityEngine
         public int frequency { get; private set; } = 44100;
         public int channels { get; private set; } = 2;
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
-        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
-        public AudioClipLoadType loadType => AudioClipLoadType.DecompressOnLoad;
-        public bool preloadAudioData => true;
-        public bool LoadAudioData() => true;
-        public bool UnloadAudioData() => true;
         public AudioClip() { }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
         public bool GetData(float[] data, int offsetSamples) { Array.Clear(data, 0, data.Length); return true; }
@@ -267,8 +234,6 @@ namespace UnityEngine
         private static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
         private static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
         public Shader() { }
-        public int renderQueue => 2000;
-        public bool isSupported => true;
         public static Shader Find(string name)
         {
             if (name == null) return null;
@@ -281,16 +246,6 @@ namespace UnityEngine
             return id;
         }
         internal static string NameOf(int id) { foreach (var kv in s_Ids) if (kv.Value == id) return kv.Key; return "#" + id; }
-        private static readonly Dictionary<string, object> s_Globals = new Dictionary<string, object>();
-        public static void SetGlobalFloat(string name, float value) => s_Globals[name] = value;
-        public static void SetGlobalFloat(int id, float value) => s_Globals[NameOf(id)] = value;
-        public static void SetGlobalColor(string name, Color value) => s_Globals[name] = value;
-        public static void SetGlobalVector(string name, Vector4 value) => s_Globals[name] = value;
-        public static void SetGlobalTexture(string name, Texture value) => s_Globals[name] = value;
-        internal static void ResetGlobals() => s_Globals.Clear();
-        public static float GetGlobalFloat(string name) => s_Globals.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public static void EnableKeyword(string keyword) { }
-        public static void DisableKeyword(string keyword) { }
     }
 
     public class Material : Object
@@ -299,7 +254,6 @@ namespace UnityEngine
         private HashSet<string> m_Keywords = new HashSet<string>();
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
-        public bool enableInstancing { get; set; }
         public string[] shaderKeywords { get { var a = new string[m_Keywords.Count]; m_Keywords.CopyTo(a); return a; } set { m_Keywords = new HashSet<string>(value ?? new string[0]); } }
         internal Material() : this((Shader)null) { }
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
@@ -346,8 +300,6 @@ namespace UnityEngine
         public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
     }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-
     public class Font : Object
     {
         public Font() { }
@@ -355,8 +307,6 @@ namespace UnityEngine
         public int fontSize { get; set; } = 16;
         public bool dynamic => true;
         public Material material { get; set; }
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname) { fontSize = size };
-        public static string[] GetOSInstalledFontNames() => new string[0];
     }
 }
 

@@ -28,7 +28,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -77,7 +76,6 @@ namespace UnityEngine
         internal float m_Progress;
         public bool isDone => m_IsDone;
         public float progress => m_Progress;
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed
         {
@@ -92,11 +90,5 @@ namespace UnityEngine
             var c = m_Completed; m_Completed = null;
             if (c != null) { try { c(this); } catch (Exception e) { EngineLoop.ReportException(e); } }
         }
-    }
-
-    public class ResourceRequest : AsyncOperation
-    {
-        internal Object m_Asset;
-        public Object asset => m_Asset;
     }
 }

@@ -101,7 +101,6 @@ namespace UnityEngine
             Application.ResetState();
             Screen.ResetState();
             QualitySettings.ResetState();
-            Shader.ResetGlobals();
             PlayerPrefs.ResetCache();
             Resources.ResetRegistry();
             SceneManager.ResetScenes(firstSceneName ?? "Main");
@@ -225,7 +224,6 @@ namespace UnityEngine
                 if (y == null) co.m_Wait = WaitNull;
                 else if (y is WaitForSeconds ws) { co.m_Wait = WaitSeconds; co.m_Until = Time.time + ws.m_Seconds; }
                 else if (y is WaitForEndOfFrame) co.m_Wait = WaitEndOfFrame;
-                else if (y is WaitForFixedUpdate) co.m_Wait = WaitFixed;
                 else if (y is Coroutine) co.m_Wait = WaitCoroutine;
                 else if (y is AsyncOperation) co.m_Wait = WaitAsync;
                 else co.m_Wait = WaitNull;

@@ -10,8 +10,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-    public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }
-    public enum UnityEventCallState { Off, EditorAndRuntime, RuntimeOnly }
 
     [Serializable]
     public abstract class UnityEventBase
@@ -21,9 +19,7 @@ namespace UnityEngine.Events
         protected void RemoveDelegate(Delegate d) { if (m_Listeners == null || d == null) return; int i = m_Listeners.LastIndexOf(d); if (i >= 0) m_Listeners.RemoveAt(i); }
         protected Delegate[] Snapshot() => m_Listeners == null ? new Delegate[0] : m_Listeners.ToArray();
         public void RemoveAllListeners() { m_Listeners?.Clear(); }
-        public int GetPersistentEventCount() => 0;
         public int ListenerCount => m_Listeners == null ? 0 : m_Listeners.Count;
-        public override string ToString() => base.ToString() + " " + GetType().FullName;
     }
 
     [Serializable]

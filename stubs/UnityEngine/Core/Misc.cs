@@ -6,11 +6,8 @@ namespace UnityEngine
 {
     public static class Random
     {
-        [Serializable]
-        public struct State { internal ulong s; }
         private static ulong s_State = (ulong)DateTime.Now.Ticks | 1UL;
 
-        public static State state { get => new State { s = s_State }; set => s_State = value.s == 0 ? 1UL : value.s; }
         public static void InitState(int seed) { s_State = (ulong)(uint)seed * 0x9E3779B97F4A7C15UL + 0x2545F4914F6CDD1DUL; if (s_State == 0) s_State = 1; Next(); }
         private static uint Next()
         {
@@ -25,40 +22,16 @@ namespace UnityEngine
             return minInclusive + (int)(Next() % (uint)(maxExclusive - minInclusive));
         }
         public static Vector2 insideUnitCircle { get { float a = Range(0f, Mathf.PI * 2f), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); } }
-        public static Vector3 insideUnitSphere { get { var v = onUnitSphere; return v * Mathf.Pow(value, 1f / 3f); } }
-        public static Vector3 onUnitSphere { get { float z = Range(-1f, 1f), a = Range(0f, Mathf.PI * 2f), r = Mathf.Sqrt(1f - z * z); return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z); } }
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
-        public static Color ColorHSV() => Color.HSVToRGB(value, value, value);
     }
 
     [Serializable]
     public struct LayerMask
     {
         private int m_Mask;
-        private static readonly List<string> s_Layers = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
         public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-        public static string LayerToName(int layer) => layer >= 0 && layer < s_Layers.Count ? s_Layers[layer] : "";
-        public static int NameToLayer(string layerName)
-        {
-            if (string.IsNullOrEmpty(layerName)) return -1;
-            int i = s_Layers.IndexOf(layerName);
-            if (i >= 0) return i;
-            if (s_Layers.Count >= 32) return -1;
-            while (s_Layers.Count < 8) s_Layers.Add("");
-            s_Layers.Add(layerName);
-            return s_Layers.Count - 1;
-        }
-        public static int GetMask(params string[] layerNames)
-        {
-            int m = 0;
-            foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
-            return m;
-        }
     }
-
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
 
     [Serializable]
     public struct Keyframe
@@ -72,8 +45,6 @@ namespace UnityEngine
     public class AnimationCurve
     {
         public Keyframe[] m_Keys;
-        public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
-        public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
         public AnimationCurve() { m_Keys = new Keyframe[0]; }
         public AnimationCurve(params Keyframe[] keys) { m_Keys = keys == null ? new Keyframe[0] : (Keyframe[])keys.Clone(); Sort(); }
         public Keyframe[] keys { get => (Keyframe[])m_Keys.Clone(); set { m_Keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone(); Sort(); } }
@@ -93,14 +64,9 @@ namespace UnityEngine
             var k = m_Keys;
             if (k.Length == 0) return 0f;
             if (k.Length == 1) return k[0].value;
-            float start = k[0].time, end = k[k.Length - 1].time, len = end - start;
-            if (time < start || time > end)
-            {
-                var mode = time < start ? preWrapMode : postWrapMode;
-                if (len > 0f && mode == WrapMode.Loop) time = start + Mathf.Repeat(time - start, len);
-                else if (len > 0f && mode == WrapMode.PingPong) time = start + Mathf.PingPong(time - start, len);
-                else return time < start ? k[0].value : k[k.Length - 1].value;
-            }
+            float start = k[0].time, end = k[k.Length - 1].time;
+            if (time <= start) return k[0].value;
+            if (time >= end) return k[k.Length - 1].value;
             for (int i = 0; i < k.Length - 1; i++)
             {
                 var a = k[i]; var b = k[i + 1];

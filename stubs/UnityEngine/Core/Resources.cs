@@ -130,16 +130,6 @@ namespace UnityEngine
             return res.ToArray();
         }
 
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var r = new ResourceRequest { m_Asset = Load(path, type) };
-            r.Complete();
-            return r;
-        }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
-        public static void UnloadAsset(Object assetToUnload) { }
-        public static T GetBuiltinResource<T>(string path) where T : Object => Load(path, typeof(T)) as T;
     }
 }

@@ -6,15 +6,6 @@ using UnityEngine.Events;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    public enum LocalPhysicsMode { None = 0, Physics2D = 1, Physics3D = 2 }
-    public enum UnloadSceneOptions { None, UnloadAllEmbeddedSceneObjects }
-
-    public struct LoadSceneParameters
-    {
-        public LoadSceneMode loadSceneMode;
-        public LocalPhysicsMode localPhysicsMode;
-        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; localPhysicsMode = LocalPhysicsMode.None; }
-    }
 
     internal sealed class SceneData
     {
@@ -34,8 +25,6 @@ namespace UnityEngine.SceneManagement
         public string path { get { var d = Data; return d != null ? "Assets/Scenes/" + d.name + ".unity" : ""; } }
         public int buildIndex { get { var d = Data; return d != null ? d.buildIndex : -1; } }
         public bool isLoaded { get { var d = Data; return d != null && d.isLoaded; } }
-        public bool isDirty => false;
-        public bool isSubScene { get => false; set { } }
         public int rootCount => EngineLoop.RootsOf(m_Handle).Length;
         public bool IsValid() { var d = Data; return d != null && d.isLoaded; }
         public GameObject[] GetRootGameObjects() => IsValid() ? EngineLoop.RootsOf(m_Handle) : new GameObject[0];
@@ -148,7 +137,6 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => s_Pending.Add(new Pending { load = true, name = Clean(sceneName), mode = mode });
-        public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) { LoadScene(sceneName, parameters.loadSceneMode); return new Scene(0); }
         public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(NameOf(sceneBuildIndex), mode);
 
@@ -159,14 +147,12 @@ namespace UnityEngine.SceneManagement
             s_Pending.Add(new Pending { load = true, name = Clean(sceneName), mode = mode, op = op });
             return op;
         }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => LoadSceneAsync(sceneName, parameters.loadSceneMode);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex), LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(NameOf(sceneBuildIndex), mode);
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
-        public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene, UnloadSceneOptions.None);
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options)
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var d = GetData(scene.handle);
             if (d == null || !d.isLoaded || d == s_DontDestroy) throw new ArgumentException("Scene to unload is invalid");

@@ -8,21 +8,12 @@ namespace UnityEngine
         private static float s_TimeScale = 1f;
 
         public static float time => s_Time;
-        public static double timeAsDouble => s_Time;
         public static float deltaTime => s_DeltaTime;
-        public static float smoothDeltaTime => s_DeltaTime;
         public static float unscaledTime => s_UnscaledTime;
-        public static double unscaledTimeAsDouble => s_UnscaledTime;
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
         public static float realtimeSinceStartup => s_Realtime;
-        public static double realtimeSinceStartupAsDouble => s_Realtime;
         public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
-        public static float fixedTime => s_Time;
-        public static float fixedUnscaledTime => s_UnscaledTime;
         public static float fixedDeltaTime { get; set; } = 1f / 60f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
-        public static int captureFramerate { get; set; }
         public static int frameCount => s_FrameCount;
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = value < 0f ? 0f : value; }
 

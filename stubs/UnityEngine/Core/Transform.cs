@@ -17,11 +17,9 @@ namespace UnityEngine
 
         internal Transform() { }
 
-        public bool hasChanged { get; set; }
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
         public int childCount => m_Children.Count;
-        public int hierarchyCount { get { int n = 1; foreach (var c in m_Children) n += c.hierarchyCount; return n; } }
         public Transform GetChild(int index)
         {
             if (index < 0 || index >= m_Children.Count) throw new UnityException("Transform child out of bounds");
@@ -45,7 +43,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) => Find(n);
         public int GetSiblingIndex() => m_Parent == null ? EngineLoop.RootSiblingIndex(this) : m_Parent.m_Children.IndexOf(this);
         public void SetSiblingIndex(int index)
         {
@@ -57,9 +54,9 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-        public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; hasChanged = true; } }
-        public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = Quaternion.Normalize(value); hasChanged = true; } }
-        public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; hasChanged = true; } }
+        public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; } }
+        public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = Quaternion.Normalize(value); } }
+        public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; } }
         public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 position
         {
@@ -77,9 +74,6 @@ namespace UnityEngine
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
 
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { localPosition = p; localRotation = r; }
-        public void GetPositionAndRotation(out Vector3 p, out Quaternion r) { p = position; r = rotation; }
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -95,9 +89,6 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) { var r = m_LocalRotation * Vector3.Scale(m_LocalScale, v); return m_Parent == null ? r : m_Parent.TransformVector(r); }
-        public Vector3 InverseTransformVector(Vector3 v) { var r = m_Parent == null ? v : m_Parent.InverseTransformVector(v); return Div(Quaternion.Inverse(m_LocalRotation) * r, m_LocalScale); }
         private static Vector3 Div(Vector3 a, Vector3 s) => new Vector3(s.x != 0 ? a.x / s.x : 0, s.y != 0 ? a.y / s.y : 0, s.z != 0 ? a.z / s.z : 0);
 
         public void Translate(Vector3 translation) => Translate(translation, Space.Self);
@@ -135,7 +126,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
 
         private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f), m_Pivot = new Vector2(0.5f, 0.5f), m_SizeDelta = new Vector2(100f, 100f);
 
@@ -152,11 +142,6 @@ namespace UnityEngine
         {
             get { var r = AnchorReference; return new Vector2(m_LocalPosition.x - r.x, m_LocalPosition.y - r.y); }
             set { var r = AnchorReference; localPosition = new Vector3(value.x + r.x, value.y + r.y, m_LocalPosition.z); }
-        }
-        public Vector3 anchoredPosition3D
-        {
-            get { var a = anchoredPosition; return new Vector3(a.x, a.y, m_LocalPosition.z); }
-            set { anchoredPosition = value; localPosition = new Vector3(m_LocalPosition.x, m_LocalPosition.y, value.z); }
         }
         public Rect rect
         {
@@ -184,16 +169,6 @@ namespace UnityEngine
             s[i] = size - ParentRect.size[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
             m_SizeDelta = s;
         }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float a = end ? 1f : 0f;
-            var min = m_AnchorMin; var max = m_AnchorMax; min[axis] = a; max[axis] = a;
-            m_AnchorMin = min; m_AnchorMax = max;
-            var sd = m_SizeDelta; sd[axis] = size; m_SizeDelta = sd;
-            var ap = anchoredPosition; ap[axis] = end ? -inset - size * (1f - m_Pivot[axis]) : inset + size * m_Pivot[axis]; anchoredPosition = ap;
-        }
         public void GetLocalCorners(Vector3[] corners)
         {
             var r = rect;
@@ -207,7 +182,6 @@ namespace UnityEngine
             GetLocalCorners(corners);
             for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
         }
-        public void ForceUpdateRectTransforms() { }
     }
 
     public class UnityException : Exception
