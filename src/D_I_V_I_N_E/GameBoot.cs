@@ -141,11 +141,8 @@ namespace D_I_V_I_N_E
 
             StartCoroutine(DelayStart());
             
-            // The settings value is overwritten on the next line, so the game always keeps running
-            // in the background.
             Application.runInBackground = SingletonMonoBehaviour<GameSettings>.Instance.Options.Gameplay
-                .KeepRunningInBackground == ToggleOption.Off;
-            Application.runInBackground = true;
+                .KeepRunningInBackground == ToggleOption.On;
             // Scene selection waits one frame after the platform scene was loaded additively in
             // Awake.
             yield return null;
@@ -633,11 +630,12 @@ namespace D_I_V_I_N_E
         }
 
         /// <summary>
-        /// Always reports console, even on Steam.
+        /// True on the console platforms (Switch, Xbox, PS4, PS5); false on Steam and mobile.
         /// </summary>
         public static bool IsRunningOnConsole()
         {
-            return true;
+            PlatformId platform = SingletonMonoBehaviour<GameBoot>.Instance.ActivePlatform;
+            return platform == PlatformId.Switch || platform == PlatformId.Xbox || platform == PlatformId.PS4 || platform == PlatformId.PS5;
 
         }
         

@@ -1,0 +1,59 @@
+using System.IO;
+using D_I_V_I_N_E;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class BootTests : EngineTest
+    {
+        private static bool Loaded(string scene) => SceneManager.GetSceneByName(scene).isLoaded;
+
+        private void Boot(GameBoot.GameBootOptions option)
+        {
+            BootScene.Build(option);
+            EngineLoop.RunFrames(200);
+            Assert.Equal(0, EngineLoop.ExceptionCount);
+            Assert.True(Loaded("SteamPlatform"));
+            Assert.NotNull(SteamManager.Instance);
+            Assert.False(KawaseBlur.KawaseBlurEffect.Instance.isActive);
+        }
+
+        [Theory]
+        [InlineData(GameBoot.GameBootOptions.MainMenu)]
+        [InlineData(GameBoot.GameBootOptions.Demo)]
+        [InlineData(GameBoot.GameBootOptions.SplashAnimation)]
+        public void MenuOptionsLoadTheMenuScene(GameBoot.GameBootOptions option)
+        {
+            Boot(option);
+            Assert.True(Loaded(SceneLoader.MenuScene));
+        }
+
+        [Fact]
+        public void CreatorLoadsBoardAndCreator()
+        {
+            Boot(GameBoot.GameBootOptions.Creator);
+            Assert.True(Loaded("GameBoard") && Loaded("Creator"));
+            Assert.Equal("DEFAULTLOADBOOT", PlayerProfile.ActiveLevelCreatorName);
+        }
+
+        [Fact]
+        public void HeroCampCreatesAndSavesProfileZero()
+        {
+            Boot(GameBoot.GameBootOptions.HeroCamp);
+            Assert.True(Loaded("GameBoard") && Loaded("HeroCamp"));
+            Assert.True(File.Exists(PlayerProfile.GetDirectoryForProfiles("Profile0")));
+            Assert.Equal(3, PlayerProfile.Instance.ActiveProfile.UnlockedHeroes.Count);
+        }
+
+        [Fact]
+        public void IntroSceneLoadsIntro()
+        {
+            BootScene.Build(GameBoot.GameBootOptions.IntroScene, 0, IntroManager.DisplayType.Outro);
+            EngineLoop.RunFrames(200);
+            Assert.True(Loaded("Intro"));
+            Assert.Equal(IntroManager.DisplayType.Outro, IntroManager.DisplayMode);
+        }
+    }
+}
