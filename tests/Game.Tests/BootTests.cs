@@ -48,6 +48,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TestQuestSetsUpTheQuestAndLoadsTheGame()
+        {
+            Boot(GameBoot.GameBootOptions.TestQuest);
+            Assert.True(Loaded("GameBoard") && Loaded("Game"));
+            var quest = PlayerProfile.Instance.QuestDatabase_FullGame.QuestsInOrder[0];
+            Assert.Equal(quest.AssetRef.bytes, PlayerProfile.ActiveLevelBytes);
+            Assert.Equal(quest.UniqueId, PlayerProfile.Instance.ActiveProfile.Session.LastQuestId);
+            Assert.Equal(Steamworks.SteamUser.GetSteamID(), HeroCamp.SelectedStartingHeroes[2].PlayerId);
+        }
+
+        [Fact]
         public void IntroSceneLoadsIntro()
         {
             BootScene.Build(GameBoot.GameBootOptions.IntroScene, 0, IntroManager.DisplayType.Outro);
