@@ -30,6 +30,13 @@ public static class BootScene
         Inactive("GameSettings", objects).AddComponent<GameSettings>();
         Inactive("VisualEffectsManagement", objects).AddComponent<VisualEffectsManagement>();
 
+        var localization = Inactive("LocalizationController", objects).AddComponent<LocalizationController>();
+        var font = ScriptableObject.CreateInstance<TMP_FontAsset>();
+        var languages = (SupportedLanguages[])System.Enum.GetValues(typeof(SupportedLanguages));
+        localization.SupportedLanguagesSpecs = new LanguageData[languages.Length];
+        for (int i = 0; i < languages.Length; i++)
+            localization.SupportedLanguagesSpecs[i] = new LanguageData { language = languages[i], Primary = font, Secondary = font, Header = font };
+
         var profile = Inactive("PlayerProfile", objects).AddComponent<PlayerProfile>();
         profile.QuestDatabase_FullGame = GameData.Quests();
         profile.QuestDatabase_Demo = profile.QuestDatabase_FullGame;

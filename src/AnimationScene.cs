@@ -189,8 +189,8 @@ public class AnimationScene : SingletonMonoBehaviour<AnimationScene>
     {
         // Volumes are re-read every frame so changes in the options menu apply while the title
         // scene is open.
-        RoarSourceRef.volume = SingletonMonoBehaviour<GameSettings>.Instance.Options.Audio.SoundVolume * SingletonMonoBehaviour<GameSettings>.Instance.Options.Audio.MasterVolume;
-        EnterSourceRef.volume = SingletonMonoBehaviour<GameSettings>.Instance.Options.Audio.SoundVolume * SingletonMonoBehaviour<GameSettings>.Instance.Options.Audio.MasterVolume;
+        RoarSourceRef.volume = SingletonMonoBehaviour<GameSettings>.Instance.Options.Audio.SoundVolume;
+        EnterSourceRef.volume = SingletonMonoBehaviour<GameSettings>.Instance.Options.Audio.SoundVolume;
         
         if (SingletonMonoBehaviour<GameBoot>.Instance.IsGamepadVersion() == false)
         {
@@ -392,7 +392,7 @@ public class AnimationScene : SingletonMonoBehaviour<AnimationScene>
 
     public void WishlistNow()
     {
-        SteamFriends.ActivateGameOverlayToStore(new AppId_t(0), EOverlayToStoreFlag.k_EOverlayToStoreFlag_None);
+        SteamFriends.ActivateGameOverlayToStore(SteamUtils.GetAppID(), EOverlayToStoreFlag.k_EOverlayToStoreFlag_None);
     }
 
     public void JoinDiscord()

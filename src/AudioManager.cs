@@ -57,10 +57,8 @@ public class AudioManager : SingletonMonoBehaviour<AudioManager>
         if (clip != null)
         {
             OneOffSource.clip = clip;
-            // PlayOneShot scales by the source volume as well, so the setting applies twice: with
-            // a setting of 0.5 and scale 1 a clip plays at 0.25.
-            float volume = SingletonMonoBehaviour<GameSettings>.Instance.Options.Audio.SoundVolume * volumeScale;
-            OneOffSource.PlayOneShot(clip, volume);
+            // PlayOneShot scales by the source volume, which Update keeps at the sound volume.
+            OneOffSource.PlayOneShot(clip, volumeScale);
         }
     }
 

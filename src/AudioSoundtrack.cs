@@ -162,6 +162,7 @@ public class AudioSoundtrack : SingletonMonoBehaviour<AudioSoundtrack>
 		if (MusicRoutine != null)
 		{
 			StopCoroutine(MusicRoutine);
+			MusicRoutine = null;
 		}
 		MusicSource.Stop();
 		MusicSource.clip = null;

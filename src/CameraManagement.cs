@@ -496,7 +496,7 @@ public class CameraManagement : SingletonMonoBehaviour<CameraManagement>
         Vector3 destinationPosition = this.transform.localPosition;
         // The camera is moved back along the world camera's forward, then tweened to where it was,
         // so it ends in its old place.
-        Vector3 originalPosition = transform.localPosition - (ZoomInDistanceEffect * SingletonMonoBehaviour<WorldCameraManager>.Instance.transform.forward);
+        Vector3 originalPosition = transform.localPosition - (ZoomInDistanceEffect * SingletonMonoBehaviour<WorldCameraManager>.Instance.CameraRef.transform.forward);
         
         this.transform.localPosition = originalPosition;
 

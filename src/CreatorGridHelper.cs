@@ -25,18 +25,6 @@ public class CreatorGridHelper : SingletonMonoBehaviour<CreatorGridHelper>
     [Header("Debug")]
     public bool AllCellsEnabled;
 
-    /// <summary>
-    /// With AllCellsEnabled, Build also runs here besides the call from Creator; a second Build
-    /// throws because Cells.Add rejects an existing coordinate.
-    /// </summary>
-    private void Start()
-    {
-        if (AllCellsEnabled)
-        {
-            this.Build();
-        }
-    }
-
     private void Update()
     {
         // Re-enables every cell each frame, overriding DisableAllCells while the flag is set.

@@ -70,7 +70,7 @@ public class Door : MonoBehaviour
     
     /// <summary>
     /// While this door is in ActiveEvents the turn system treats an event as running. Every exit
-    /// path below removes it, except the stuck branch when no portcullis can animate.
+    /// path below removes it.
     /// </summary>
     public IEnumerator OpenRoutine(Creature creature)
     {
@@ -131,6 +131,7 @@ public class Door : MonoBehaviour
                 }
             }
 
+            SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Remove(this);
             yield break;
         }
         

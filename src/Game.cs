@@ -509,7 +509,7 @@ public class Game : SingletonMonoBehaviour<Game>
         SetWellRestedBonusAndDeathPenalty(victory);
 
         // Remember if the game has been completed so the Gulak can be spared if there are still alive heroes left.
-        HeroCamp.IsVictoriousFromGulak = PlayerProfile.Instance.ActiveProfile.Session.LastQuestId.Id == PrefabLibrary.FinalQuestId.Id;
+        HeroCamp.IsVictoriousFromGulak = victory && PlayerProfile.Instance.ActiveProfile.Session.LastQuestId.Id == PrefabLibrary.FinalQuestId.Id;
 
         // Save the data to player profile. Mark it as saved as we don't want items being claimed later anymore.
         if (victory)

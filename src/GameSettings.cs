@@ -47,8 +47,8 @@ public class GameSettings : SingletonMonoBehaviour<GameSettings>
         public List<HotkeyData> KeyboardHotkeys = new List<HotkeyData>();
 
         /// <summary>
-        /// Not marked AbstractStorageField, so it is presumably not persisted and stays at 0.3.
-        /// GenericGamepadInput reads this field, not Graphics.JoystickDeadZoneThreshold.
+        /// Not marked AbstractStorageField, so it is not persisted; the gamepad readers use
+        /// Graphics.JoystickDeadZoneThreshold.
         /// </summary>
         public float JoystickDeadZoneThreshold = 0.3f;
     }

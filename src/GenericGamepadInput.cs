@@ -75,13 +75,11 @@ public class GenericGamepadInput : GamepadInput
         LeftTrigger = usedGamepad.leftTrigger.ReadValue();
         RightTrigger = usedGamepad.rightTrigger.ReadValue();
 
-        // The right trigger uses a fixed 0.5 edge while the left uses TriggerPressedThreshold.
-        // Exactly 0.5 after above 0.5 counts as release.
-        if (RightTrigger >= 0.5f && RightTriggerBefore < 0.5f)
+        if (RightTrigger >= TriggerPressedThreshold && RightTriggerBefore < TriggerPressedThreshold)
         {
             OnButtonDown(GamepadButtonId.RightTriggerButton_or_ZR, specialId);
         }
-        else if (RightTrigger <= 0.5f && RightTriggerBefore > 0.5f)
+        else if (RightTrigger <= TriggerPressedThreshold && RightTriggerBefore > TriggerPressedThreshold)
         {
             OnButtonUp(GamepadButtonId.RightTriggerButton_or_ZR, specialId);
         }
@@ -119,9 +117,7 @@ public class GenericGamepadInput : GamepadInput
             LeftTriggerBefore = 0.0f;
         }
 
-        // Uses the root-level value, which has no storage attribute. The Graphics copy of this
-        // setting is not read here.
-        float JoystickTolerance = SingletonMonoBehaviour<GameSettings>.Instance.Options.JoystickDeadZoneThreshold;
+        float JoystickTolerance = SingletonMonoBehaviour<GameSettings>.Instance.Options.Graphics.JoystickDeadZoneThreshold;
 
         // Stick directions repeat as button downs every CooldownForPadPress while held, instead of
         // firing once.

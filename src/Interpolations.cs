@@ -273,9 +273,7 @@ public static class Interpolations
                 break;
 
             case InterpolationTypeId.BounceEaseIn:
-                // d - t mirrors time, so BounceEaseIn of the mirrored time is itself a mirrored
-                // ease-out. The net result equals BounceEaseOut evaluated at d - (d - t).
-                returnValue = change - BounceEaseIn(d - t, d, change);
+                returnValue = BounceEaseIn(t, d, change);
                 returnValue = startValue + returnValue * s;
                 break;
 

@@ -15,15 +15,12 @@ public class LoadingManager : SingletonMonoBehaviour<LoadingManager>
 
     public bool IsAnimating { get; private set; }
 
-    /// <summary>
-    /// The immediate path only activates the screen and leaves alpha unchanged, so after a faded
-    /// Hide the screen can be active but invisible.
-    /// </summary>
     public void Show(bool immediate)
     {
         if (immediate)
         {
             FadeScreen.gameObject.SetActive(true);
+            FadeScreen.color = new Color(FadeScreen.color.r, FadeScreen.color.g, FadeScreen.color.b, 1.0f);
         }
         else
         {

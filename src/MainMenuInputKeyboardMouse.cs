@@ -2,8 +2,8 @@ using UnityEngine.InputSystem;
 using TMPro;
 
 /// <summary>
-/// Keyboard counterpart of the main-menu gamepad input. Update only drains
-/// IgnoreKeyboardInputCounter.
+/// Keyboard counterpart of the main-menu gamepad input. Update sends keys to the options menu while
+/// it is open, unless IgnoreKeyboardInputCounter asks to skip this frame.
 /// </summary>
 public class MainMenuInputKeyboardMouse : SingletonMonoBehaviour<MainMenuInputKeyboardMouse>
 {
@@ -23,6 +23,14 @@ public class MainMenuInputKeyboardMouse : SingletonMonoBehaviour<MainMenuInputKe
             IgnoreKeyboardInputCounter = 0;
             return;
         }
+
+        if (SingletonMonoBehaviour<OptionsManager>.Instance.IsVisible())
+        {
+            HandleOptionsManager();
+            return;
+        }
+
+        HandleMainMenu();
     }
 
     private void HandleOptionsManager()

@@ -33,6 +33,10 @@ public class MechanicalDoor : TriggerByLever{
     private Coroutine AnimationRoutine = null;
 
     private void Awake() {
+        bool? stuck = GetComponent<MapObjectProperties>().GetData_Bool(MapData.StoredPropertyId.IsStuck_Bool);
+        if (stuck != null) {
+            IsStuck = stuck.Value;
+        }
         SubscribeToInteraction();
 
         if (UseSpikeAnimation) {

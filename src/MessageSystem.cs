@@ -169,9 +169,7 @@ public class MessageSystem : SingletonMonoBehaviour<MessageSystem>
 
 
         messageDisplayer.transform.GetChild(0).DOLocalMove(endPosition, OutDuration).From(DisplayPositionRelativeToCharacter).SetEase(Ease.InOutCubic).SetId(TweenId);
-        // The fade out starts at full alpha although the background faded in only to 0.5, so the
-        // background jumps up before fading.
-        background.DOFade(0, OutDuration).From(1).SetEase(Ease.Linear).SetId(TweenId);
+        background.DOFade(0, OutDuration).From(0.5f).SetEase(Ease.Linear).SetId(TweenId);
         text.DOFade(0, OutDuration).From(1).SetEase(Ease.Linear).SetId(TweenId);
 
 

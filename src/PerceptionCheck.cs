@@ -47,5 +47,12 @@ public class PerceptionCheck : MonoBehaviour
     }
 
     private void GiveReward(Health healthRef){
+        if (Reward == RewardType.Coins) {
+            Game.Instance.CoinsCollected += 1;
+            LootBag.Instance.PlayGetCoinsAnimation(transform.position, 1);
+        }
+        else {
+            healthRef.ReceiveHealSource(1);
+        }
     }
 }

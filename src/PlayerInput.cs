@@ -1284,7 +1284,7 @@ public class PlayerInput : SingletonMonoBehaviour<PlayerInput>
 
     void UseKeyboardHotkeysToCast()
     {
-        for (int i = 0; i < 1; i++)
+        for (int i = 0; i < 9; i++)
         {
 
             // KeyCode.Alpha0 + i + 1 maps slot i to number key i+1, so slot 0 is key 1.
@@ -1444,9 +1444,7 @@ public class PlayerInput : SingletonMonoBehaviour<PlayerInput>
 
 
         Ray mouseRay = SingletonMonoBehaviour<WorldCameraManager>.Instance.CameraRef.ScreenPointToRay(mousePosOnWorldSpace);
-        // The layer mask goes into the maxDistance argument of this overload, so no layer filter
-        // is applied here.
-        RaycastHit[] hits = Physics.RaycastAll(mouseRay, (int)TransparentCollidersLayer);
+        RaycastHit[] hits = Physics.RaycastAll(mouseRay, float.MaxValue, TransparentCollidersLayer);
         for (int i = 0; i < hits.Length; i++)
         {
             //Various objects can be behind

@@ -495,7 +495,7 @@ public class PlayerProfile : SingletonMonoBehaviour<PlayerProfile>
     public static string GetRootFolder()
     {
         Debug.Log("GetRootFolder");
-        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "\\" + AppName + "\\";
+        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "/" + AppName + "/";
         if (!Directory.Exists(rootFolder))
             Directory.CreateDirectory(rootFolder);
         return rootFolder;
@@ -656,14 +656,14 @@ public class PlayerProfile : SingletonMonoBehaviour<PlayerProfile>
     }
 
     /// <summary>
-    /// Despite the parameter name, this takes a profile name: slot 2 gives Profiles\Profile2.bytes.
+    /// Despite the parameter name, this takes a profile name: slot 2 gives Profiles/Profile2.bytes.
     /// </summary>
     public static string GetDirectoryForProfiles(string sceneName)
     {
-        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "\\" + AppName + "\\";
+        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "/" + AppName + "/";
         if (!Directory.Exists(rootFolder))
             Directory.CreateDirectory(rootFolder);
-        string folder = rootFolder + "Profiles\\";
+        string folder = rootFolder + "Profiles/";
         if (!Directory.Exists(folder))
             Directory.CreateDirectory(folder);
 
@@ -672,10 +672,10 @@ public class PlayerProfile : SingletonMonoBehaviour<PlayerProfile>
 
     public static DirectoryInfo[] GetAllWorlds()
     {
-        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "\\" + AppName + "\\";
+        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "/" + AppName + "/";
         if (!Directory.Exists(rootFolder))
             Directory.CreateDirectory(rootFolder);
-        string folder = rootFolder + "Worlds\\";
+        string folder = rootFolder + "Worlds/";
         if (!Directory.Exists(folder))
             Directory.CreateDirectory(folder);
       
@@ -695,18 +695,18 @@ public class PlayerProfile : SingletonMonoBehaviour<PlayerProfile>
     }
 
     /// <summary>
-    /// Creates the world folder as a side effect, so DoesWorldExist is true afterwards.
+    /// Creates the world folder as a side effect.
     /// </summary>
     public static string GetWorldFile(string sceneName)
     {
-        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "\\" + AppName + "\\";
+        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "/" + AppName + "/";
         if (!Directory.Exists(rootFolder))
             Directory.CreateDirectory(rootFolder);
-        string folder = rootFolder + "Worlds\\";
+        string folder = rootFolder + "Worlds/";
         if (!Directory.Exists(folder))
             Directory.CreateDirectory(folder);
 
-        string worldFolder = folder + sceneName + "\\";
+        string worldFolder = folder + sceneName + "/";
         if (!Directory.Exists(worldFolder))
             Directory.CreateDirectory(worldFolder);
 
@@ -715,10 +715,10 @@ public class PlayerProfile : SingletonMonoBehaviour<PlayerProfile>
 
     public static string GetUniqueScreenshotPath() 
     {
-        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "\\" + AppName + "\\";
+        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "/" + AppName + "/";
         if (!Directory.Exists(rootFolder))
             Directory.CreateDirectory(rootFolder);
-        string folder = rootFolder + "Screenshots\\";
+        string folder = rootFolder + "Screenshots/";
         if (!Directory.Exists(folder))
             Directory.CreateDirectory(folder);
 
@@ -730,14 +730,14 @@ public class PlayerProfile : SingletonMonoBehaviour<PlayerProfile>
 
     public static string GetDirectoryForWorldFile(string sceneName)
     {
-        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "\\" + AppName + "\\";
+        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "/" + AppName + "/";
         if (!Directory.Exists(rootFolder))
             Directory.CreateDirectory(rootFolder);
-        string folder = rootFolder + "Worlds\\";
+        string folder = rootFolder + "Worlds/";
         if (!Directory.Exists(folder))
             Directory.CreateDirectory(folder);
 
-        string worldFolder = folder + sceneName + "\\";
+        string worldFolder = folder + sceneName + "/";
         if (!Directory.Exists(worldFolder))
             Directory.CreateDirectory(worldFolder);
 
@@ -746,14 +746,14 @@ public class PlayerProfile : SingletonMonoBehaviour<PlayerProfile>
 
     public static bool DoesWorldExist(string sceneName)
     {
-        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "\\" + AppName + "\\";
+        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "/" + AppName + "/";
         if (!Directory.Exists(rootFolder))
             Directory.CreateDirectory(rootFolder);
-        string folder = rootFolder + "Worlds\\";
+        string folder = rootFolder + "Worlds/";
         if (!Directory.Exists(folder))
             Directory.CreateDirectory(folder);
 
-        if (Directory.Exists(folder+sceneName))
+        if (File.Exists(folder + sceneName + "/world.bytes"))
         {
             return true;
         }
@@ -766,10 +766,10 @@ public class PlayerProfile : SingletonMonoBehaviour<PlayerProfile>
     /// </summary>
     public static bool DeleteWorld(string sceneName)
     {
-        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "\\" + AppName + "\\";
+        string rootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "/" + AppName + "/";
         if (!Directory.Exists(rootFolder))
             Directory.CreateDirectory(rootFolder);
-        string folder = rootFolder + "Worlds\\";
+        string folder = rootFolder + "Worlds/";
 
         string dirPath = folder + sceneName;
 

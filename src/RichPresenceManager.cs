@@ -17,7 +17,7 @@ public class RichPresenceManager : SingletonMonoBehaviour<RichPresenceManager>
         if (SteamFriends.SetRichPresence("steam_display",GetSteamString(id, specificInfo)))
         {
             Debug.Log("rich presence success");
-            if (specificInfo != string.Empty)
+            if (!string.IsNullOrEmpty(specificInfo))
                 SteamFriends.SetRichPresence("score", specificInfo);
         }
         else

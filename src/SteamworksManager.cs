@@ -113,7 +113,7 @@ public class SteamworksManager : SingletonMonoBehaviour<SteamworksManager>
             SteamUGC.SetItemDescription(updateHandle, SingletonMonoBehaviour<UISteamworksEditWorlds>.Instance.DescriptionUI.text);
 
         // update the SceneFile
-        if (!SteamUGC.SetItemContent(updateHandle, scenePath))
+        if (!SteamUGC.SetItemContent(updateHandle, Path.GetDirectoryName(scenePath)))
         {
 			Debug.Log("SteamUGC.SetItemContent -> scenePath");
 		}

@@ -83,8 +83,6 @@ public class UIBackpackScreen : MonoBehaviour
         CurrentPageIndex++;
         if (CurrentPageIndex >= MaxNumberOfPages)
         {
-            // With no cards this sets the index to -1. ActivateCardsBasedOnPageIndex then shows no
-            // cards and shows the previous button.
             CurrentPageIndex = MaxNumberOfPages - 1;
         }
 
@@ -142,6 +140,7 @@ public class UIBackpackScreen : MonoBehaviour
         }
 
         Root.gameObject.SetActive(true);
+        Show_TreasureCards();
 
         SingletonMonoBehaviour<Pouch>.Instance.Show();
 

@@ -237,6 +237,7 @@ public class UICreator : SingletonMonoBehaviour<UICreator>
             Creator.Instance.HeroesSpawnData[index].RuneIds = new System.Collections.Generic.List<AssetId>();
             Creator.Instance.SetRunes(index, indices);
         }
+        Creator.Instance.MarkSaveAsChanged();
     }
 
     /// <summary>

@@ -78,7 +78,7 @@ public class UIInputPromptsManager : MonoBehaviour
         }
 
         // Use card
-        if (CharacterTurnSystem.Instance.State != CharacterTurnSystem.TurnBasedStateId.None)
+        if (CharacterTurnSystem.Instance.State != CharacterTurnSystem.TurnBasedStateId.EnterCombat)
         {
             ShowPrompt(CachedLocal_UseCard);
         }

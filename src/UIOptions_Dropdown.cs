@@ -43,6 +43,12 @@ public class UIOptions_Dropdown : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        Assets.SimpleLocalization.Scripts.LocalizationManager.OnLocalizationChanged -= UpdateLocalizedChoices;
+        Assets.SimpleLocalization.Scripts.LocalizationManager.OnLocalizationChanged -= UpdateCachedFontAndCurrentChoiceFont;
+    }
+
     public void OnDropdownClicked()
     {
         // Rebuilds the options when the list is opened so their text and fonts follow the current

@@ -183,6 +183,7 @@ public class UISteamLobby : SingletonMonoBehaviour<UISteamLobby>
                 {
                     case SteamLobbyMessageId.Chat:
                         {
+                            ChatHistoryText.text += SingletonMonoBehaviour<SteamUserManagement>.Instance.GetUser(chatterID)?.PersonaName + ": " + chatMessage + "\n";
                             break;
                         }
                     case SteamLobbyMessageId.InitiateP2P:
@@ -321,7 +322,8 @@ public class UISteamLobby : SingletonMonoBehaviour<UISteamLobby>
                         }
                     case SteamLobbyMessageId.DisbandLobby:
                         {
-                            if (IsSentByLobbyOwner(chatterID))
+                            // The owner leaves right after sending, so the sender may no longer be in the lobby or its owner
+                            if (IsSentByLobbyOwner(chatterID) || SingletonMonoBehaviour<SteamLobby>.Instance.GetIndexOfLobbyMember(chatterID) == null)
                             {
                                 OnCloseLobby();
                             }
@@ -579,6 +581,7 @@ public class UISteamLobby : SingletonMonoBehaviour<UISteamLobby>
             {
                 _Ready = SteamMatchmaking.GetLobbyMemberData(SingletonMonoBehaviour<SteamLobby>.Instance.myLobbyId, user, MetaData_IsReadyToPlay) == "true";
                 LobbySlots[i].IsCompletedLoading = SteamMatchmaking.GetLobbyMemberData(SingletonMonoBehaviour<SteamLobby>.Instance.myLobbyId, user, MetaData_IsLoadComplete) == "true";
+                LobbySlots[i].SetReadyStatus(_Ready);
             }
         }
 
@@ -693,6 +696,7 @@ public class UISteamLobby : SingletonMonoBehaviour<UISteamLobby>
                 // Setup slot
                 UISteamLobbySlot slot = LobbySlots[iLobby];
                 slot.BindUser(user);
+                slot.KickButton.SetActive(SingletonMonoBehaviour<SteamLobby>.Instance.IsLobbyOwner() && user != SteamUser.GetSteamID());
                 slot.SetReadyStatus(false);
             }
         }

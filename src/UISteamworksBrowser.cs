@@ -306,9 +306,9 @@ public class UISteamworksBrowser : SingletonMonoBehaviour<UISteamworksBrowser>
                     if (!string.IsNullOrEmpty(ViewingWorldRef.WorldPath))
                     {
                         PlayerProfile.PreviousScene = PlayerProfile.SceneId.Steamworld;
-                        // Builds the path with a backslash separator and reads world.bytes into
-                        // memory; a missing file throws here.
-                        PlayerProfile.ActiveLevelBytes = File.ReadAllBytes($"{ViewingWorldRef.WorldPath}\\world.bytes");
+                        // Reads world.bytes from the install folder into memory; a missing file
+                        // throws here.
+                        PlayerProfile.ActiveLevelBytes = File.ReadAllBytes(Path.Combine(ViewingWorldRef.WorldPath, "world.bytes"));
                         UIElderScreen.Instance.SelectedQuestTitle.OverrideText(ViewWorld_Title.text);
                         UIElderScreen.Instance.IsSteamWorld = true;
                         UIElderScreen.Instance.Hide(true);

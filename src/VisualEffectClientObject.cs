@@ -127,8 +127,7 @@ public class VisualEffectClientObject : IVisualEffect
             Framerate *= UnityEngine.Random.Range(0.9f, 1.1f);
         }
 
-        // Multiplies the current scale, so replaying without a reset compounds the random scale;
-        // the manager resets scale only when an instance is created.
+        // Multiplies the current scale; the manager resets it to the prefab's scale on Recycle.
         transform.localScale = new Vector3(transform.localScale.x * UnityEngine.Random.Range(RandomMinScale.x, RandomMaxScale.x),
                                                 transform.localScale.y * UnityEngine.Random.Range(RandomMinScale.y, RandomMaxScale.y),
                                                 transform.localScale.z* UnityEngine.Random.Range(RandomMinScale.z, RandomMaxScale.z));

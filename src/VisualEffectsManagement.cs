@@ -72,6 +72,7 @@ public class VisualEffectsManagement : SingletonMonoBehaviour<VisualEffectsManag
             // Clears completion callbacks so a reused instance does not call the previous spawner.
             instance.GetComponent<IVisualEffect>().OnCompleted = null;
             instance.transform.SetParent(transform);
+            instance.transform.localScale = EffectPrefabs[effectIndex].transform.localScale;
             instance.SetActive(false);
             UsedInstances[effectIndex].Remove(instance);
             FreeInstances[effectIndex].Add(instance);

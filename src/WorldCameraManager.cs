@@ -11,14 +11,19 @@ public class WorldCameraManager : SingletonMonoBehaviour<WorldCameraManager>
 
     public LayerMask CullingMaskGame;
 
+    private Vector3 AppliedShakePosition;
+    private Vector3 AppliedShakeRotation;
+
     private void LateUpdate()
     {
         if (ShakeSystem.Instance != null)
         {
-            // Adds the shake offset on top of the camera's position each frame after other updates
-            // have moved it.
-            base.transform.position += ShakeSystem.Instance.transform.position;
-            base.transform.rotation = Quaternion.Euler(base.transform.rotation.eulerAngles + ShakeSystem.Instance.transform.rotation.eulerAngles);
+            // Replaces last frame's shake offset with this frame's, on top of the camera's position
+            // after other updates have moved it.
+            base.transform.position += ShakeSystem.Instance.transform.position - AppliedShakePosition;
+            base.transform.rotation = Quaternion.Euler(base.transform.rotation.eulerAngles + ShakeSystem.Instance.transform.rotation.eulerAngles - AppliedShakeRotation);
+            AppliedShakePosition = ShakeSystem.Instance.transform.position;
+            AppliedShakeRotation = ShakeSystem.Instance.transform.rotation.eulerAngles;
         }
     }
 

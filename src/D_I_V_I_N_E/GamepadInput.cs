@@ -58,13 +58,13 @@ namespace D_I_V_I_N_E
             
             // Dead zone is strict on both sides: a value exactly at the threshold passes through
             // unchanged, for example 0.15 with a threshold of 0.15.
-            if (returnValue.x < SingletonMonoBehaviour<GameSettings>.Instance.Options.JoystickDeadZoneThreshold 
-                && returnValue.x > -SingletonMonoBehaviour<GameSettings>.Instance.Options.JoystickDeadZoneThreshold)
+            if (returnValue.x < SingletonMonoBehaviour<GameSettings>.Instance.Options.Graphics.JoystickDeadZoneThreshold 
+                && returnValue.x > -SingletonMonoBehaviour<GameSettings>.Instance.Options.Graphics.JoystickDeadZoneThreshold)
             {
                 returnValue.x = 0;
             }
-            if (returnValue.y < SingletonMonoBehaviour<GameSettings>.Instance.Options.JoystickDeadZoneThreshold 
-                && returnValue.y > -SingletonMonoBehaviour<GameSettings>.Instance.Options.JoystickDeadZoneThreshold)
+            if (returnValue.y < SingletonMonoBehaviour<GameSettings>.Instance.Options.Graphics.JoystickDeadZoneThreshold 
+                && returnValue.y > -SingletonMonoBehaviour<GameSettings>.Instance.Options.Graphics.JoystickDeadZoneThreshold)
             {
                 returnValue.y = 0;
             }
@@ -76,13 +76,13 @@ namespace D_I_V_I_N_E
         {
             Vector2 returnValue = RightStick;
             
-            if (returnValue.x < SingletonMonoBehaviour<GameSettings>.Instance.Options.JoystickDeadZoneThreshold 
-                && returnValue.x > -SingletonMonoBehaviour<GameSettings>.Instance.Options.JoystickDeadZoneThreshold)
+            if (returnValue.x < SingletonMonoBehaviour<GameSettings>.Instance.Options.Graphics.JoystickDeadZoneThreshold 
+                && returnValue.x > -SingletonMonoBehaviour<GameSettings>.Instance.Options.Graphics.JoystickDeadZoneThreshold)
             {
                 returnValue.x = 0;
             }
-            if (returnValue.y < SingletonMonoBehaviour<GameSettings>.Instance.Options.JoystickDeadZoneThreshold 
-                && returnValue.y > -SingletonMonoBehaviour<GameSettings>.Instance.Options.JoystickDeadZoneThreshold)
+            if (returnValue.y < SingletonMonoBehaviour<GameSettings>.Instance.Options.Graphics.JoystickDeadZoneThreshold 
+                && returnValue.y > -SingletonMonoBehaviour<GameSettings>.Instance.Options.Graphics.JoystickDeadZoneThreshold)
             {
                 returnValue.y = 0;
             }

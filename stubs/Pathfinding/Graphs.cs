@@ -219,7 +219,7 @@ namespace Pathfinding
         public NavGraph AddGraph(Type type)
         {
             var graph = (NavGraph)Activator.CreateInstance(type);
-            graph.graphIndex = (uint)s_AllGraphs.Count;
+            graph.graphIndex = (uint)graphs.Length;
             s_AllGraphs.Add(graph);
             var list = new List<NavGraph>(graphs);
             list.Add(graph);
@@ -246,6 +246,11 @@ namespace Pathfinding
 
         internal static NavGraph GetGraphByIndex(uint index)
         {
+            // As in the library, a node's graph index points into the active AstarPath's graphs.
+            if (AstarPath.active != null)
+            {
+                return index < AstarPath.active.data.graphs.Length ? AstarPath.active.data.graphs[(int)index] : null;
+            }
             return index < s_AllGraphs.Count ? s_AllGraphs[(int)index] : null;
         }
     }

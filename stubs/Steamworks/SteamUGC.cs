@@ -153,7 +153,7 @@ namespace Steamworks
         public static bool SetItemContent(UGCUpdateHandle_t handle, string pszContentFolder)
         {
             var update = FindUpdate(handle);
-            if (update == null || string.IsNullOrEmpty(pszContentFolder) || (!Directory.Exists(pszContentFolder) && !File.Exists(pszContentFolder)))
+            if (update == null || string.IsNullOrEmpty(pszContentFolder) || !Directory.Exists(pszContentFolder))
             {
                 return false;
             }

@@ -76,9 +76,10 @@ namespace UnityEngine
         {
             var st = src.m_Transform;
             GameObject g;
+            int previousTarget = SceneManager.s_CreationTarget;
             SceneManager.s_CreationTarget = scene;
             try { g = st is RectTransform ? new GameObject(src.name, typeof(RectTransform)) : new GameObject(src.name); }
-            finally { SceneManager.s_CreationTarget = 0; }
+            finally { SceneManager.s_CreationTarget = previousTarget; }
             var t = g.m_Transform;
             if (parent != null)
             {
@@ -140,6 +141,26 @@ namespace UnityEngine
             arr = l.ToArray();
             s_CopyFields[type] = arr;
             return arr;
+        }
+
+        // Unity's serializer never leaves a serialized string, array, List or [Serializable] class null.
+        private static void FillSerializedDefaults(object o, int depth)
+        {
+            foreach (var f in CopyableFields(o.GetType()))
+            {
+                if (f.GetValue(o) != null) continue;
+                var t = f.FieldType;
+                if (t == typeof(string)) f.SetValue(o, "");
+                else if (t.IsArray) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(t));
+                else if (depth < 7 && !t.IsValueType && !typeof(Object).IsAssignableFrom(t) && (t.Attributes & TypeAttributes.Serializable) != 0
+                    && t.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    var v = Activator.CreateInstance(t);
+                    FillSerializedDefaults(v, depth + 1);
+                    f.SetValue(o, v);
+                }
+            }
         }
 
         private static bool IsSerializableType(Type t, int depth)

@@ -109,9 +109,10 @@ namespace UnityEngine
 
         public static GameObject CreatePrefab(string name, params Type[] components)
         {
+            int previousTarget = SceneManager.s_CreationTarget;
             SceneManager.s_CreationTarget = -1;
             try { return new GameObject(name, components); }
-            finally { SceneManager.s_CreationTarget = 0; }
+            finally { SceneManager.s_CreationTarget = previousTarget; }
         }
 
         public static void MakePrefab(GameObject go)

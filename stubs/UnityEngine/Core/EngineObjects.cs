@@ -16,6 +16,7 @@ namespace UnityEngine
             var ctor = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             if (ctor != null) ctor.Invoke(o, BindingFlags.DoNotWrapExceptions, null, null, null);
             else if (o is Object uo) uo.m_InstanceID = NextInstanceId();
+            if (o is Object && t.Assembly != s_StubAssembly) FillSerializedDefaults(o, 0);
             return o;
         }
 

@@ -60,7 +60,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) return default(T);
+            // As Unity documents it, the object it is called on is always searched; children only when active.
             var r = GetComponent<T>();
             if (r != null) return r;
             foreach (var ch in m_Transform.m_Children)

@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using System.IO;
+using D_I_V_I_N_E;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests
+{
+    public class QuestTests : EngineTest
+    {
+        private readonly ITestOutputHelper output;
+        private readonly StringWriter log = new StringWriter();
+        private readonly List<string> turns = new List<string>();
+
+        public QuestTests(ITestOutputHelper output)
+        {
+            this.output = output;
+            System.Console.SetOut(log);
+        }
+
+        public override void Dispose()
+        {
+            foreach (var t in turns) output.WriteLine(t);
+            var text = log.ToString();
+            int i = text.IndexOf("[Exception]");
+            if (i >= 0) output.WriteLine(text.Substring(i, System.Math.Min(3000, text.Length - i)));
+            base.Dispose();
+        }
+
+        /// <summary>The TestQuest boot (GameBoot → profile 0, three heroes → GameBoard + Game) on the given level, run until Game plays.</summary>
+        private dynamic Boot(QuestLevel level)
+        {
+            Resources.Register(GameData.TestQuestLevel, new TextAsset(level.Bytes()));
+            QuestScene.RegisterScenes();
+            BootScene.Build(GameBoot.GameBootOptions.TestQuest);
+            Assert.True(EngineLoop.RunUntil(() => EngineLoop.ExceptionCount > 0 || QuestScene.GameState == "Playing", 600));
+            Assert.Equal(0, EngineLoop.ExceptionCount);
+            return QuestScene.Game;
+        }
+
+        private static CharacterTurnSystem Turns => CharacterTurnSystem.Instance;
+
+        /// <summary>What a player does on a hero's turn, through the commands PlayerInput queues: attack an adjacent monster, walk up to one, or walk into the exit.</summary>
+        private void PlayHeroTurn(Vector2Int exit)
+        {
+            var hero = Turns.ActiveTurnCharacter;
+            var owner = hero.PlayerOwnerRef;
+            var me = hero.AsMapObject;
+            Creature monster = Turns.Creatures.Find(c => c.Team == CreatureTeamId.Monsters);
+            if (monster != null && Queries.IsTargetAdjacentTo(me, monster.AsMapObject))
+            {
+                int sword = hero.Powers.FindIndex(p => p.PowerPrefabInstance is WeaponPower);
+                owner.CreateCommand(new InputActions.UsePower_InputCommand { PowerIndex = (byte)sword, TargetSquare = monster.AsMapObject.GridPosition, UseFromPosition = me.GridPosition });
+                turns.Add(hero.name + " hits " + monster.name + " at " + monster.AsMapObject.GridPosition);
+                return;
+            }
+            var target = monster != null ? monster.AsMapObject.GridPosition : exit;
+            Vector2Int? best = null;
+            foreach (var offset in Queries.AdjacentCells)
+            {
+                var cell = target + offset;
+                if (Queries.CanCreatureStandOnTile(me, cell) && Queries.FindPathTo(me, cell, PathSearchStyleId.NoWalkingOverAllies) != null
+                    && (best == null || Queries.DistanceXY(cell, me.GridPosition) < Queries.DistanceXY(best.Value, me.GridPosition)))
+                    best = cell;
+            }
+            if (monster == null && (best == null || Queries.IsCellAdjacentTo(me.GridPosition, Map.Instance.MapAreaRef.TileAt<ExitTile>(exit).GetComponent<MapObject>())))
+            {
+                owner.CreateCommand(new InputActions.Interact_InputCommand { TargetSquare = exit, UseFromPosition = best ?? me.GridPosition });
+                turns.Add(hero.name + " takes the exit at " + exit);
+            }
+            else if (best != null)
+            {
+                owner.CreateCommand(new InputActions.Move_InputCommand { GridPosition = best.Value });
+                turns.Add(hero.name + " moves " + me.GridPosition + " -> " + best.Value);
+            }
+            else
+            {
+                owner.CreateCommand(new InputActions.EndTurn_InputCommand());
+                turns.Add(hero.name + " ends the turn");
+            }
+        }
+
+        /// <summary>Runs the quest frame by frame; on each hero turn that waits for input, the player acts. Stops at the end state.</summary>
+        private string Play(Vector2Int exit, int maxFrames = 20000)
+        {
+            Creature lastActive = null;
+            for (int f = 0; f < maxFrames && QuestScene.GameState == "Playing" && EngineLoop.ExceptionCount == 0; f++)
+            {
+                EngineLoop.Frame();
+                var active = Turns.ActiveTurnCharacter;
+                if (active != null && active != lastActive && active.Team == CreatureTeamId.Monsters)
+                    turns.Add(active.name + "'s turn (" + Turns.State + ")");
+                lastActive = active;
+                if (active != null && active.Team == CreatureTeamId.Heroes && Turns.IsAvaiableForPlayerInput() && !active.PlayerOwnerRef.HasCommandsWaiting())
+                    PlayHeroTurn(exit);
+            }
+            Assert.Equal(0, EngineLoop.ExceptionCount);
+            return QuestScene.GameState;
+        }
+
+        [Fact]
+        public void QuestPlaysFromLoadThroughCombatToVictory()
+        {
+            var game = Boot(QuestLevel.Arena());
+            Assert.Equal(3, (int)game.RegisteredHeroes.Count);
+            Assert.Equal("Victory", Play(new Vector2Int(7, 4)));
+        }
+    }
+}

@@ -1,0 +1,297 @@
+using Assets.SimpleLocalization.Scripts;
+using EPOOutline;
+using Spine.Unity;
+using TMPro;
+using Unity.Cinemachine;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using static Game.Tests.Support.CampWiring;
+
+namespace Game.Tests.Support
+{
+    /// <summary>
+    /// What the "GameBoard" and "HeroCamp" scenes hold for a camp visit: the board's audio, camera, message and
+    /// prefab library singletons, and the camp with its heroes' spots, the elder, the blacksmith (equipment) shop,
+    /// the hero screen and the pouch. Heroes carry the boot's starting ids (host/GameData.cs).
+    /// </summary>
+    public static class CampScene
+    {
+        public const int Equipment = 2;
+        public static readonly AssetId[] EquipmentIds = { new AssetId(900001), new AssetId(900002) };
+        public static readonly AssetId KnightId = PrefabLibrary.KnightId;
+        public static readonly AssetId QuestId = new AssetId(77);
+
+        public static void Register()
+        {
+            EngineLoop.SceneBuilders["GameBoard"] = scene => Board();
+            EngineLoop.SceneBuilders["HeroCamp"] = scene => Camp();
+        }
+
+        private static GameObject Root(string name)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            return go;
+        }
+
+        public static void Board()
+        {
+            var audio = Root("Audio");
+            var manager = audio.AddComponent<AudioManager>();
+            manager.OneOffSource = audio.AddComponent<AudioSource>();
+            Add<AudioFiles>(audio);
+            var voice = audio.AddComponent<WizardVoice>();
+            voice.SourceRef = audio.AddComponent<AudioSource>();
+            Fill(voice);
+            var music = audio.AddComponent<AudioSoundtrack>();
+            music.MusicSource = audio.AddComponent<AudioSource>();
+            music.MenuAndHeroCampTrack = AudioClip.Create("camp", 441000, 2, 44100, false);
+            music.Tracks = new[] { AudioClip.Create("t1", 441000, 2, 44100, false), AudioClip.Create("t2", 441000, 2, 44100, false) };
+            audio.AddComponent<RichPresenceManager>();
+            audio.AddComponent<MessageSystem>();
+            Add<LocalizationController>(audio);
+
+            var camera = Root("CameraManagement");
+            Add<CameraManagement>(camera);
+            var cam = Root("WorldCamera");
+            cam.transform.position = new Vector3(15, 0, -100);
+            var world = cam.AddComponent<WorldCameraManager>();
+            world.CameraRef = cam.AddComponent<Camera>();
+            world.VirtualCameraRef = Child(cam.transform, "VCam").AddComponent<CinemachineVirtualCamera>();
+            var bounds = Add<WorldCameraSceneSetup>(camera);
+            bounds.TopLeftBounds.transform.position = new Vector3(-200, 200, 0);
+            bounds.BottomRightBounds.transform.position = new Vector3(200, -200, 0);
+
+            var lib = Root("PrefabLibrary");
+            var library = lib.AddComponent<PrefabLibrary>();
+            library.CreatureTemplate = CreatureTemplate();
+            library.AllAvailablePlayerCharacters = new[]
+            {
+                Hero("Barbarian", PrefabLibrary.BarbarianId), Hero("Dwarf", PrefabLibrary.DwarfId),
+                Hero("Wizard", PrefabLibrary.WizardId), Hero("Knight", KnightId),
+            };
+            library.Herocamp_OverheadIcon = Prefab("OverheadIcon", typeof(HeroCampOverheadIcon));
+            library.UICoin = Prefab("UICoin", typeof(Rigidbody2D), typeof(UICoin));
+            library.Equipment = new[] { Item("Helmet", EquipmentIds[0], 5), Item("Boots", EquipmentIds[1], 50) };
+            Fill(library);
+
+            var events = Root("EventSystem");
+            events.AddComponent<EventSystem>();
+
+            foreach (var go in new[] { audio, cam, camera, lib, events })
+                go.SetActive(true);
+        }
+
+        private static GameObject Prefab(string name, params System.Type[] types)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.SetActive(false);
+            foreach (var t in types)
+                Add(go, t);
+            go.SetActive(true);
+            EngineLoop.MakePrefab(go);
+            return go;
+        }
+
+        private static GameObject CreatureTemplate()
+        {
+            var go = new GameObject("CreatureTemplate");
+            go.SetActive(false);
+            go.AddComponent<MapObject>();
+            var health = go.AddComponent<Health>();
+            var creature = go.AddComponent<Creature>();
+            creature.HealthRef = health;
+            var pres = Add<CreaturePresentation>(go);
+            pres.CreatureRef = creature;
+            pres.HealthText.AddComponent<TextMeshPro>();
+            Add<OverheadIconManager>(go);
+            var anims = Add<CreatureAnimations>(go);
+            anims.SpawnFallBaseTransformTarget = pres.Base.transform;
+            anims.SpawnFallSkinTransformTarget = pres.SkinVisualsRoot.transform;
+            Child(go.transform, "Outline").AddComponent<Outlinable>();
+            go.SetActive(true);
+            EngineLoop.MakePrefab(go);
+            return go;
+        }
+
+        private static GameObject Hero(string name, AssetId id)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            go.AddComponent<GlobalAssetId>().Id = id;
+            var spine = Child(go.transform, "Spine").AddComponent<SkeletonAnimation>();
+            var anim = go.AddComponent<SpineAnimation>();
+            anim.SpineRef = spine;
+            anim.StandAnimation = "idle";
+            var clothes = go.AddComponent<CreatureClothes>();
+            clothes.StartingTeam = CreatureTeamId.Heroes;
+            clothes.DefaultName = "Hero.Name." + name;
+            clothes.HeroClass = "Hero.Class." + name;
+            clothes.Description = "Hero.Description." + name;
+            clothes.MinStartingHealth = clothes.MaxStartingHealth = 10;
+            clothes.DefaultBase = Prefab(name + "Base");
+            clothes.StartingPowers = new GameObject[0];
+            clothes.HeroCards = new GameObject[0];
+            clothes.SpineAnimationRef = anim;
+            go.AddComponent<HeroAttributes>();
+            go.AddComponent<BoxCollider>().size = new Vector3(6, 6, 6);
+            go.SetActive(true);
+            EngineLoop.MakePrefab(go);
+            return go;
+        }
+
+        private static GameObject Item(string name, AssetId id, int cost)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            go.AddComponent<GlobalAssetId>().Id = id;
+            var power = go.AddComponent<Equipment>();
+            power.UnlockCost = cost;
+            power.Group = CardGroupId.EquipmentCard;
+            go.SetActive(true);
+            EngineLoop.MakePrefab(go);
+            return go;
+        }
+
+        public static void Camp()
+        {
+            var camp = Root("HeroCamp");
+            var heroCamp = camp.AddComponent<HeroCamp>();
+            heroCamp.DefaultPositions = Spots(camp, "Spot", 4);
+            heroCamp.SelectHeroPositions = Spots(camp, "Party", 3);
+            heroCamp.HeroCampCameraTransform = Child(camp.transform, "CampCamera").transform;
+            heroCamp.HeroCampCameraTransform.localPosition = new Vector3(15, 0, -100);
+            heroCamp.CelebrationBurst = Child(camp.transform, "Burst").AddComponent<ParticleSystem>();
+
+            var input = camp.AddComponent<HeroCampKeyboardMouseInput>();
+            input.HighlightCurve = new AnimationCurve();
+            input.OnHoverCharacterTooltipsRoot = Child(camp.transform, "Tooltips").AddComponent<CanvasGroup>();
+            input.WellRestedInfoRoot = Child(camp.transform, "WellRested").transform;
+            for (int i = 0; i < 2; i++)
+                Add(Child(Child(input.WellRestedInfoRoot, "Toggle" + i).transform, "Text"), typeof(LocalizeTextTMP));
+            input.TransparentCollidersLayer = ~0;
+
+            var pouch = Root("Pouch");
+            var p = Add<Pouch>(pouch);
+            p.UIRoot.AddComponent<UIScreenFader>();
+
+            var elder = Root("UIElderScreen");
+            var e = elder.AddComponent<UIElderScreen>();
+            e.Root = Child(elder.transform, "Root");
+            e.Root.AddComponent<UIScreenFader>();
+            e.Root_WorldMap = Child(e.Root.transform, "WorldMap").transform;
+            e.FirstQuest = Child(e.Root_WorldMap, "Quest0").AddComponent<UIWorldMapPosition>();
+            e.FirstQuest.QuestUniqueId = QuestId;
+            e.Root_Notes = Child(e.Root.transform, "Notes").transform;
+            for (int i = 0; i < 2; i++)
+                Add(Child(e.Root_Notes, "Note" + i), typeof(LocalizeTextTMP));
+            e.InstructionRoot = Child(camp.transform, "Instruction").transform;
+            Add(e.InstructionRoot.gameObject, typeof(LocalizeTextTMP));
+            for (int i = 1; i <= 3; i++)
+                Child(Child(e.InstructionRoot, "Arrow" + i).transform, "Sprite").AddComponent<SpriteRenderer>();
+            e.Screen_QuestModifiers = Child(e.Root.transform, "Modifiers");
+            Fill(e);
+
+            var shop = Root("UIBlacksmithScreen");
+            var smith = Add<UIBlacksmithScreen>(shop);
+            var handler = shop.AddComponent<UIHerocampShopHandler>();
+            smith.ShopHandler = handler;
+            handler.Root = smith.Root;
+            handler.Root.AddComponent<UIScreenFader>();
+            handler.CardsToLookFor = ShopItemType.Equipment;
+            Fill(handler);
+            Child(smith.OverheadIndicator_Root.transform, "Bounce").AddComponent<AnimateTransform>();
+            for (int i = 0; i < 4; i++)
+                CardContainer(handler.Root_Slots, "Slot" + i);
+            for (int i = 0; i < 5; i++)
+                CardContainer(handler.Root_Cards, "Card" + i);
+            for (int i = 0; i < 4; i++)
+                Add(Child(handler.PickHeroController.HeroIconsRoot, "Icon" + i), typeof(UIHeroIcon));
+            handler.PickHeroController.VisiblePositions = new Vector2[4];
+
+            var unlock = Root("UIUnlockCardScreen");
+            var us = Add<UIUnlockCardScreen>(unlock);
+            us.Root.AddComponent<UIScreenFader>();
+            foreach (var card in new[] { us.PotionCard, us.HeroCard, us.EquipmentCard, us.RuneCard })
+                Add(Child(card.transform, "Card"), typeof(UICard));
+
+            var elderTrigger = Trigger("ElderTrigger", ShopTriggerId.Elder, new Vector3(0, -20, 0));
+            var trigger = Trigger("BlacksmithTrigger", ShopTriggerId.Blacksmith, new Vector3(20, -20, 0));
+
+            var heroScreen = Root("UIHeroScreen");
+            var hs = heroScreen.AddComponent<UIHeroScreen>();
+            hs.Root = Child(heroScreen.transform, "Root");
+            hs.Root.AddComponent<UIScreenFader>();
+            hs.Root_Buttons = Child(Child(hs.Root.transform, "Buttons").transform, "Row").transform;
+            for (int i = 0; i < 5; i++)
+                Child(hs.Root_Buttons, "Tab" + i);
+            hs.Root_Skills = Child(hs.Root.transform, "Skills").transform;
+            for (int i = 0; i < 8; i++)
+            {
+                var row = Child(hs.Root_Skills, "Skill" + i).transform;
+                for (int j = 0; j < 4; j++)
+                    Child(row, "Part" + j);
+                Add(row.GetChild(0).gameObject, typeof(UIAttributeTooltip));
+                row.GetChild(3).gameObject.AddComponent<TextMeshProUGUI>();
+            }
+            hs.Root_Cards = Child(hs.Root.transform, "Cards").transform;
+            for (int i = 0; i < 4; i++)
+            {
+                var slot = Child(hs.Root_Cards, "CardSlot" + i).transform;
+                for (int j = 0; j < 4; j++)
+                    Add(Child(slot, "Type" + j), typeof(UICard));
+            }
+            var name = Child(hs.Root.transform, "Name");
+            hs.Name = name.AddComponent<TMP_InputField>();
+            hs.Name.textComponent = Child(name.transform, "Text").AddComponent<TextMeshProUGUI>();
+            hs.Name.onEndEdit.AddListener(hs.OnEditNameEnded);
+            Fill(hs);
+
+            var monster = Root("UIMonsterScreen");
+            var ms = Add<UIMonsterScreen>(monster);
+            ms.Root.AddComponent<UIScreenFader>();
+            for (int i = 0; i < 2; i++)
+                Child(ms.Root_Buttons, "Tab" + i);
+
+            foreach (var screen in new[] { p.UIRoot, e.Root, smith.Root, hs.Root, ms.Root, unlock.GetComponent<UIUnlockCardScreen>().Root })
+                screen.SetActive(false);
+            foreach (var go in new[] { camp, pouch, elder, shop, unlock, elderTrigger, trigger, heroScreen, monster })
+                go.SetActive(true);
+        }
+
+        private static GameObject Trigger(string name, ShopTriggerId id, Vector3 position)
+        {
+            var go = Root(name);
+            go.transform.position = position;
+            go.AddComponent<MapObject>();
+            go.AddComponent<BoxCollider>().size = new Vector3(6, 6, 6);
+            var t = go.AddComponent<ShopTrigger>();
+            t.Id = id;
+            t.OverheadText = Add(Child(go.transform, "Tooltip"), typeof(LocalizeTextTMP)).GetComponent<TMP_Text>();
+            Child(go.transform, "Outline").AddComponent<Outlinable>();
+            return go;
+        }
+
+        private static Transform[] Spots(GameObject camp, string name, int count)
+        {
+            var spots = new Transform[count];
+            for (int i = 0; i < count; i++)
+            {
+                spots[i] = Child(camp.transform, name + i).transform;
+                spots[i].position = new Vector3(i * 10, name == "Party" ? 50 : 0, 0);
+            }
+            return spots;
+        }
+
+        private static void CardContainer(Transform parent, string name)
+        {
+            var go = Child(parent, name);
+            var card = Add(Child(go.transform, "Card"), typeof(UICard));
+            var container = go.AddComponent<UICardContainer>();
+            container.Card = (UICard)card;
+            container.MyType = parent.name == "Root_Slots" ? UICardContainer.ContainerType.EquipmentSlot : UICardContainer.ContainerType.EquipmentCard;
+            Fill(container);
+        }
+    }
+}

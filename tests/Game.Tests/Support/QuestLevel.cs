@@ -1,0 +1,90 @@
+// Small levels in the game's own level format (MapData.SceneData written by AbstractStorage), placed by
+// library id and grid cell as the editor stores them.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    public class QuestLevel
+    {
+        private readonly List<(long id, Vector2Int cell, MapData.PropertiesGroup props)> objects = new List<(long, Vector2Int, MapData.PropertiesGroup)>();
+        public readonly MapData.SceneData Data = new MapData.SceneData();
+
+        /// <summary>A room of floor from (1,1) to (w,h) with walls round it.</summary>
+        public QuestLevel Room(int w, int h)
+        {
+            for (int x = 0; x <= w + 1; x++)
+                for (int y = 0; y <= h + 1; y++)
+                    Put(x == 0 || y == 0 || x == w + 1 || y == h + 1 ? Board.WallId : Board.FloorId, x, y);
+            return this;
+        }
+
+        public QuestLevel Put(AssetId id, int x, int y, MapData.PropertiesGroup props = null)
+        {
+            objects.Add((id.Id, new Vector2Int(x, y), props));
+            return this;
+        }
+
+        /// <summary>Adds a stored property to the object placed last.</summary>
+        public QuestLevel WithBool(MapData.StoredPropertyId id, bool value)
+        {
+            Data.Database_Booleans.Add(value);
+            return With(id, Data.Database_Booleans.Count - 1);
+        }
+
+        public QuestLevel WithByte(MapData.StoredPropertyId id, byte value)
+        {
+            Data.Database_Bytes.Add(value);
+            return With(id, Data.Database_Bytes.Count - 1);
+        }
+
+        public QuestLevel WithPosition(MapData.StoredPropertyId id, int x, int y, int floor = 0)
+        {
+            Data.Database_Positions.Add(new MapData.LinkedPositionData { X = (byte)x, Y = (byte)y, Floor = (byte)floor });
+            return With(id, Data.Database_Positions.Count - 1);
+        }
+
+        private QuestLevel With(MapData.StoredPropertyId id, int index)
+        {
+            var last = objects[objects.Count - 1];
+            if (last.props == null)
+            {
+                last.props = new MapData.PropertiesGroup();
+                objects[objects.Count - 1] = last;
+            }
+            last.props.Properties.Add(new MapData.PropertyData { Id = id, Database_Index = index });
+            return this;
+        }
+
+        public byte[] Bytes()
+        {
+            var area = new MapData.MapAreaData();
+            int n = objects.Count;
+            area.MapObjects.SceneId = new uint[n];
+            area.MapObjects.PrefabId = new long[n];
+            area.MapObjects.X = new byte[n];
+            area.MapObjects.Y = new byte[n];
+            area.MapObjects.RotationIndex = new byte[n];
+            area.MapObjects.PropertyGroups = new MapData.PropertiesGroup[n];
+            for (int i = 0; i < n; i++)
+            {
+                area.MapObjects.SceneId[i] = (uint)(i + 1);
+                area.MapObjects.PrefabId[i] = objects[i].id;
+                area.MapObjects.X[i] = (byte)objects[i].cell.x;
+                area.MapObjects.Y[i] = (byte)objects[i].cell.y;
+                area.MapObjects.PropertyGroups[i] = objects[i].props;
+            }
+            Data.MapAreas = new[] { area };
+            return new AbstractStorage(Data).ConvertDataStorageObjectToBytes();
+        }
+
+        /// <summary>The quest used by QuestTests: a 7x4 room, three start locations on the left, a skeleton chicken and an exit on the right.</summary>
+        public static QuestLevel Arena()
+        {
+            return new QuestLevel().Room(7, 4)
+                .Put(Board.StartLocationId, 1, 1).Put(Board.StartLocationId, 1, 2).Put(Board.StartLocationId, 1, 3)
+                .Put(PrefabLibrary.SkeletonChickenId, 5, 2)
+                .Put(PrefabLibrary.ExitId, 7, 4);
+        }
+    }
+}

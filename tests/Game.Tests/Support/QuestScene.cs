@@ -1,0 +1,243 @@
+// The quest's scenes as the QUEST helper's tests need them: the "GameBoard" scene with a wired pathfinding
+// object and a library of quest prefabs, and the "Game" scene (Game, turn system, players, input, HUD, end
+// screen). Inspector references that the code only shows or animates are filled with plain children.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Pathfinding;
+using TMPro;
+using Unity.Cinemachine;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Game.Tests
+{
+    public static class QuestScene
+    {
+        public static void RegisterScenes()
+        {
+            EngineLoop.SceneBuilders[SceneLoader.BoardScene] = scene => BuildBoard();
+            EngineLoop.SceneBuilders[SceneLoader.GameScene] = scene => BuildGame();
+        }
+
+        /// <summary>The "Pathfinding" object as the GameBoard scene holds it: a grid graph over the board, a block manager and the engine.</summary>
+        public static PathfindingEngine Pathfinding()
+        {
+            var go = new GameObject("Pathfinding");
+            go.SetActive(false);
+            var astar = go.AddComponent<AstarPath>();
+            var grid = (GridGraph)astar.data.AddGraph(typeof(GridGraph));
+            grid.SetDimensions(Map.BoardSize.x, Map.BoardSize.y, 1f);
+            grid.center = new Vector3(Map.BoardSize.x * 0.5f, Map.BoardSize.y * 0.5f, 0f);
+            var engine = go.AddComponent<PathfindingEngine>();
+            engine.AStarRef = astar;
+            engine.BlockManagerRef = go.AddComponent<BlockManager>();
+            engine.Obstacles = Board.Child(go, "Obstacles");
+            engine.DynamicObstaclesRoot = Board.Child(go, "DynamicObstacles");
+            go.SetActive(true);
+            return engine;
+        }
+
+        // ------------------------------------------------------------------ GameBoard scene
+
+        /// <summary>Board.BuildGameBoard's objects, with the pathfinding object wired and the library's creatures as Creatures builds them (template with movement and AI, heroes and monsters with a sword).</summary>
+        public static void BuildBoard()
+        {
+            Board.RegisterResources();
+            foreach (var name in Enum.GetNames(typeof(TilesetManager.TilesetType)))
+                Resources.Register("Walls/WallSkin_" + name, WallSkinPrefab("WallSkin_" + name));
+            var objects = new List<GameObject>();
+            Inactive("Map", objects).AddComponent<Map>();
+            var tilesets = Inactive("TilesetManager", objects);
+            tilesets.AddComponent<TilesetManager>().Root = Board.Child(tilesets, "TilesetRoot").transform;
+
+            var library = Inactive("PrefabLibrary", objects).AddComponent<PrefabLibrary>();
+            Board.BuildLibrary(library);
+            library.CreatureTemplate = Creatures.CreatureTemplate();
+            library.CreatureTemplate.AddComponent<Interact>();
+            library.CreatureTemplate.GetComponent<CreatureAI>().AIDataRef = library.CreatureTemplate.GetComponent<CreatureAIData>();
+            Board.Child(library.CreatureTemplate.GetComponent<CreaturePresentation>().TurnOrderIndicatorRef, "Text").AddComponent<TextMeshPro>();
+            var heroes = new[]
+            {
+                Creatures.HeroSkin("Barbarian", PrefabLibrary.BarbarianId),
+                Creatures.HeroSkin("Dwarf", PrefabLibrary.DwarfId),
+                Creatures.HeroSkin("Wizard", PrefabLibrary.WizardId),
+            };
+            library.AllAvailablePlayerCharacters = heroes;
+            var chicken = Creatures.MonsterSkin("SkeletonChicken", PrefabLibrary.SkeletonChickenId);
+            chicken.AddComponent<MapPrefab>().LibraryGroup = PrefabLibraryGroup.Enemies;
+            var all = new List<GameObject>(library.AllPrefabs);
+            all.RemoveAll(p => p.GetComponent<GlobalAssetId>().Id.Id == PrefabLibrary.SkeletonChickenId.Id || p.GetComponent<GlobalAssetId>().Id.Id == PrefabLibrary.MummyBasicId.Id);
+            all.Add(chicken);
+            all.AddRange(ExtraPrefabs);
+            library.AllPrefabs = all.ToArray();
+            library.OverwhelmPowerPrefab = Creatures.Power<OverwhelmPower>("Overwhelm", CardGroupId.AttackCard, PowerTargetAcquireId.AdjacentManualSelectTargetAndFromPosition, PowerCastingTypeId.NoTarget, PowerCastingRequiredStateId.MustHaveCharacter);
+            library.SkipTurnPowerPrefab = Creatures.Power<SkipTurnPower>("SkipTurn", CardGroupId.Unknown, PowerTargetAcquireId.None, PowerCastingTypeId.NoTarget);
+            library.ExtraActionPowerPrefab = library.SkipTurnPowerPrefab;
+
+            var cameraGo = Inactive("WorldCamera", objects);
+            cameraGo.transform.position = new Vector3(28f, -6f, -100f);
+            var camera = cameraGo.AddComponent<Camera>();
+            camera.orthographic = true;
+            camera.orthographicSize = 40f;
+            var worldCamera = cameraGo.AddComponent<WorldCameraManager>();
+            worldCamera.CameraRef = camera;
+            worldCamera.CullingMaskCreator = ~0;
+            worldCamera.CullingMaskGame = ~0;
+            var vcam = Inactive("VirtualCamera", objects);
+            worldCamera.VirtualCameraRef = vcam.AddComponent<CinemachineVirtualCamera>();
+            vcam.AddComponent<CameraManagement>();
+            var sceneSetup = Inactive("WorldCameraSceneSetup", objects).AddComponent<WorldCameraSceneSetup>();
+            sceneSetup.TopLeftBounds = Board.Child(sceneSetup.gameObject, "TopLeft");
+            sceneSetup.TopLeftBounds.transform.position = new Vector3(-60f, 60f, 0f);
+            sceneSetup.BottomRightBounds = Board.Child(sceneSetup.gameObject, "BottomRight");
+            sceneSetup.BottomRightBounds.transform.position = new Vector3(120f, -60f, 0f);
+
+            var audio = Inactive("AudioManager", objects);
+            var manager = audio.AddComponent<AudioManager>();
+            manager.OneOffSource = audio.AddComponent<AudioSource>();
+            AutoWire(audio.AddComponent<AudioFiles>());
+            Inactive("LocalizationController", objects).AddComponent<LocalizationController>();
+            Inactive("RichPresenceManager", objects).AddComponent<RichPresenceManager>();
+            Inactive("MapEvents", objects).AddComponent<MapEvents>();
+            Inactive("WorldCameraDirectionEffect", objects).AddComponent<WorldCameraDirectionEffect>();
+            foreach (var go in objects)
+                go.SetActive(true);
+            Pathfinding();
+        }
+
+        /// <summary>Map-object prefabs a test adds to the library before the board is built.</summary>
+        public static readonly List<GameObject> ExtraPrefabs = new List<GameObject>();
+
+        /// <summary>A wall skin whose variation roots each hold one variation, as a tileset's skin prefab does.</summary>
+        private static GameObject WallSkinPrefab(string name)
+        {
+            var go = EngineLoop.CreatePrefab(name, typeof(WallSkin));
+            var skin = go.GetComponent<WallSkin>();
+            foreach (var field in typeof(WallSkin).GetFields())
+            {
+                if (field.FieldType == typeof(GameObject))
+                {
+                    var root = Board.Child(go, field.Name);
+                    Board.Child(root, "Variation0").SetActive(false);
+                    field.SetValue(skin, root);
+                }
+                else if (field.FieldType == typeof(GameObject[]))
+                {
+                    var one = Board.Child(go, field.Name);
+                    one.SetActive(false);
+                    field.SetValue(skin, new[] { one });
+                }
+            }
+            return go;
+        }
+
+        // ------------------------------------------------------------------ Game scene
+
+        public static void BuildGame()
+        {
+            var objects = new List<GameObject>();
+            var gameGo = Inactive("Game", objects);
+            dynamic game = gameGo.AddComponent(GameType);
+            game.CameraStartingPosition = Board.Child(gameGo, "CameraStart").transform;
+            game.TextEffectPrefab = EngineLoop.CreatePrefab("TextEffect", typeof(TextMeshPro));
+            var list = new Player[4];
+            game.Players = list;
+            var players = Inactive("Players", objects);
+            for (int i = 0; i < 3; i++)
+            {
+                var human = players.AddComponent<HumanPlayer>();
+                human.Id = (PlayerId)i;
+                human.Cursor = AutoWire(Board.Child(players, "Cursor" + i).AddComponent<InGameCursor>());
+                list[i] = human;
+            }
+            var dm = players.AddComponent<DungeonMaster>();
+            dm.Id = PlayerId.ComputerDungeonMaster;
+            list[3] = dm;
+
+            Inactive("CharacterTurnSystem", objects).AddComponent<CharacterTurnSystem>();
+            Inactive("InputActions", objects).AddComponent<InputActions>();
+            AutoWire(Inactive("PlayerInput", objects).AddComponent<PlayerInput>());
+
+            var ui = AutoWire(Inactive("UIGame", objects).AddComponent<UIGame>());
+            ui.UITurnMonsters.AddComponent<UIScreenFader>();
+            ui.TopGradient.AddComponent<Image>();
+            ui.BottomGradient.AddComponent<Image>();
+            ui.UITurnMonsters.SetActive(false);
+            var powers = AutoWire(Inactive("UIPowerManager", objects).AddComponent<UIPowerManager>());
+            powers.Layout.gameObject.AddComponent<RectTransform>();
+            for (int i = 0; i < 8; i++)
+            {
+                var card = Support.CampWiring.Child(powers.Layout, "Card" + i);
+                card.SetActive(false);
+                Support.CampWiring.Add(card, typeof(UIPower));
+            }
+            AutoWire(Inactive("VictoryDefeatScreen", objects).AddComponent<VictoryDefeatScreen>());
+            var voice = AutoWire(Inactive("WizardVoice", objects).AddComponent<WizardVoice>());
+            voice.SourceRef = voice.gameObject.AddComponent<AudioSource>();
+            var music = AutoWire(Inactive("AudioSoundtrack", objects).AddComponent<AudioSoundtrack>());
+            music.MusicSource = music.gameObject.AddComponent<AudioSource>();
+            music.Tracks = new[] { AudioClip.Create("dungeon", 441, 1, 44100, false) };
+            AutoWire(Inactive("LootBag", objects).AddComponent<LootBag>());
+            AutoWire(Inactive("MessageSystem", objects).AddComponent<MessageSystem>());
+            var box = AutoWire(Inactive("UIGlobalMessageBox", objects).AddComponent<UIGlobalMessageBox>());
+            box.RootScreen.AddComponent<UIScreenFader>();
+            // The skull's own animation (Spine eyes) plays no part here; it is there for HeroTrappedInsideSkull.
+            Inactive("SkullOfFate", objects).AddComponent<SkullOfFate>().enabled = false;
+
+            foreach (var go in objects)
+                go.SetActive(true);
+        }
+
+        // ------------------------------------------------------------------ helpers
+
+        /// <summary>The game's Game class, named by reflection because the test namespace Game hides it.</summary>
+        public static readonly Type GameType = typeof(Player).Assembly.GetType("Game");
+
+        public static dynamic Game => GameType.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null);
+
+        public static string GameState => Game == null ? null : Game.State.ToString();
+
+        /// <summary>Fills a component's empty public references as a scene would: plain children for objects and engine components, blank clips and materials.</summary>
+        public static T AutoWire<T>(T component) where T : Component
+        {
+            foreach (var field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (field.DeclaringType.Assembly == typeof(MonoBehaviour).Assembly)
+                    continue;
+                var value = field.GetValue(component);
+                var type = field.FieldType;
+                if (value != null && !(value is UnityEngine.Object o && o == null))
+                    continue;
+                if (type == typeof(GameObject))
+                    field.SetValue(component, Board.Child(component.gameObject, field.Name));
+                else if (type == typeof(Transform) || type == typeof(RectTransform))
+                    field.SetValue(component, Board.Child(component.gameObject, field.Name).transform);
+                else if (type == typeof(AudioClip))
+                    field.SetValue(component, AudioClip.Create(field.Name, 441, 1, 44100, false));
+                else if (type == typeof(AudioClip[]))
+                    field.SetValue(component, new[] { AudioClip.Create(field.Name, 441, 1, 44100, false) });
+                else if (type == typeof(Material))
+                    field.SetValue(component, new Material((Shader)null));
+                else if (type.IsArray && type.GetElementType().IsSubclassOf(typeof(UnityEngine.Object)))
+                    field.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
+                else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type.Assembly != GameType.Assembly)
+                {
+                    var added = Board.Child(component.gameObject, field.Name).AddComponent(type);
+                    if (added is Renderer renderer)
+                        renderer.sharedMaterial = new Material((Shader)null);
+                    field.SetValue(component, added);
+                }
+            }
+            return component;
+        }
+
+        private static GameObject Inactive(string name, List<GameObject> objects)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            objects.Add(go);
+            return go;
+        }
+    }
+}
