@@ -26,7 +26,7 @@ public class CloneEnemyOnAttackPower : BasePower
 
     public void OnWaitingEventExecuted(EventArguments sourceArgs)
     {
-        if(gameObject.activeInHierarchy)
+        if(gameObject.activeInHierarchy && Dice.Roll())
             StartCoroutine(OnWaitingEventExecutedRoutine(sourceArgs));
     }
     IEnumerator OnWaitingEventExecutedRoutine(EventArguments sourceArgs)

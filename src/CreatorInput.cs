@@ -148,6 +148,7 @@ public class CreatorInput : SingletonMonoBehaviour<CreatorInput>
 								DestroyAllObjectsAt(cell);
 							}
 						}
+						Creator.Instance.MarkSaveAsChanged();
 					}
 					//add
 					else if (CreatorCursor.Instance.ActivePrefab != null)

@@ -124,7 +124,8 @@ public class CreatureAI : MonoBehaviour
             IsPlayerAction = isPlayerAction,
             TargetPosition = castingData.powerTargetLocation,
             UseFromPosition = castingData.UseFromPosition,
-            TeamDuringDamageEvent = GetComponent<Creature>().Team
+            TeamDuringDamageEvent = GetComponent<Creature>().Team,
+            Direction = Queries.GetDirection(CasterMapObject.GridPosition, castingData.powerTargetLocation)
         };
 
         if(modifiers != null && modifiers.Count > 0)
@@ -827,9 +828,10 @@ public class CreatureAI : MonoBehaviour
                throw new Exception(" TEMPORARY DISABLED");
             case AIUsagePowerId.RandomEnemy:
 
-                // Picks any enemy in combat regardless of distance or line of sight. Throws when
-                // there are no enemies.
+                // Picks any enemy in combat regardless of distance or line of sight; with no
+                // enemies there is nothing to cast at.
                 List<Creature> possibleTargets = new List<Creature>(AIData.AllEnemiesInCombat);
+                if (possibleTargets.Count == 0) return null;
 
                 int chosenCreature = RNG.Next(0, AIData.AllEnemiesInCombat.Count);
                 result.powerTargetLocation = possibleTargets[chosenCreature].GetComponent<MapObject>().GridPosition;

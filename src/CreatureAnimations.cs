@@ -114,7 +114,7 @@ public class CreatureAnimations : MonoBehaviour
 
     public void PlaySignalCharacter(Action onCompleted)
     {
-        StartCoroutine(PlayErrorShakeRoutine(gameObject));
+        StartCoroutine(SignalCharacterRoutine(CreatureRef, onCompleted));
     }
 
     IEnumerator SignalCharacterRoutine(Creature c, Action onCompleted)

@@ -55,7 +55,7 @@ public class CreatureClothes : MonoBehaviour
     public SpineAnimation SpineAnimationRef;
 
     private float CountdownToAlternativeIdle;
-    public bool IsSummon { get; set; }
+    public bool IsSummon { get => GetComponentInParent<Creature>(true).IsSummon; set => GetComponentInParent<Creature>(true).IsSummon = value; }
     private static Vector2 MinMaxTimeToPlayAlternativeIdle = new Vector2(5, 15);
 
     public bool IsInitiallyLookingLeft;

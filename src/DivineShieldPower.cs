@@ -27,6 +27,7 @@ public class DivineShieldPower : BasePower
 
         //Something at this position
         Creature targetCreature = Queries.HasCreatureInTargetPosition(args.TargetPosition);
+        noValidTarget = targetCreature == null;
 
         if (targetCreature != null)
         {

@@ -255,8 +255,9 @@ public class DamageSourceEventArgs : EventArguments
             final += BonusDamage;
             final -= DamageReduction;
 
-            // Only an upper cap applies; the result can be zero or negative when reduction exceeds
-            // damage.
+            // Capped above by LimitDamage and below at zero, so a reduction larger than the damage
+            // takes nothing and never heals.
+            if (final < 0) final = 0;
             if (final > LimitDamage) return LimitDamage;
             return final;
         }

@@ -325,8 +325,7 @@ public static class Helper
         if (EventSystem.current == null)
             return false;
 
-        // A selected UI object also counts as the mouse being over the interface.
-        if (EventSystem.current.IsPointerOverGameObject() || EventSystem.current.currentSelectedGameObject != null)
+        if (EventSystem.current.IsPointerOverGameObject())
         {
             returnValue = false;
         }

@@ -63,8 +63,7 @@ public class HeroCamp : SingletonMonoBehaviour<HeroCamp>
         SceneManager.SetActiveScene(gameObject.scene);
         AudioSoundtrack.Instance.PlayMenuHeroCamp();
         // This spawns every hero inactive. FindReturningAndNewlyUnlockedHeroes then activates the
-        // ones that stay put and leaves the animated ones hidden until they drop in, so lookups on
-        // the spawned heroes include inactive objects.
+        // ones that stay put and leaves the animated ones hidden until they drop in.
         SpawnHeroesAndSetupInteractables();
 
         //Bring in heroes new heroes that have just been unlocked
@@ -136,7 +135,7 @@ public class HeroCamp : SingletonMonoBehaviour<HeroCamp>
         for (int i = 0; i < SpawnedHeroes.Count; i++)
         {
             GameObject heroInstance = SpawnedHeroes[i];
-            GameObject overheadIcon = heroInstance.GetComponentInChildren<HeroCampOverheadIcon>(true).gameObject;
+            GameObject overheadIcon = heroInstance.GetComponentInChildren<HeroCampOverheadIcon>().gameObject;
 
             // Only active heroes get icon data. Icons on inactive heroes are left untouched.
             if (heroInstance.activeSelf)
@@ -318,7 +317,7 @@ public class HeroCamp : SingletonMonoBehaviour<HeroCamp>
         //Bring in heroes new heroes that have just been unlocked
         foreach (GameObject hero in SpawnedHeroes)
         {
-            CreatureClothes heroClothes = hero.GetComponentInChildren<CreatureClothes>(true);
+            CreatureClothes heroClothes = hero.GetComponentInChildren<CreatureClothes>();
             var heroData = PlayerProfile.Instance.ActiveProfile.FindUnlockedHeroData(heroClothes.GetComponent<GlobalAssetId>().Id);
 
             // Heroes not in the profile's unlocked data stay inactive.
@@ -424,7 +423,7 @@ public class HeroCamp : SingletonMonoBehaviour<HeroCamp>
         GameObject obj = null;
         for (int i = 0; i < SpawnedHeroes.Count; i++)
         {
-            if (SpawnedHeroes[i].GetComponentInChildren<GlobalAssetId>(true).Id == id)
+            if (SpawnedHeroes[i].GetComponentInChildren<GlobalAssetId>().Id == id)
             {
                 obj = SpawnedHeroes[i];
             }

@@ -12,6 +12,7 @@ public class MagicResistancePower : BasePower
 	public override void Initialize()
     {
 		Dice = new RandomDiceRollerTrueOrFalse(TriggerEveryXRolls);
+		SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeAttackerApplyDamageSourceToEnemy, this);
     }
 	
 	void OnDisable()

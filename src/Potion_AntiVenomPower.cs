@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Targets one ally; the routine only holds and releases the turn event.
+/// Targets one ally and clears its movement and power ailments.
 /// </summary>
 public class Potion_AntiVenomPower : BasePower
 {
@@ -36,6 +36,9 @@ public class Potion_AntiVenomPower : BasePower
 		// Kept registered for one frame so the turn system treats the use as in progress.
 		SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Add(this); // Without this we encounter issues with the master reordering the events.
 		yield return null;
+		Creature target = HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition);
+		target.RemoveModifiedState(ModifiedStateId.CannotMove);
+		target.RemoveModifiedState(ModifiedStateId.CannotUsePowers);
 
 		SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Remove(this);
 	}

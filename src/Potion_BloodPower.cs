@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Only checks for an allied target and registers in ActiveEvents for one frame; it applies no
-/// effect here.
+/// Heals an allied target by the amount of the Healing component.
 /// </summary>
 public class Potion_BloodPower : BasePower
 {
@@ -32,6 +31,8 @@ public class Potion_BloodPower : BasePower
         SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Add(this);
 
         yield return null;
+        Creature target = HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition);
+        target.GetComponent<Health>().ReceiveHealSource(GetComponent<Healing>().GetNextHealingAndRoll(), args.Caster, this);
 
         SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Remove(this);
     }

@@ -494,8 +494,8 @@ public class Pouch : SingletonMonoBehaviour<Pouch>
     {
         for (int i = 0; i < count; i++)
         {
-            // One coin is removed per unit of count, but if fewer coins have spawned so far, the
-            // queued ones still drop later.
+            // One coin is removed per unit of count; when fewer coins have spawned so far, queued
+            // ones are taken instead.
             RemoveCoin();
         }
         // The count is clamped at zero, so removing more coins than exist never leaves it
@@ -540,6 +540,10 @@ public class Pouch : SingletonMonoBehaviour<Pouch>
             lowestCoin.SetActive(false);
             lowestCoin.transform.SetParent(null);
             Destroy(lowestCoin);
+        }
+        else if (CoinsWaiting > 0)
+        {
+            CoinsWaiting--;
         }
     }
 

@@ -36,6 +36,7 @@ public class ShieldPower : BasePower
 		{
 			SingletonMonoBehaviour<Game>.Instance.PlayTextEffect(OwnerRef.transform.position, "SHIELD BLOCK!");
 			args.AttackModifiers.Add(PowerModifierId.Shield);
+			args.AddDefenderModifier(OwnerRef.GetComponent<Creature>(), PowerModifierId.Blocked);
 			DefendVisual.SetActive(value: true);
 			// Starts the visual at 0.8 scale and eases it up to 1 over the attack animation.
 			DefendVisual.transform.localScale = new Vector3(0.8f, 0.8f, 0.8f);

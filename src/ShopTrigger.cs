@@ -89,8 +89,8 @@ public class ShopTrigger : MonoBehaviour
                 SingletonMonoBehaviour<UIWagonMerchantScreen>.Instance.ShopHandler.Show();
                 break;
 
-            // Gravedigger plays the sound but opens nothing.
             case ShopTriggerId.Gravedigger:
+                SingletonMonoBehaviour<UIGravediggerScreen>.Instance.Show(true);
                 break;
 
             default:

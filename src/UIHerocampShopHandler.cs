@@ -238,7 +238,7 @@ public class UIHerocampShopHandler : MonoBehaviour
                 otherHeroData = PlayerProfile.Instance.ActiveProfile.FindUnlockedHeroData(otherHeroId);
         }
 
-        bool canEquipCards = assetIsUnlocked && !CardScreenIsInViewMode && !alreadyContainsAsset;
+        bool canEquipCards = assetIsUnlocked && !CardScreenIsInViewMode;
         int assetUnlockCost = FindUnlockCost(assetId);
 
         // CASE: we haven't unlocked this asset, but we can pay to unlock it...
@@ -294,7 +294,7 @@ public class UIHerocampShopHandler : MonoBehaviour
             {
                 AudioManager.Instance.PlaySfx(AudioFiles.Instance.UIErrorClip);
                 // Cost is shaken only when the click failed for lack of coins, not when it failed
-                // in view mode or because of a duplicate.
+                // in view mode.
                 if (!assetIsUnlocked && PlayerProfile.Instance.ActiveProfile.CollectedCoins < assetUnlockCost)
                 {
                     uicCard.AnimateCostOnce();

@@ -157,9 +157,9 @@ public class UIPowerManager : SingletonMonoBehaviour<UIPowerManager>
                     ui.Bind(showingPowers[i]);
                     ui.gameObject.SetActive(true);
                 }
-                // Party cards not owned by the hero still get whatever index GetPowerIndex returns
-                // for them.
-                ui.PowerIndex = (int)SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveTurnCharacter.GetPowerIndex(showingPowers[i]);
+                // Party cards are not in the hero's powers, so they get their index among the party
+                // cards.
+                ui.PowerIndex = SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveTurnCharacter.GetPowerIndex(showingPowers[i]) ?? SingletonMonoBehaviour<Game>.Instance.PartyCards.IndexOf(showingPowers[i]);
             }
 
             // Disable non-used Layout cards

@@ -57,6 +57,7 @@ public class WeaponPower : BaseWeaponPower
         WeaponAttackArgs weaponAttackResult = new WeaponAttackArgs();
         weaponAttackResult.Attacker = OwnerRef;
         weaponAttackResult.AttackModifiers.AddRange( args.Events );
+        if (args.IsPlayerAction) weaponAttackResult.AttackModifiers.Add(PowerModifierId.WeaponFuryTurnStarted);
         weaponAttackResult.AnimationTimeLength = AttackForwardLength;
         weaponAttackResult.Defenders.AddRange(directionAttackCreatures);
         weaponAttackResult.PowerUsed = this;

@@ -20,15 +20,18 @@ namespace Game.Tests
         internal static QuestDatabase.LevelData Quest;
 
         /// <summary>Boots "host -- HeroCamp" with the camp scenes built, and waits until the heroes stand in the camp.</summary>
-        internal static PlayerProfile BootCamp(int coins = 0)
+        internal static PlayerProfile BootCamp(System.Action<PlayerProfile.ProfileData> setup = null)
         {
             CampScene.Register();
             BootScene.Build(GameBoot.GameBootOptions.HeroCamp);
             First = null;
             var profile = PlayerProfile.Instance;
             var database = ScriptableObject.CreateInstance<QuestDatabase>();
-            Quest = new QuestDatabase.LevelData { Name = "Cave", LocalizationKeyword = "Cave", NumberOfNotes = 1, AssetRef = new TextAsset(new byte[] { 1, 2, 3 }), UniqueId = new AssetId(77) };
-            database.QuestsInOrder = new[] { Quest };
+            Quest = new QuestDatabase.LevelData { Name = "Cave", LocalizationKeyword = "Cave", NumberOfNotes = 1, AssetRef = new TextAsset(new byte[] { 1, 2, 3 }), UniqueId = CampScene.QuestId };
+            var next = new QuestDatabase.LevelData { Name = "Tower", LocalizationKeyword = "Tower", NumberOfNotes = 2, AssetRef = new TextAsset(new byte[] { 4, 5 }), UniqueId = CampScene.NextQuestId };
+            database.QuestsInOrder = new[] { Quest, next };
+            EngineLoop.RunUntil(() => profile.ActiveProfile != null, 100);
+            setup?.Invoke(profile.ActiveProfile);
             profile.QuestDatabase_FullGame = database;
             for (int i = 0; i < 600 && !(HeroCamp.Instance != null && HeroCamp.Instance.HasFinishLoading); i++)
                 Run(1);
@@ -47,10 +50,9 @@ namespace Game.Tests
             }
         }
 
-        private void NoExceptions()
+        internal static void NoExceptions()
         {
-            if (First != null)
-                Output.WriteLine(First.ToString());
+            Assert.True(First == null, First?.ToString());
             Assert.Equal(0, EngineLoop.ExceptionCount);
         }
 
@@ -80,10 +82,7 @@ namespace Game.Tests
                 profile.ActiveProfile.QuestProgressList.Add(new PlayerProfile.QuestProgressData { CompletedAttempts = 1 });
             profile.ModifyCollectedCoins(12);
             Pouch.Instance.AddCoins(12);
-            var pos = GameObject.Find("BlacksmithTrigger").transform.position;
-            var camRef = WorldCameraManager.Instance.CameraRef;
-            Output.WriteLine($"mouse={UnityEngine.InputSystem.Mouse.current} cam={camRef.transform.position} screen={camRef.WorldToScreenPoint(pos)} hits={Physics.RaycastAll(camRef.ScreenPointToRay(camRef.WorldToScreenPoint(pos))).Length} overUI={Helper.IsMouseOverUI()} anyUI={Helper.IsAnyUIScreenActive()}");
-            Click(pos);
+            Click(GameObject.Find("BlacksmithTrigger").transform.position);
             var shop = UIBlacksmithScreen.Instance.ShopHandler;
             Assert.True(UIBlacksmithScreen.Instance.IsVisible());
             Run(60);
@@ -122,7 +121,7 @@ namespace Game.Tests
             var elder = UIElderScreen.Instance;
             Assert.True(elder.FirstQuest.IsRevealed);
             elder.FirstQuest.OnPointerClick();
-            elder.AcceptSelectedQuest();
+            CampScene.Press(CampScene.ElderAccept);
             Run(60);
             Assert.False(elder.IsVisible());
             Assert.Same(Quest.AssetRef.bytes, PlayerProfile.ActiveLevelBytes);
@@ -141,14 +140,87 @@ namespace Game.Tests
             var path = PlayerProfile.GetDirectoryForProfiles("Profile0");
             var data = (PlayerProfile.ProfileData)AbstractStorage.Load(System.IO.File.ReadAllBytes(path));
             var barbarian = data.FindUnlockedHeroData(PrefabLibrary.BarbarianId);
-            Output.WriteLine($"coins={data.CollectedCoins} unlockedEquipment={string.Join(",", data.UnlockedEquipments.Select(a => a.Id))} barbarian={barbarian.CustomName} equipment={string.Join(",", barbarian.Equipment.Select(a => a.Id))} lastQuest={data.Session.LastQuestId.Id} progress={data.QuestProgressList.Count} neverElder={data.HasNeverPlayedAQuestFromElder}");
+            Output.WriteLine($"coins={data.CollectedCoins} unlockedEquipment={string.Join(",", data.UnlockedEquipments.Select(a => a.Id))} barbarian={barbarian.CustomName} equipment={string.Join(",", barbarian.Equipment.Select(a => a.Id))} lastMapQuest={data.LastSelectedWorldMapQuest.Id} progress={data.QuestProgressList.Count} neverElder={data.HasNeverPlayedAQuestFromElder}");
             Assert.Equal(7, data.CollectedCoins);
             Assert.Equal(new[] { CampScene.EquipmentIds[0] }, data.UnlockedEquipments);
             Assert.Equal(new[] { CampScene.EquipmentIds[0] }, barbarian.Equipment);
             Assert.Equal("Conan", barbarian.CustomName);
-            Assert.Equal(CampScene.QuestId, data.Session.LastQuestId);
+            Assert.Equal(CampScene.QuestId, profile.ActiveProfile.Session.LastQuestId);
+            Assert.Equal(CampScene.QuestId, data.LastSelectedWorldMapQuest);
             Assert.NotNull(data.QuestProgressList.Find(q => q.Asset_Id == CampScene.QuestId));
             Assert.False(data.HasNeverPlayedAQuestFromElder);
+        }
+
+        [Fact]
+        public void PartyTakesThreeHeroesAndAClickOnUIIsNotAWorldClick()
+        {
+            BootCamp(p => p.UnlockedHeroes.Add(new PlayerProfile.UnlockedCharacterData { Asset_Id = CampScene.KnightId, HasPlayedOnceSpawnAnimationOnUnlock = true }));
+            var camp = HeroCamp.Instance;
+            var events = UnityEngine.EventSystems.EventSystem.current;
+            var knight = HeroPosition(CampScene.KnightId);
+
+            events.SetPointerOverGameObject(true);
+            Click(HeroPosition(PrefabLibrary.DwarfId));
+            Assert.Equal(0, camp.GetSelectedHeroCount());
+            events.SetPointerOverGameObject(false);
+
+            // A button pressed earlier stays selected; the camp still takes world clicks.
+            CampScene.Press(new GameObject("PouchButton", typeof(RectTransform)).AddComponent<UnityEngine.UI.Button>());
+            foreach (var id in new[] { PrefabLibrary.DwarfId, PrefabLibrary.WizardId, PrefabLibrary.BarbarianId })
+                Click(HeroPosition(id));
+            Assert.Equal(3, camp.GetSelectedHeroCount());
+            Assert.Equal(Steamworks.SteamStandIn.LocalUser, HeroCamp.SelectedStartingHeroes[0].PlayerId);
+
+            Click(knight);
+            Assert.False(camp.IsHeroSelected(CampScene.KnightId));
+            Assert.Same(AudioFiles.Instance.UIErrorClip[0], AudioManager.Instance.OneOffSource.LastPlayedClip);
+
+            // Without a chosen quest nothing starts; a second click takes a hero back to his spot.
+            Run(120);
+            Assert.True(SceneManager.GetSceneByName("HeroCamp").isLoaded);
+            Click(HeroPosition(PrefabLibrary.WizardId));
+            Assert.Equal(2, camp.GetSelectedHeroCount());
+            Assert.Null(HeroCamp.SelectedStartingHeroes[1]);
+            Assert.Equal(camp.DefaultPositions[2].position, HeroPosition(PrefabLibrary.WizardId));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void ElderRevealsReachableQuestsAndKeepsTheModifier()
+        {
+            var profile = BootCamp();
+            var elder = UIElderScreen.Instance;
+            var next = elder.Root_WorldMap.GetChild(1).GetComponent<UIWorldMapPosition>();
+            Click(GameObject.Find("ElderTrigger").transform.position);
+            Run(60);
+            Assert.True(elder.FirstQuest.IsRevealed);
+            Assert.False(next.IsRevealed);
+            next.OnPointerClick();
+            Assert.False(elder.Screen_QuestInfo.activeSelf);
+
+            elder.Show_QuestModifiersScreen();
+            var modifier = elder.Screen_QuestModifiers.GetComponentInChildren<UIQuestModifier>();
+            modifier.ActiveSlider.value = 3;
+            elder.Show_PreviousScreen();
+            elder.Show_PreviousScreen();
+            Run(60);
+            Assert.False(elder.IsVisible());
+
+            // Once the first quest is won, the connected one shows and can be taken.
+            profile.ActiveProfile.AddNewQuestProgress(Quest).CompletedAttempts = 1;
+            Click(GameObject.Find("ElderTrigger").transform.position);
+            Run(60);
+            Assert.True(next.IsRevealed);
+            next.OnPointerClick();
+            CampScene.Press(CampScene.ElderAccept);
+            Run(60);
+            NoExceptions();
+            Assert.Equal(CampScene.NextQuestId, profile.ActiveProfile.Session.LastQuestId);
+            Assert.Equal(2, profile.ActiveProfile.QuestProgressList.Count);
+
+            var data = (PlayerProfile.ProfileData)AbstractStorage.Load(System.IO.File.ReadAllBytes(PlayerProfile.GetDirectoryForProfiles("Profile0")));
+            Assert.Equal(3, data.QuestModifiers.HeroStartingHealthModifier);
+            Assert.Equal(CampScene.NextQuestId, data.LastSelectedWorldMapQuest);
         }
     }
 }

@@ -12,6 +12,7 @@ namespace Game.Tests
         private readonly ITestOutputHelper output;
         private readonly StringWriter log = new StringWriter();
         private readonly List<string> turns = new List<string>();
+        private bool giveUp;
 
         public QuestTests(ITestOutputHelper output)
         {
@@ -23,6 +24,7 @@ namespace Game.Tests
         {
             foreach (var t in turns) output.WriteLine(t);
             var text = log.ToString();
+            File.WriteAllText("/tmp/quest_" + GetHashCode() + ".log", text);
             int i = text.IndexOf("[Exception]");
             if (i >= 0) output.WriteLine(text.Substring(i, System.Math.Min(3000, text.Length - i)));
             base.Dispose();
@@ -31,11 +33,7 @@ namespace Game.Tests
         /// <summary>The TestQuest boot (GameBoot → profile 0, three heroes → GameBoard + Game) on the given level, run until Game plays.</summary>
         private dynamic Boot(QuestLevel level)
         {
-            Resources.Register(GameData.TestQuestLevel, new TextAsset(level.Bytes()));
-            QuestScene.RegisterScenes();
-            BootScene.Build(GameBoot.GameBootOptions.TestQuest);
-            Assert.True(EngineLoop.RunUntil(() => EngineLoop.ExceptionCount > 0 || QuestScene.GameState == "Playing", 600));
-            Assert.Equal(0, EngineLoop.ExceptionCount);
+            Assert.True(QuestScene.BootQuest(level));
             return QuestScene.Game;
         }
 
@@ -46,6 +44,12 @@ namespace Game.Tests
         {
             var hero = Turns.ActiveTurnCharacter;
             var owner = hero.PlayerOwnerRef;
+            if (giveUp)
+            {
+                owner.CreateCommand(new InputActions.EndTurn_InputCommand());
+                turns.Add(hero.name + " ends the turn (" + hero.HealthRef.Amount + " health)");
+                return;
+            }
             var me = hero.AsMapObject;
             Creature monster = Turns.Creatures.Find(c => c.Team == CreatureTeamId.Monsters);
             if (monster != null && Queries.IsTargetAdjacentTo(me, monster.AsMapObject))
@@ -71,8 +75,10 @@ namespace Game.Tests
             }
             else if (best != null)
             {
-                owner.CreateCommand(new InputActions.Move_InputCommand { GridPosition = best.Value });
-                turns.Add(hero.name + " moves " + me.GridPosition + " -> " + best.Value);
+                var path = Queries.FindPathTo(me, best.Value, PathSearchStyleId.NoWalkingOverAllies);
+                path.ClampToDistance(hero.PrimaryActions.MaxSquaresToMovePerAction);
+                owner.CreateCommand(new InputActions.Move_InputCommand { GridPosition = path.LastCell });
+                turns.Add(hero.name + " moves " + me.GridPosition + " -> " + path.LastCell);
             }
             else
             {
@@ -99,12 +105,69 @@ namespace Game.Tests
             return QuestScene.GameState;
         }
 
+        /// <summary>The profile as saved on disk.</summary>
+        private static PlayerProfile.ProfileData Saved()
+        {
+            return (PlayerProfile.ProfileData)AbstractStorage.Load(PlayerProfile.GetDirectoryForProfiles("Profile0"));
+        }
+
+        /// <summary>Presses Space once the end screen takes input, and runs until the next scene has loaded.</summary>
+        private static void Continue(string scene)
+        {
+            EngineLoop.RunFrames(200);
+            Input.SetKey(KeyCode.Space, true);
+            EngineLoop.Frame();
+            Input.SetKey(KeyCode.Space, false);
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetSceneByName(scene).isLoaded, 600));
+        }
+
         [Fact]
         public void QuestPlaysFromLoadThroughCombatToVictory()
         {
             var game = Boot(QuestLevel.Arena());
             Assert.Equal(3, (int)game.RegisteredHeroes.Count);
+
             Assert.Equal("Victory", Play(new Vector2Int(7, 4)));
+            Assert.Contains(turns, t => t.StartsWith("SkeletonChicken's turn (Combat)"));
+            Assert.Contains(turns, t => t.Contains(" hits SkeletonChicken"));
+            Assert.True(turns.FindAll(t => t.Contains("takes the exit")).Count >= 3);
+
+            EngineLoop.Frame();
+            var saved = Saved();
+            var progress = saved.QuestProgressList.Find(q => q.Asset_Id.Id == 1);
+            Assert.Equal(1, progress.CompletedAttempts);
+            Assert.Equal(0, progress.FailedAttempts);
+            Assert.All(saved.UnlockedHeroes, h => Assert.False(h.HasDeathPenalty));
+            // The test quest's id is 1, the practise arena, where rest and death penalties stay as they were.
+            Assert.All(saved.UnlockedHeroes, h => Assert.Equal(0, h.WellRestedFactor));
+            Assert.False(HeroCamp.IsVictoriousFromGulak);
+
+            Continue(SceneLoader.HeroCamp);
+            Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName(SceneLoader.GameScene).isLoaded);
+            Assert.Equal(0, EngineLoop.ExceptionCount);
+        }
+
+        [Fact]
+        public void QuestEndsInDefeatWhenAllHeroesFall()
+        {
+            // Three chickens; the heroes only end their turns.
+            var level = QuestLevel.Arena().Put(PrefabLibrary.SkeletonChickenId, 3, 1).Put(PrefabLibrary.SkeletonChickenId, 3, 3);
+            Boot(level);
+            giveUp = true;
+            // The final quest: a defeat there must not count as sparing the Gulak.
+            PlayerProfile.Instance.ActiveProfile.Session.LastQuestId = PrefabLibrary.FinalQuestId;
+            PlayerProfile.Instance.ActiveProfile.QuestProgressList[0].Asset_Id = PrefabLibrary.FinalQuestId;
+
+            Assert.Equal("Defeat", Play(new Vector2Int(7, 4), 200000));
+            EngineLoop.Frame();
+            var saved = Saved();
+            Assert.Equal(1, saved.QuestProgressList[0].FailedAttempts);
+            Assert.Equal(0, saved.QuestProgressList[0].CompletedAttempts);
+            Assert.All(saved.UnlockedHeroes, h => Assert.True(h.HasDeathPenalty));
+            Assert.False(HeroCamp.IsVictoriousFromGulak);
+
+            Continue(SceneLoader.HeroCamp);
+            Assert.Equal(0, EngineLoop.ExceptionCount);
         }
     }
 }

@@ -21,6 +21,16 @@ namespace Game.Tests.Support
         public static readonly AssetId[] EquipmentIds = { new AssetId(900001), new AssetId(900002) };
         public static readonly AssetId KnightId = PrefabLibrary.KnightId;
         public static readonly AssetId QuestId = new AssetId(77);
+        public static readonly AssetId NextQuestId = new AssetId(78);
+        public static Button ElderAccept;
+        public static GameObject Goblin;
+
+        /// <summary>A click on a UI button as Unity's event system does it: the button becomes the selected object, then fires.</summary>
+        public static void Press(Button button)
+        {
+            EventSystem.current.SetSelectedGameObject(button.gameObject);
+            button.onClick.Invoke();
+        }
 
         public static void Register()
         {
@@ -40,7 +50,8 @@ namespace Game.Tests.Support
             var audio = Root("Audio");
             var manager = audio.AddComponent<AudioManager>();
             manager.OneOffSource = audio.AddComponent<AudioSource>();
-            Add<AudioFiles>(audio);
+            var files = Add<AudioFiles>(audio);
+            files.UIErrorClip = new[] { AudioClip.Create("error", 4410, 1, 44100, false) };
             var voice = audio.AddComponent<WizardVoice>();
             voice.SourceRef = audio.AddComponent<AudioSource>();
             Fill(voice);
@@ -73,6 +84,10 @@ namespace Game.Tests.Support
             };
             library.Herocamp_OverheadIcon = Prefab("OverheadIcon", typeof(HeroCampOverheadIcon));
             library.UICoin = Prefab("UICoin", typeof(Rigidbody2D), typeof(UICoin));
+            Goblin = Hero("Goblin", new AssetId(900100));
+            Goblin.GetComponent<CreatureClothes>().StartingTeam = CreatureTeamId.Monsters;
+            Goblin.GetComponent<CreatureClothes>().AIStrategy = AIAttackStrategyId.AttackRandomEnemy;
+            library.AllPrefabs = new[] { Goblin };
             library.Equipment = new[] { Item("Helmet", EquipmentIds[0], 5), Item("Boots", EquipmentIds[1], 50) };
             Fill(library);
 
@@ -171,6 +186,7 @@ namespace Game.Tests.Support
             for (int i = 0; i < 2; i++)
                 Add(Child(Child(input.WellRestedInfoRoot, "Toggle" + i).transform, "Text"), typeof(LocalizeTextTMP));
             input.TransparentCollidersLayer = ~0;
+            camp.AddComponent<HeroCampPropsHandler>().Spines = new SpineAnimation[0];
 
             var pouch = Root("Pouch");
             var p = Add<Pouch>(pouch);
@@ -183,32 +199,54 @@ namespace Game.Tests.Support
             e.Root_WorldMap = Child(e.Root.transform, "WorldMap").transform;
             e.FirstQuest = Child(e.Root_WorldMap, "Quest0").AddComponent<UIWorldMapPosition>();
             e.FirstQuest.QuestUniqueId = QuestId;
+            var next = Child(e.Root_WorldMap, "Quest1").AddComponent<UIWorldMapPosition>();
+            next.QuestUniqueId = NextQuestId;
+            e.FirstQuest.ConnectedPositions = new[] { next };
             e.Root_Notes = Child(e.Root.transform, "Notes").transform;
             for (int i = 0; i < 2; i++)
                 Add(Child(e.Root_Notes, "Note" + i), typeof(LocalizeTextTMP));
             e.InstructionRoot = Child(camp.transform, "Instruction").transform;
-            Add(e.InstructionRoot.gameObject, typeof(LocalizeTextTMP));
+            Add(Child(e.InstructionRoot, "Text"), typeof(LocalizeTextTMP));
             for (int i = 1; i <= 3; i++)
                 Child(Child(e.InstructionRoot, "Arrow" + i).transform, "Sprite").AddComponent<SpriteRenderer>();
             e.Screen_QuestModifiers = Child(e.Root.transform, "Modifiers");
             Fill(e);
+            ElderAccept = Child(e.Screen_QuestInfo.transform, "Accept").AddComponent<Button>();
+            ElderAccept.onClick.AddListener(e.AcceptSelectedQuest);
+            var modifier = Child(e.Screen_QuestModifiers.transform, "HeroHealth").AddComponent<UIQuestModifier>();
+            modifier.MyModifier = UIQuestModifier.Modifier.HeroStartingHealth;
+            modifier.Slider_PC = Child(modifier.transform, "PC");
+            modifier.Slider_Gamepad = Child(modifier.transform, "Pad");
+            foreach (var holder in new[] { modifier.Slider_PC, modifier.Slider_Gamepad })
+            {
+                var slider = Child(holder.transform, "Slider").AddComponent<Slider>();
+                slider.minValue = -5;
+                slider.maxValue = 5;
+                slider.handleRect = Child(slider.transform, "Handle").GetComponent<RectTransform>();
+                Child(slider.handleRect, "Value").AddComponent<TextMeshProUGUI>();
+                slider.onValueChanged.AddListener(modifier.OnSliderValueChanged);
+            }
+            e.Screen_QuestModifiers.SetActive(false);
 
             var shop = Root("UIBlacksmithScreen");
             var smith = Add<UIBlacksmithScreen>(shop);
-            var handler = shop.AddComponent<UIHerocampShopHandler>();
-            smith.ShopHandler = handler;
-            handler.Root = smith.Root;
-            handler.Root.AddComponent<UIScreenFader>();
-            handler.CardsToLookFor = ShopItemType.Equipment;
-            Fill(handler);
+            smith.ShopHandler = Shop(shop, smith.Root, ShopItemType.Equipment);
             Child(smith.OverheadIndicator_Root.transform, "Bounce").AddComponent<AnimateTransform>();
-            for (int i = 0; i < 4; i++)
-                CardContainer(handler.Root_Slots, "Slot" + i);
-            for (int i = 0; i < 5; i++)
-                CardContainer(handler.Root_Cards, "Card" + i);
-            for (int i = 0; i < 4; i++)
-                Add(Child(handler.PickHeroController.HeroIconsRoot, "Icon" + i), typeof(UIHeroIcon));
-            handler.PickHeroController.VisiblePositions = new Vector2[4];
+            var alchemistGo = Root("UIAlchemistScreen");
+            var alchemist = Add<UIAlchemistScreen>(alchemistGo);
+            alchemist.ShopHandler = Shop(alchemistGo, alchemist.Root, ShopItemType.Potion);
+            var trainerGo = Root("UITrainerScreen");
+            var trainer = Add<UITrainerScreen>(trainerGo);
+            trainer.ShopHandler = Shop(trainerGo, trainer.Root, ShopItemType.HeroCard);
+            var wagonGo = Root("UIWagonMerchantScreen");
+            var wagon = Add<UIWagonMerchantScreen>(wagonGo);
+            wagon.ShopHandler = Shop(wagonGo, wagon.Root, ShopItemType.Rune);
+            var menuGo = Root("UIGlobalMenu");
+            var menu = Add<UIGlobalMenu>(menuGo);
+            menu.RootScreen.AddComponent<UIScreenFader>();
+            ProfilesUi.Options();
+            ProfilesUi.MessageBox();
+            SteamScenes.Lobby();
 
             var unlock = Root("UIUnlockCardScreen");
             var us = Add<UIUnlockCardScreen>(unlock);
@@ -218,6 +256,10 @@ namespace Game.Tests.Support
 
             var elderTrigger = Trigger("ElderTrigger", ShopTriggerId.Elder, new Vector3(0, -20, 0));
             var trigger = Trigger("BlacksmithTrigger", ShopTriggerId.Blacksmith, new Vector3(20, -20, 0));
+            var graveTrigger = Trigger("GravediggerTrigger", ShopTriggerId.Gravedigger, new Vector3(40, -20, 0));
+            var graveGo = Root("UIGravediggerScreen");
+            var grave = Add<UIGravediggerScreen>(graveGo);
+            grave.Root.AddComponent<UIScreenFader>();
 
             var heroScreen = Root("UIHeroScreen");
             var hs = heroScreen.AddComponent<UIHeroScreen>();
@@ -226,15 +268,7 @@ namespace Game.Tests.Support
             hs.Root_Buttons = Child(Child(hs.Root.transform, "Buttons").transform, "Row").transform;
             for (int i = 0; i < 5; i++)
                 Child(hs.Root_Buttons, "Tab" + i);
-            hs.Root_Skills = Child(hs.Root.transform, "Skills").transform;
-            for (int i = 0; i < 8; i++)
-            {
-                var row = Child(hs.Root_Skills, "Skill" + i).transform;
-                for (int j = 0; j < 4; j++)
-                    Child(row, "Part" + j);
-                Add(row.GetChild(0).gameObject, typeof(UIAttributeTooltip));
-                row.GetChild(3).gameObject.AddComponent<TextMeshProUGUI>();
-            }
+            hs.Root_Skills = Skills(hs.Root.transform);
             hs.Root_Cards = Child(hs.Root.transform, "Cards").transform;
             for (int i = 0; i < 4; i++)
             {
@@ -249,15 +283,35 @@ namespace Game.Tests.Support
             Fill(hs);
 
             var monster = Root("UIMonsterScreen");
-            var ms = Add<UIMonsterScreen>(monster);
+            var ms = monster.AddComponent<UIMonsterScreen>();
+            ms.Root = Child(monster.transform, "Root");
+            ms.Root_Skills = Skills(ms.Root.transform);
+            Fill(ms);
             ms.Root.AddComponent<UIScreenFader>();
             for (int i = 0; i < 2; i++)
                 Child(ms.Root_Buttons, "Tab" + i);
 
-            foreach (var screen in new[] { p.UIRoot, e.Root, smith.Root, hs.Root, ms.Root, unlock.GetComponent<UIUnlockCardScreen>().Root })
+            foreach (var screen in new[] { p.UIRoot, e.Root, grave.Root, smith.Root, alchemist.Root, trainer.Root, wagon.Root, menu.RootScreen, hs.Root, ms.Root, us.Root })
                 screen.SetActive(false);
-            foreach (var go in new[] { camp, pouch, elder, shop, unlock, elderTrigger, trigger, heroScreen, monster })
+            foreach (var go in new[] { camp, pouch, elder, shop, alchemistGo, trainerGo, wagonGo, menuGo, unlock, elderTrigger, trigger, graveTrigger, graveGo, heroScreen, monster })
                 go.SetActive(true);
+        }
+
+        private static UIHerocampShopHandler Shop(GameObject go, GameObject root, ShopItemType type)
+        {
+            var handler = go.AddComponent<UIHerocampShopHandler>();
+            handler.Root = root;
+            handler.Root.AddComponent<UIScreenFader>();
+            handler.CardsToLookFor = type;
+            Fill(handler);
+            for (int i = 0; i < 4; i++)
+                CardContainer(handler.Root_Slots, "Slot" + i, type);
+            for (int i = 0; i < 5; i++)
+                CardContainer(handler.Root_Cards, "Card" + i, type);
+            for (int i = 0; i < 4; i++)
+                Add(Child(handler.PickHeroController.HeroIconsRoot, "Icon" + i), typeof(UIHeroIcon));
+            handler.PickHeroController.VisiblePositions = new Vector2[4];
+            return handler;
         }
 
         private static GameObject Trigger(string name, ShopTriggerId id, Vector3 position)
@@ -273,6 +327,20 @@ namespace Game.Tests.Support
             return go;
         }
 
+        private static Transform Skills(Transform parent)
+        {
+            var skills = Child(parent, "Skills").transform;
+            for (int i = 0; i < 8; i++)
+            {
+                var row = Child(skills, "Skill" + i).transform;
+                for (int j = 0; j < 4; j++)
+                    Child(row, "Part" + j);
+                Add(row.GetChild(0).gameObject, typeof(UIAttributeTooltip));
+                row.GetChild(3).gameObject.AddComponent<TextMeshProUGUI>();
+            }
+            return skills;
+        }
+
         private static Transform[] Spots(GameObject camp, string name, int count)
         {
             var spots = new Transform[count];
@@ -284,13 +352,20 @@ namespace Game.Tests.Support
             return spots;
         }
 
-        private static void CardContainer(Transform parent, string name)
+        private static void CardContainer(Transform parent, string name, ShopItemType type)
         {
             var go = Child(parent, name);
             var card = Add(Child(go.transform, "Card"), typeof(UICard));
             var container = go.AddComponent<UICardContainer>();
             container.Card = (UICard)card;
-            container.MyType = parent.name == "Root_Slots" ? UICardContainer.ContainerType.EquipmentSlot : UICardContainer.ContainerType.EquipmentCard;
+            bool slot = parent.name == "Root_Slots";
+            container.MyType = type switch
+            {
+                ShopItemType.Potion => slot ? UICardContainer.ContainerType.PotionSlot : UICardContainer.ContainerType.PotionCard,
+                ShopItemType.HeroCard => slot ? UICardContainer.ContainerType.HeroCard_Slot : UICardContainer.ContainerType.HeroCard_Card,
+                ShopItemType.Rune => slot ? UICardContainer.ContainerType.RuneSlot : UICardContainer.ContainerType.RuneCard,
+                _ => slot ? UICardContainer.ContainerType.EquipmentSlot : UICardContainer.ContainerType.EquipmentCard,
+            };
             Fill(container);
         }
     }

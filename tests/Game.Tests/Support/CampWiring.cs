@@ -93,6 +93,8 @@ namespace Game.Tests.Support
                 card.CardName.gameObject.AddComponent<LocalizeTextTMP>();
             if (c is UICardContainer container && container.LockedGraphics.GetComponent<CanvasGroup>() == null)
                 container.LockedGraphics.AddComponent<CanvasGroup>();
+            if (c is UICardContainer icon && icon.HeroIconEquippedBy.transform.childCount == 0)
+                Child(icon.HeroIconEquippedBy.transform, "Icon").AddComponent<Image>();
             if (c is UICard glowCard && glowCard.GlowBackground.GetComponent<Image>() == null)
                 glowCard.GlowBackground.AddComponent<Image>();
         }

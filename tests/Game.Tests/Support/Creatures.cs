@@ -38,6 +38,7 @@ namespace Game.Tests
             Single<MapEvents>("MapEvents", objects);
             Single<CharacterTurnSystem>("CharacterTurnSystem", objects);
             Single<WorldCameraDirectionEffect>("WorldCameraDirectionEffect", objects);
+            Single<MessageSystem>("MessageSystem", objects);
 
             var audio = Single<AudioManager>("AudioManager", objects);
             audio.OneOffSource = audio.gameObject.AddComponent<AudioSource>();
@@ -192,6 +193,7 @@ namespace Game.Tests
             pres.DamageReportRoot = Report(sorted, "DamageReportRoot");
             pres.HealReportRoot = Report(sorted, "HealReportRoot");
             pres.TurnOrderIndicatorRef = Child(sorted, "TurnOrderIndicator");
+            Child(pres.TurnOrderIndicatorRef, "Number").AddComponent<TextMeshPro>();
             pres.HealthEffect_ReductionCurve = new AnimationCurve();
             var anims = t.AddComponent<CreatureAnimations>();
             anims.CreatureRef = creature;
@@ -221,8 +223,10 @@ namespace Game.Tests
             move.MovementAnimationLength = 0.02f;
             move.DelayBetweenGridMoves = 0.01f;
             t.AddComponent<GlowColorManager>();
-            t.AddComponent<CreatureAIData>();
-            t.AddComponent<CreatureAI>();
+            var aiData = t.AddComponent<CreatureAIData>();
+            var ai = t.AddComponent<CreatureAI>();
+            ai.CreatureRef = creature;
+            ai.AIDataRef = aiData;
             Child(t, "Collider").AddComponent<BoxCollider>();
             return t;
         }
@@ -278,6 +282,11 @@ namespace Game.Tests
                 dmg.MaxAmount = 2;
             }
             var power = (BasePower)p.AddComponent(type);
+            if (typeof(BaseWeaponPower).IsAssignableFrom(type))
+            {
+                bool ranged = typeof(WeaponRangedPower).IsAssignableFrom(type) || type == typeof(ExplosiveRangedPower);
+                power.AIHowToUse = ranged ? AIUsagePowerId.EnemyRanged : AIUsagePowerId.EnemyMelee;
+            }
             power.Group = group;
             power.Title = name;
             power.HowToTarget = new BasePower.UsePowerTargetData
@@ -346,10 +355,12 @@ namespace Game.Tests
             a.BaseDefence = a.BaseMagicResistance = a.SaveVsDeath = a.SaveVsTraps = a.Courage = a.Sanity = value;
         }
 
-        /// <summary>Puts the turn system in combat with the given order, the first one active (as CharacterTurnSystem does).</summary>
-        public static void EnterCombat()
+        /// <summary>Runs frames until the turn system has entered combat on its own (monsters and heroes registered),
+        /// rolled the turn order and handed the turn to its first creature.</summary>
+        public static bool StartCombat(int maxFrames = 3000)
         {
-            Turns.SetStateManually(CharacterTurnSystem.TurnBasedStateId.Combat);
+            return EngineLoop.RunUntil(() => Turns.State == CharacterTurnSystem.TurnBasedStateId.Combat && !Turns.IsAnimatingTurnOrder
+                && Turns.ActiveTurnCharacter != null && Turns.ActiveEvents.Count == 0 && Turns.WaitingEvents.Count == 0, maxFrames);
         }
 
         /// <summary>Runs frames until no active or waiting events remain (or max frames).</summary>
@@ -375,7 +386,7 @@ namespace Game.Tests
         private static readonly string[] EffectNames =
         {
             "CardTriggerEffect", "AleEffect", "BarrelExplosion", "Bless", "BurningHands", "DefaultShakeEffect", "DivineShield",
-            "DrinkPotionGeneric", "Healing", "ShieldBlockEffect", "SpearBlockEffect", "SpellBlockEffect", "Shake1", "Lightning", "Tornado", "DefendVisual",
+            "DrinkPotionGeneric", "Healing", "ShieldBlockEffect", "SpearBlockEffect", "SpellBlockEffect", "Shake1", "Lightning", "Tornado", "FirewallBorn1", "FirewallBorn2", "FirewallLoop1", "FirewallLoop2",
         };
         private static readonly string[] RollEffectNames = { "CheatDeathTest", "FearAttributeTest", "SanityAttributeTest", "SpearTrapTest" };
 

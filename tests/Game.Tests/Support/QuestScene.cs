@@ -14,8 +14,10 @@ namespace Game.Tests
 {
     public static class QuestScene
     {
+        /// <summary>Before the boot: the effect prefabs the boot's VisualEffectsManagement loads, and the quest's two scenes.</summary>
         public static void RegisterScenes()
         {
+            RegisterEffects();
             EngineLoop.SceneBuilders[SceneLoader.BoardScene] = scene => BuildBoard();
             EngineLoop.SceneBuilders[SceneLoader.GameScene] = scene => BuildGame();
         }
@@ -65,13 +67,20 @@ namespace Game.Tests
             };
             library.AllAvailablePlayerCharacters = heroes;
             var chicken = Creatures.MonsterSkin("SkeletonChicken", PrefabLibrary.SkeletonChickenId);
+            foreach (var skin in new[] { heroes[0], heroes[1], heroes[2], chicken })
+                foreach (var spine in skin.GetComponentsInChildren<Spine.Unity.SkeletonAnimation>(true))
+                    if (spine.skeletonDataAsset == null)
+                        spine.skeletonDataAsset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
             chicken.AddComponent<MapPrefab>().LibraryGroup = PrefabLibraryGroup.Enemies;
+            foreach (var power in chicken.GetComponent<CreatureClothes>().StartingPowers)
+                power.GetComponent<BasePower>().AIHowToUse = AIUsagePowerId.EnemyMelee;
             var all = new List<GameObject>(library.AllPrefabs);
             all.RemoveAll(p => p.GetComponent<GlobalAssetId>().Id.Id == PrefabLibrary.SkeletonChickenId.Id || p.GetComponent<GlobalAssetId>().Id.Id == PrefabLibrary.MummyBasicId.Id);
             all.Add(chicken);
             all.AddRange(ExtraPrefabs);
             library.AllPrefabs = all.ToArray();
             library.OverwhelmPowerPrefab = Creatures.Power<OverwhelmPower>("Overwhelm", CardGroupId.AttackCard, PowerTargetAcquireId.AdjacentManualSelectTargetAndFromPosition, PowerCastingTypeId.NoTarget, PowerCastingRequiredStateId.MustHaveCharacter);
+            library.OverwhelmPowerPrefab.GetComponent<BasePower>().AIHowToUse = AIUsagePowerId.EnemyMelee;
             library.SkipTurnPowerPrefab = Creatures.Power<SkipTurnPower>("SkipTurn", CardGroupId.Unknown, PowerTargetAcquireId.None, PowerCastingTypeId.NoTarget);
             library.ExtraActionPowerPrefab = library.SkipTurnPowerPrefab;
 
@@ -104,6 +113,62 @@ namespace Game.Tests
             foreach (var go in objects)
                 go.SetActive(true);
             Pathfinding();
+        }
+
+        private static readonly string[] EffectNames =
+        {
+            "CardTriggerEffect", "AleEffect", "BarrelExplosion", "Bless", "BurningHands", "DefaultShakeEffect", "DivineShield",
+            "DrinkPotionGeneric", "Healing", "ShieldBlockEffect", "SpearBlockEffect", "SpellBlockEffect",
+        };
+        private static readonly string[] RollEffectNames = { "CheatDeathTest", "FearAttributeTest", "SanityAttributeTest", "SpearTrapTest" };
+
+        /// <summary>The effect prefabs VisualEffectsManagement loads from Resources/Prefabs/Effects.</summary>
+        private static void RegisterEffects()
+        {
+            foreach (var name in EffectNames)
+            {
+                var fx = EngineLoop.CreatePrefab(name);
+                fx.AddComponent<VisualEffectClientObject>().ManualPlay = true;
+                Resources.Register("Prefabs/Effects/" + name, fx);
+            }
+            foreach (var name in RollEffectNames)
+            {
+                var fx = EngineLoop.CreatePrefab(name);
+                var roll = fx.AddComponent<RollAttributeEffect>();
+                roll.AttributeIcon = Board.Child(fx, "Icon");
+                roll.AttributeIcon.AddComponent<Animator>();
+                Resources.Register("Prefabs/Effects/" + name, fx);
+            }
+        }
+
+        /// <summary>The TestQuest boot (GameBoot: profile 0, three heroes, then GameBoard + Game) on the given level, run until Game plays.</summary>
+        public static bool BootQuest(QuestLevel level)
+        {
+            Resources.Register(GameData.TestQuestLevel, new TextAsset(level.Bytes()));
+            RegisterScenes();
+            BootScene.Build(D_I_V_I_N_E.GameBoot.GameBootOptions.TestQuest);
+            return EngineLoop.RunUntil(() => EngineLoop.ExceptionCount > 0 || GameState == "Playing", 600) && EngineLoop.ExceptionCount == 0;
+        }
+
+        /// <summary>A level loaded onto the board outside a quest (no Game): MapData.Load, Map.Build, floor 0 shown, its blockers handed to pathfinding.</summary>
+        public static MapArea LoadLevel(QuestLevel level)
+        {
+            var settings = new GameObject("GameSettings");
+            settings.SetActive(false);
+            settings.AddComponent<GameSettings>();
+            var profile = settings.AddComponent<PlayerProfile>();
+            profile.ActiveProfile = new PlayerProfile.ProfileData();
+            settings.SetActive(true);
+            BuildBoard();
+            // Without the boot scene the camera has no settings to follow; it plays no part here.
+            CameraManagement.Instance.enabled = false;
+            EngineLoop.Frame();
+            RNG.Initialize(1);
+            new MapData().Load(level.Bytes());
+            Map.Instance.Build();
+            Map.Instance.ActivateMapArea(0);
+            Map.Instance.MapAreaRef.ActivatePathfinding();
+            return Map.Instance.MapAreaRef;
         }
 
         /// <summary>Map-object prefabs a test adds to the library before the board is built.</summary>
@@ -170,9 +235,11 @@ namespace Game.Tests
             {
                 var card = Support.CampWiring.Child(powers.Layout, "Card" + i);
                 card.SetActive(false);
-                Support.CampWiring.Add(card, typeof(UIPower));
+                var power = (UIPower)Support.CampWiring.Add(card, typeof(UIPower));
+                foreach (var face in new[] { power.UIHeroCardRef, power.UIEquipmentCardRef, power.UIRuneCardRef })
+                    face.CollisionImage.gameObject.AddComponent<Image>();
             }
-            AutoWire(Inactive("VictoryDefeatScreen", objects).AddComponent<VictoryDefeatScreen>());
+            EndScreen(Inactive("VictoryDefeatScreen", objects));
             var voice = AutoWire(Inactive("WizardVoice", objects).AddComponent<WizardVoice>());
             voice.SourceRef = voice.gameObject.AddComponent<AudioSource>();
             var music = AutoWire(Inactive("AudioSoundtrack", objects).AddComponent<AudioSoundtrack>());
@@ -182,11 +249,58 @@ namespace Game.Tests
             AutoWire(Inactive("MessageSystem", objects).AddComponent<MessageSystem>());
             var box = AutoWire(Inactive("UIGlobalMessageBox", objects).AddComponent<UIGlobalMessageBox>());
             box.RootScreen.AddComponent<UIScreenFader>();
+            box.RootScreen.SetActive(false);
+            var pouch = (Pouch)Support.CampWiring.Add(Inactive("Pouch", objects), typeof(Pouch));
+            pouch.UIRoot.AddComponent<UIScreenFader>();
+            pouch.SecondaryCam.targetTexture = new RenderTexture(256, 256, 0);
             // The skull's own animation (Spine eyes) plays no part here; it is there for HeroTrappedInsideSkull.
             Inactive("SkullOfFate", objects).AddComponent<SkullOfFate>().enabled = false;
 
+            // Screens the end screen closes if open; their own messages need their full prefabs, so they are set as the inspector would and not woken.
+            var monsterScreen = Inactive("UIMonsterScreen", new List<GameObject>()).AddComponent<UIMonsterScreen>();
+            monsterScreen.Root = Board.Child(monsterScreen.gameObject, "Root");
+            monsterScreen.Root.SetActive(false);
+            SingletonMonoBehaviour<UIMonsterScreen>.Instance = monsterScreen;
+            var heroScreen = Inactive("UIHeroScreen", new List<GameObject>()).AddComponent<UIHeroScreen>();
+            heroScreen.Root = Board.Child(heroScreen.gameObject, "Root");
+            heroScreen.Root.SetActive(false);
+            SingletonMonoBehaviour<UIHeroScreen>.Instance = heroScreen;
+            var menu = Inactive("UIGlobalMenu", new List<GameObject>()).AddComponent<UIGlobalMenu>();
+            menu.RootScreen = Board.Child(menu.gameObject, "RootScreen");
+            menu.RootScreen.SetActive(false);
+            SingletonMonoBehaviour<UIGlobalMenu>.Instance = menu;
+            var options = Inactive("OptionsManager", new List<GameObject>()).AddComponent<OptionsManager>();
+            var optionsRoot = Board.Child(options.gameObject, "Root");
+            optionsRoot.SetActive(false);
+            typeof(OptionsManager).GetField("_root", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(options, optionsRoot);
+            SingletonMonoBehaviour<OptionsManager>.Instance = options;
+
             foreach (var go in objects)
                 go.SetActive(true);
+        }
+
+        /// <summary>The victory/defeat screen: roots, the star, and the pieces that slide in (three banners and the star; defeat: two banners and two pieces).</summary>
+        private static void EndScreen(GameObject go)
+        {
+            var screen = AutoWire(go.AddComponent<VictoryDefeatScreen>());
+            screen.StarSettings = new VictoryDefeatScreen.StarAppearingSettings { StarCurve = new AnimationCurve() };
+            screen.Root_Victory.gameObject.SetActive(false);
+            screen.Root_Defeat.gameObject.SetActive(false);
+            screen.Star.gameObject.AddComponent<SpriteRenderer>();
+            screen.VictoryObjectsInOrder = Pieces(screen.Root_Victory, 4);
+            screen.DefeatObjectsInOrder = Pieces(screen.Root_Defeat, 4);
+        }
+
+        private static VictoryDefeatScreen.AppearingObject[] Pieces(Transform root, int count)
+        {
+            var pieces = new VictoryDefeatScreen.AppearingObject[count];
+            for (int i = 0; i < count; i++)
+            {
+                var pivot = Board.Child(root.gameObject, "Pivot" + i);
+                Board.Child(pivot, "Sprite").AddComponent<SpriteRenderer>();
+                pieces[i] = new VictoryDefeatScreen.AppearingObject { Pivot = pivot.transform, SideOfAppearence = (VictoryDefeatScreen.AppearFrom)(i % 4) };
+            }
+            return pieces;
         }
 
         // ------------------------------------------------------------------ helpers
