@@ -17,16 +17,17 @@ public class Rune_RebirthPower : BasePower
 	public override void Initialize()
 	{
 		OwnerRef.GetComponent<Health>().OnHealthReachedZero += OwnerDied;
+		OwnerRef.GetComponent<Health>().OnHealthReduced += (args) => SavedPlayer = OwnerRef.GetComponent<Creature>().PlayerOwnerRef;
 	}
 
 	/// <summary>
 	/// Unsubscribes at once so one death queues a single rebirth. The rebirth is queued only if the
-	/// owner still holds this rune.
+	/// owner still holds this rune. The owner's player is kept from the last health loss, since
+	/// death takes the creature from its player before this runs.
 	/// </summary>
 	private void OwnerDied(HealthChangedEventArgs args)
 	{
 		OwnerRef.GetComponent<Health>().OnHealthReachedZero -= OwnerDied;
-		SavedPlayer = OwnerRef.GetComponent<Creature>().PlayerOwnerRef;
 		if (OwnerRef.GetComponent<Creature>().HasPowerType<Rune_RebirthPower>())
 		{
 			SingletonMonoBehaviour<CharacterTurnSystem>.Instance.WaitingEvents.Add(new WaitingEventData

@@ -1,10 +1,10 @@
 using D_I_V_I_N_E;
-using Game.Tests.Support;
+using GameTests.Support;
 using Steamworks;
 using UnityEngine;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
     /// <summary>J22: achievements unlock once through SteamAchievements; rich presence keys are set.</summary>
     public class AchievementTests : EngineTest

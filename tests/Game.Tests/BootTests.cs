@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class BootTests : EngineTest
     {

@@ -7,7 +7,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class CameraEffectsTests : EngineTest
     {

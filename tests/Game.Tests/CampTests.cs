@@ -1,12 +1,12 @@
 using System.Linq;
 using D_I_V_I_N_E;
-using Game.Tests.Support;
+using GameTests.Support;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Xunit.Abstractions;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class CampTests : EngineTest
     {

@@ -6,7 +6,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class DebugSceneTests : EngineTest
     {

@@ -6,9 +6,9 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using static Game.Tests.EditorDriver;
+using static GameTests.EditorDriver;
 
-namespace Game.Tests
+namespace GameTests
 {
     /// <summary>J19: the level editor from its entries (boot option, menu screens, mouse and keys, inspector, hero setup).</summary>
     public class EditorTests : EngineTest

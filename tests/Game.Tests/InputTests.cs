@@ -6,7 +6,7 @@ using UnityEngine.InputSystem.DualShock;
 using UnityEngine.InputSystem.Switch;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class InputTests : EngineTest
     {

@@ -1,11 +1,11 @@
 using D_I_V_I_N_E;
-using Game.Tests.Support;
+using GameTests.Support;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class IntroTests : EngineTest
     {

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
     /// <summary>J11: a level saved by the editor (src/Resources/Levels/TestQuest.bytes) becomes areas, tiles, walls and objects.</summary>
     public class LevelLoadTests : EngineTest

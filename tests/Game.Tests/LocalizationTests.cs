@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class LocalizationTests : EngineTest
     {

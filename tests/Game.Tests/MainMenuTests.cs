@@ -5,7 +5,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class MainMenuTests : EngineTest
     {

@@ -1,14 +1,10 @@
 using UnityEngine;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class MapObjectTests : EngineTest
     {
-        private readonly System.IO.StringWriter log = new System.IO.StringWriter();
-        public MapObjectTests() { System.Console.SetOut(log); }
-        public override void Dispose() { System.IO.File.WriteAllText("/tmp/mapobj.log", log.ToString()); base.Dispose(); }
-
         private static CharacterTurnSystem Turns => CharacterTurnSystem.Instance;
 
         private static T At<T>(int x, int y) where T : MonoBehaviour => Map.Instance.MapAreaRef.TileAt<T>(new Vector2Int(x, y));
@@ -52,6 +48,35 @@ namespace Game.Tests
             Interact(new Vector2Int(1, 3), new Vector2Int(1, 4));
             Assert.True(At<Lever>(1, 4).IsTriggered);
             Assert.False(linked.IsStuck);
+            Assert.Equal(0, EngineLoop.ExceptionCount);
+        }
+
+        [Fact]
+        public void PerceptionCheckRollsWhenAHeroStepsOnItAndASuccessGivesACoin()
+        {
+            QuestObjects.Register();
+            var level = new QuestLevel().Room(7, 4)
+                .Put(Board.StartLocationId, 1, 1).Put(Board.StartLocationId, 1, 2).Put(Board.StartLocationId, 1, 3)
+                .Put(QuestObjects.PerceptionCheckId, 4, 2);
+            Assert.True(QuestScene.BootQuest(level));
+            var check = At<PerceptionCheck>(4, 2);
+            var game = QuestScene.Game;
+
+            Assert.True(EngineLoop.RunUntil(() => Turns.IsAvaiableForPlayerInput(), 600));
+            var hero = Turns.ActiveTurnCharacter;
+            hero.PlayerOwnerRef.CreateCommand(new InputActions.Move_InputCommand { GridPosition = new Vector2Int(4, 2) });
+            Assert.True(EngineLoop.RunUntil(() => !check.ClothesRef.activeSelf, 600), "the check did not roll");
+            EngineLoop.RunFrames(200);
+            int coins = game.CoinsCollected;
+            Assert.InRange(coins, 0, 1);
+
+            // Each roll is an even chance; every success adds one coin.
+            var args = new MoveStepArgs { CreatureRef = hero.AsMapObject };
+            for (int i = 0; i < 40; i++)
+                check.OnWaitingEventExecuted(args);
+            int after = game.CoinsCollected;
+            Assert.InRange(after - coins, 5, 35);
+            EngineLoop.RunFrames(300);
             Assert.Equal(0, EngineLoop.ExceptionCount);
         }
     }

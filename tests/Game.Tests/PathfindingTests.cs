@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class PathfindingTests : EngineTest
     {

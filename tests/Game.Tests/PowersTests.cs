@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using static Game.Tests.Creatures;
+using static GameTests.Creatures;
 
-namespace Game.Tests
+namespace GameTests
 {
     /// <summary>
     /// J14 health and damage, J15 every power class, J16 the monster AI, on creatures built as the prefabs hold them.
@@ -104,6 +104,10 @@ namespace Game.Tests
             Assert.Equal(3, monster.HealthRef.Amount);
             Assert.False(hero.PrimaryActions.HasActionsLeft);
             Assert.Equal(1, slot.TimesUsedThisCombat);
+            bool signalled = false;
+            hero.GetComponent<CreatureAnimations>().PlaySignalCharacter(() => signalled = true);
+            Settle();
+            Assert.True(signalled);
 
             // A consumable card loses a charge, and its slot goes with the last one.
             var potion = Give<HealingPotionPower>(hero, PowerCase.Prefab(typeof(HealingPotionPower), CardGroupId.PotionCard, PowerTargetAcquireId.NTargets, p =>
@@ -180,6 +184,7 @@ namespace Game.Tests
             var fight = new Fight(c);
             c.Run(fight);
             fight.Settle();
+            NoErrors();
             c.Check(fight);
             NoErrors();
         }
@@ -197,6 +202,7 @@ namespace Game.Tests
             var chicken = SkeletonChicken(5, 4);
             DM.enabled = true;
             EngineLoop.RunUntil(() => hero.HealthRef.Amount < 10 && chicken.AsMapObject.GridPosition != new Vector2Int(5, 4), 3000);
+            NoErrors();
             Assert.True(hero.HealthRef.Amount < 10);
             Assert.NotEqual(new Vector2Int(5, 4), chicken.AsMapObject.GridPosition);
             Assert.True(Queries.DistanceXY(chicken.AsMapObject.GridPosition, hero.AsMapObject.GridPosition) < 7);

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class ProfileTests : EngineTest
     {

@@ -5,12 +5,13 @@ using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class QuestTests : EngineTest
     {
         private readonly ITestOutputHelper output;
         private readonly StringWriter log = new StringWriter();
+        private readonly TextWriter console = System.Console.Out;
         private readonly List<string> turns = new List<string>();
         private bool giveUp;
 
@@ -24,14 +25,14 @@ namespace Game.Tests
         {
             foreach (var t in turns) output.WriteLine(t);
             var text = log.ToString();
-            File.WriteAllText("/tmp/quest_" + GetHashCode() + ".log", text);
             int i = text.IndexOf("[Exception]");
             if (i >= 0) output.WriteLine(text.Substring(i, System.Math.Min(3000, text.Length - i)));
+            System.Console.SetOut(console);
             base.Dispose();
         }
 
         /// <summary>The TestQuest boot (GameBoot → profile 0, three heroes → GameBoard + Game) on the given level, run until Game plays.</summary>
-        private dynamic Boot(QuestLevel level)
+        private global::Game Boot(QuestLevel level)
         {
             Assert.True(QuestScene.BootQuest(level));
             return QuestScene.Game;
@@ -145,6 +146,24 @@ namespace Game.Tests
             Continue(SceneLoader.HeroCamp);
             Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName(SceneLoader.GameScene).isLoaded);
             Assert.Equal(0, EngineLoop.ExceptionCount);
+        }
+
+        [Fact]
+        public void StairsTakeThePartyToTheNextFloor()
+        {
+            // Floor 0: the start and stairs at (7,4) down to (2,2) on floor 1; floor 1: stairs back up at (2,2), the exit at (7,4).
+            var level = new QuestLevel().Room(7, 4)
+                .Put(Board.StartLocationId, 1, 1).Put(Board.StartLocationId, 1, 2).Put(Board.StartLocationId, 1, 3)
+                .Put(PrefabLibrary.StairsId, 7, 4).WithPosition(MapData.StoredPropertyId.TileLink0_Position, 2, 2, 1)
+                .NextFloor().Room(7, 4)
+                .Put(PrefabLibrary.StairsId, 2, 2).WithByte(MapData.StoredPropertyId.ExitTileState_Byte, (byte)ExitTile.State.DecorationOnly)
+                .Put(PrefabLibrary.ExitId, 7, 4);
+            Boot(level);
+            Assert.Equal(0, Map.Instance.ActiveMapAreaIndex);
+
+            Assert.Equal("Victory", Play(new Vector2Int(7, 4)));
+            Assert.Equal(1, Map.Instance.ActiveMapAreaIndex);
+            Assert.True(turns.FindAll(t => t.Contains("takes the exit")).Count >= 6);
         }
 
         [Fact]

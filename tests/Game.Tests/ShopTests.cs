@@ -1,10 +1,10 @@
 using System.Linq;
-using Game.Tests.Support;
+using GameTests.Support;
 using UnityEngine;
 using Xunit;
-using static Game.Tests.CampTests;
+using static GameTests.CampTests;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class ShopTests : EngineTest
     {

@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
 using D_I_V_I_N_E;
-using Game.Tests.Support;
+using GameTests.Support;
 using Steamworks;
 using TMPro;
 using UnityEngine;
 using Xunit;
 using static InputActions;
 
-namespace Game.Tests
+namespace GameTests
 {
     /// <summary>J20: the game's lobby with a second member that the stand-in holds. The friend's client is the same
     /// game, so the friend speaks through the game's own SteamLobby/SteamP2P encoders while the stand-in acts as them.</summary>

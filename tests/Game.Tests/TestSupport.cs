@@ -5,7 +5,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-namespace Game.Tests
+namespace GameTests
 {
     /// <summary>Each test starts on a clean stand-in engine, with its data and documents folders in a new temp folder.</summary>
     public abstract class EngineTest : IDisposable

@@ -1,11 +1,11 @@
 using Assets.SimpleLocalization.Scripts;
-using Game.Tests.Support;
+using GameTests.Support;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class TreasureCardTests : EngineTest
     {

@@ -1,12 +1,12 @@
 using System.IO;
 using D_I_V_I_N_E;
-using Game.Tests.Support;
+using GameTests.Support;
 using Steamworks;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
-namespace Game.Tests
+namespace GameTests
 {
     /// <summary>J21: in the hero camp, a world from Worlds/&lt;name&gt;/ is published, updated, found in the workshop browser,
     /// subscribed, downloaded and played, then deleted.</summary>

@@ -14,7 +14,7 @@ using Unity.Cinemachine;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Game.Tests
+namespace GameTests
 {
     public static class Board
     {

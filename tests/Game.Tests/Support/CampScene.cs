@@ -6,9 +6,9 @@ using Unity.Cinemachine;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using static Game.Tests.Support.CampWiring;
+using static GameTests.Support.CampWiring;
 
-namespace Game.Tests.Support
+namespace GameTests.Support
 {
     /// <summary>
     /// What the "GameBoard" and "HeroCamp" scenes hold for a camp visit: the board's audio, camera, message and

@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Game.Tests.Support
+namespace GameTests.Support
 {
     /// <summary>
     /// Fills the inspector references a screen prefab would hold: each unset GameObject, Transform or component

@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Game.Tests
+namespace GameTests
 {
     public static class CreatorMenu
     {

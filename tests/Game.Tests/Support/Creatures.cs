@@ -12,7 +12,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
 
-namespace Game.Tests
+namespace GameTests
 {
     public static class Creatures
     {
@@ -92,11 +92,10 @@ namespace Game.Tests
                 }
             }
 
-            // Game (its type is reached by reflection: the test namespace Game.Tests hides the global class Game)
-            // and the players; Game's own Start/Update (level loading) are not run.
-            var game = Inactive("Game", null).AddComponent(GameType);
-            GameType.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).SetValue(null, game);
-            SetGameState("Playing");
+            // Game and the players; Game's own Start/Update (level loading) are not run.
+            var game = Inactive("Game", null).AddComponent<Game>();
+            Game.Instance = game;
+            game.State = Game.GameStateId.Playing;
             var players = new Player[4];
             HumanPlayerObject = Inactive("Players", objects);
             for (int i = 0; i < 3; i++)
@@ -110,7 +109,7 @@ namespace Game.Tests
             dm.Id = PlayerId.ComputerDungeonMaster;
             dm.enabled = false;
             players[3] = dm;
-            GameType.GetField("Players").SetValue(game, players);
+            game.Players = players;
             Human = players[0];
             DM = dm;
 
@@ -118,10 +117,18 @@ namespace Game.Tests
             var boot = Inactive("GameBoot", null).AddComponent<D_I_V_I_N_E.GameBoot>();
             SingletonMonoBehaviour<D_I_V_I_N_E.GameBoot>.Instance = boot;
             SingletonMonoBehaviour<SkullOfFate>.Instance = Inactive("SkullOfFate", null).AddComponent<SkullOfFate>();
-            var ui = Inactive("UIGame", null).AddComponent<UIGame>();
+            // The monster-turn banner of the game UI; UIGame's own Start (card layout, pulsing) is not run.
+            var ui = Inactive("UIGame", objects).AddComponent<UIGame>();
+            ui.enabled = false;
             ui.UITurnMonsters = Child(ui.gameObject, "UITurnMonsters");
-            ui.UITurnMonsters.AddComponent<UIScreenFader>();
-            SingletonMonoBehaviour<UIGame>.Instance = ui;
+            ui.UITurnMonsters.SetActive(false);
+            var fader = ui.UITurnMonsters.AddComponent<UIScreenFader>();
+            fader.FadeInLength = fader.FadeOutLength = fader.BackgroundImageAlphaLength = 0.1f;
+            fader.FadeInFromScale = fader.FadeOutToScale = 1f;
+            ui.TopGradient = Child(ui.gameObject, "TopGradient");
+            ui.TopGradient.AddComponent<UnityEngine.UI.Image>();
+            ui.BottomGradient = Child(ui.gameObject, "BottomGradient");
+            ui.BottomGradient.AddComponent<UnityEngine.UI.Image>();
 
             var cards = Inactive("UIPowerManager", null).AddComponent<UIPowerManager>();
             cards.Layout = Child(cards.gameObject, "Layout").transform;
@@ -133,7 +140,7 @@ namespace Game.Tests
             SingletonMonoBehaviour<PlayerInput>.Instance = input;
             var text = EngineLoop.CreatePrefab("TextEffect");
             text.AddComponent<TextMeshPro>();
-            GameType.GetField("TextEffectPrefab").SetValue(game, text);
+            game.TextEffectPrefab = text;
 
             foreach (var go in objects)
             {
@@ -150,14 +157,6 @@ namespace Game.Tests
         public static CharacterTurnSystem Turns => CharacterTurnSystem.Instance;
         public static DungeonMaster DM;
         public static Player Human;
-        public static readonly Type GameType = typeof(Player).Assembly.GetType("Game");
-
-        /// <summary>Sets Game.Instance.State by name (Loading, Playing, Victory, Defeat...).</summary>
-        public static void SetGameState(string state)
-        {
-            var game = GameType.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null);
-            GameType.GetProperty("State").SetValue(game, Enum.Parse(GameType.GetNestedType("GameStateId"), state));
-        }
 
         // ---------- prefabs ----------
 
@@ -176,9 +175,12 @@ namespace Game.Tests
             pres.CreatureRef = creature;
             pres.SortedRoot = sorted;
             pres.GroundHighlight = Child(t, "GroundHighlight");
-            var border = Child(pres.GroundHighlight, "Border");
-            border.AddComponent<SpriteRenderer>();
-            Child(border, "Square").AddComponent<SpriteRenderer>();
+            for (int size = 1; size <= 3; size++)
+            {
+                var border = Child(pres.GroundHighlight, "Border" + size);
+                border.AddComponent<SpriteRenderer>();
+                Child(border, "Square").AddComponent<SpriteRenderer>();
+            }
             pres.Base = Child(sorted, "Base");
             pres.SkinVisualsRoot = Child(sorted, "SkinVisualsRoot");
             pres.HealthBarRoot = Child(sorted, "HealthBarRoot");
@@ -259,7 +261,7 @@ namespace Game.Tests
             var lib = PrefabLibrary.Instance;
             if (lib != null)
             {
-                var all = new List<GameObject>(lib.AllPrefabs) { s };
+                var all = new List<GameObject>(lib.AllPrefabs ?? new GameObject[0]) { s };
                 lib.AllPrefabs = all.ToArray();
             }
             return s;

@@ -3,7 +3,7 @@
 using UnityEngine;
 using UnityEngine.InputSystem;
 
-namespace Game.Tests
+namespace GameTests
 {
     public static class EditorDriver
     {

@@ -1,10 +1,10 @@
 using Assets.SimpleLocalization.Scripts;
-using Game.Tests.Support;
+using GameTests.Support;
 using Spine.Unity;
 using TMPro;
 using UnityEngine;
 
-namespace Game.Tests
+namespace GameTests
 {
     /// <summary>
     /// The title scene ("Animations") as it loads: the title animation, the 3D menu with its buttons, the

@@ -6,9 +6,9 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using static Game.Tests.Creatures;
+using static GameTests.Creatures;
 
-namespace Game.Tests
+namespace GameTests
 {
     public enum PowerOwner { Hero, Ally, Monster }
 
@@ -155,7 +155,7 @@ namespace Game.Tests
             new PowerCase(Weapon<PierceThroughPower>()) { Run = f => f.Use(Fight.M), Check = f => Assert.Equal(3, f.Hp(f.Monster)) },
             new PowerCase(Weapon<WeaponRangedPower>()) { Acquire = PowerTargetAcquireId.NTargets, Setup = Both(Dmg(2), Set<WeaponRangedPower>(w => w.ProjectilePrefab = ProjectilePrefab())), Run = f => f.Use(Fight.F), Check = f => Assert.Equal(1, f.Hp(f.Far)) },
             new PowerCase(Weapon<WeaponRangedPower_Sanity>()) { Owner = PowerOwner.Monster, Acquire = PowerTargetAcquireId.NTargets, Setup = Both(Dmg(1), Set<WeaponRangedPower_Sanity>(w => w.ProjectilePrefab = ProjectilePrefab())),
-                Run = f => { f.Use(Fight.H); EngineLoop.RunFrames(200); f.Settle(); }, Check = f => { Assert.Equal(9, f.Hp(f.Hero)); Assert.Equal(8, f.Hp(f.Ally) + f.Hp(f.Monster) - 5 + 0 * 0); Assert.Equal(CreatureTeamId.Heroes, f.Hero.Team); } },
+                Run = f => { f.Use(Fight.H); EngineLoop.RunFrames(200); f.Settle(); }, Check = f => { Assert.Equal(9, f.Hp(f.Hero)); Assert.Equal(8, f.Hp(f.Ally)); Assert.Equal(CreatureTeamId.Heroes, f.Hero.Team); } },
             new PowerCase(Weapon<ExplosiveRangedPower>()) { Acquire = PowerTargetAcquireId.NTargets, Setup = Both(Dmg(2), Set<ExplosiveRangedPower>(w => w.ProjectilePrefab = ProjectilePrefab())), Run = f => f.Use(Fight.F), Check = f => Assert.Equal(1, f.Hp(f.Far)) },
             new PowerCase(Active<Barbarian_ThrowAxePower>()) { Setup = Both(Dmg(2), Set<Barbarian_ThrowAxePower>(w => w.ProjectilePrefab = ProjectilePrefab())), Run = f => f.Use(Fight.F), Check = f => Assert.Equal(1, f.Hp(f.Far)) },
             new PowerCase(Active<SplitShotPower>()) { Setup = Both(Dmg(2), Set<SplitShotPower>(w => w.ProjectilePrefab = ProjectilePrefab())), Run = f => f.Use(Fight.M, null, false, Fight.M, Fight.F), Check = f => { Assert.Equal(3, f.Hp(f.Monster)); Assert.Equal(1, f.Hp(f.Far)); } },
@@ -187,7 +187,7 @@ namespace Game.Tests
             // ----- buffs and curses
             new PowerCase(Active<DamagePotionPower>(CardGroupId.PotionCard)) { Run = f => { f.Use(Fight.H); f.Hit(f.Hero, f.Monster); }, Check = f => Assert.True(f.Monster.HealthRef.IsDead) },
             new PowerCase(Active<Lady_BlessPower>()) { Run = f => { f.Use(Fight.H); f.Hit(f.Hero, f.Monster); }, Check = f => Assert.True(f.Monster.HealthRef.IsDead) },
-            new PowerCase(Active<Dwarf_AlePower>()) { Run = f => { f.Use(Fight.H); SetSkills(f.Monster, 10); f.Hit(f.Hero, f.Monster); }, Check = f => Assert.True(f.Monster.HealthRef.IsDead) },
+            new PowerCase(Active<Dwarf_AlePower>()) { Run = f => { f.Use(Fight.H); Attributes(f.Monster).BaseDefence = 10; f.Hit(f.Hero, f.Monster); }, Check = f => Assert.True(f.Monster.HealthRef.IsDead) },
             new PowerCase(Active<DevotionPower>()) { Run = f => f.Use(Fight.A), Check = f => Assert.Equal(2, f.Ally.PrimaryActions.Amount) },
             new PowerCase(Active<HeroismPotionPower>(CardGroupId.PotionCard)) { Run = f => f.Use(Fight.A), Check = f => Assert.Equal(2, f.Ally.PrimaryActions.Amount) },
             new PowerCase(Active<DivineShieldPower>()) { Setup = Set<DivineShieldPower>(d => d.ShieldHealth = 1),
@@ -223,7 +223,7 @@ namespace Game.Tests
             new PowerCase(Active<Potion_MovementPower>(CardGroupId.PotionCard)) { Run = f => f.Use(Fight.A),
                 Check = f => { Assert.Equal(10, f.Ally.PrimaryActions.MaxSquaresToMovePerAction); f.EndCombat(); Assert.Equal(5, f.Ally.PrimaryActions.MaxSquaresToMovePerAction); } },
             new PowerCase(Active<Potion_EnlargePower>(CardGroupId.PotionCard)) { Setup = Set<Potion_EnlargePower>(p => p.ScaleSize = 1.5f), Run = f => f.Use(Fight.A),
-                Check = f => { Assert.Equal(new Vector2Int(2, 2), f.Ally.AsMapObject.Size); Assert.True(f.Ally == Area.TileAt<Creature>(new Vector2Int(3, 4)), f.Ally.AsMapObject.GridPosition + " " + string.Join(",", Area.TilesAt(new Vector2Int(3, 4)).Select(o => o.name))); f.EndCombat(); Assert.Equal(Vector2Int.one, f.Ally.AsMapObject.Size); } },
+                Check = f => { Assert.Equal(new Vector2Int(2, 2), f.Ally.AsMapObject.Size); Assert.Same(f.Ally, Area.TileAt<Creature>(new Vector2Int(3, 4))); f.EndCombat(); Assert.Equal(Vector2Int.one, f.Ally.AsMapObject.Size); } },
             new PowerCase(Active<Potion_InvisiblePower>(CardGroupId.PotionCard)) { Run = f => f.Use(Fight.A), Check = f => { Assert.False(f.Ally.CanBeTargetedDirectly()); f.EndCombat(); Assert.True(f.Ally.CanBeTargetedDirectly()); } },
             new PowerCase(Active<Potion_MaxIncomingDamagePower>(CardGroupId.PotionCard)) { Setup = Set<Potion_MaxIncomingDamagePower>(p => p.LimitDamage = 1), Arrange = f => SetWeaponDamage(f.Monster, 4),
                 Run = f => { f.Use(Fight.H); f.Hit(f.Monster, f.Hero); }, Check = f => Assert.Equal(9, f.Hp(f.Hero)) },
@@ -261,9 +261,9 @@ namespace Game.Tests
                 } },
             new PowerCase(Active<Rune_RebirthPower>(CardGroupId.RuneCard)) { Arrange = f =>
                 {
-                    var skin = f.Hero.GetComponentInChildren<CreatureClothes>().gameObject;
-                    PrefabLibrary.Instance.AllAvailablePlayerCharacters = new[] { PrefabLibrary.Instance.Find(PrefabLibrary.BarbarianId) };
-                    HeroCamp.SelectedStartingHeroes = new[] { new HeroCamp.StartingHeroData { HeroData = new PlayerProfile.UnlockedCharacterData { Asset_Id = PrefabLibrary.BarbarianId } }, null, null };
+                    PrefabLibrary.Instance.AllAvailablePlayerCharacters = new[] { PrefabLibrary.Instance.Find(PrefabLibrary.DwarfId), PrefabLibrary.Instance.Find(PrefabLibrary.BarbarianId) };
+                    HeroCamp.SelectedStartingHeroes = new[] { PrefabLibrary.DwarfId, PrefabLibrary.BarbarianId, PrefabLibrary.DwarfId }
+                        .Select(id => new HeroCamp.StartingHeroData { HeroData = new PlayerProfile.UnlockedCharacterData { Asset_Id = id } }).ToArray();
                 },
                 Run = f => { f.Hero.HealthRef.ReceiveDamageSource(f.Monster.GetDefaultWeapon().PowerPrefabInstance, 20, f.Monster.AsMapObject, DamageId.Body, CreatureTeamId.Monsters); f.Settle(); },
                 Check = f => { var reborn = f.NewCreature(); Assert.NotNull(reborn); Assert.Equal(Fight.H, reborn.AsMapObject.GridPosition); Assert.Contains(reborn, Human.CreaturesUnderMyCommand); } },
@@ -271,7 +271,7 @@ namespace Game.Tests
             // ----- summons and spawners
             new PowerCase(Active<SummonCreaturePower>()) { Setup = Set<SummonCreaturePower>(s => s.SubTemplate = Skin("Wolf", new AssetId(7001), CreatureTeamId.Heroes, 4, Sword())),
                 Run = f => f.Use(new Vector2Int(1, 2)), Check = f => { var wolf = Area.TileAt<Creature>(new Vector2Int(1, 2)); Assert.True(wolf.IsSummon); Assert.True(wolf.GetComponentInChildren<CreatureClothes>().IsSummon); f.EndCombat(); Assert.True(wolf.HealthRef.IsDead); } },
-            new PowerCase(Active<Dwarf_HideBarrelPower>()) { Setup = Set<Dwarf_HideBarrelPower>(s => s.SubTemplate = Skin("Barrel", new AssetId(7002), CreatureTeamId.Heroes, 1)),
+            new PowerCase(Active<Dwarf_HideBarrelPower>()) { Setup = Set<Dwarf_HideBarrelPower>(s => { s.SubTemplate = Skin("Barrel", new AssetId(7002), CreatureTeamId.Heroes, 1); s.SubTemplate.GetComponent<HeroAttributes>().SaveVsDeath = 0; s.SubTemplate.GetComponent<HeroAttributes>().BaseDefence = 0; }),
                 Run = f => { f.Use(new Vector2Int(3, 3)); Assert.False(f.Hero.gameObject.activeSelf); f.Hit(f.Monster, Area.TileAt<Creature>(new Vector2Int(3, 3))); },
                 Check = f => { Assert.True(f.Hero.gameObject.activeSelf); Assert.Same(f.Hero, Area.TileAt<Creature>(Fight.H)); Assert.Equal(3, f.Hp(f.Monster)); } },
             new PowerCase(Passive<SpawnEnemiesPower>(PowerOwner.Monster)) { Check = f => Assert.Equal(CreatureTeamId.Monsters, f.NewCreature().Team) },

@@ -3,11 +3,12 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace Game.Tests
+namespace GameTests
 {
     public class QuestLevel
     {
-        private readonly List<(long id, Vector2Int cell, MapData.PropertiesGroup props)> objects = new List<(long, Vector2Int, MapData.PropertiesGroup)>();
+        private readonly List<List<(long id, Vector2Int cell, MapData.PropertiesGroup props)>> floors = new List<List<(long, Vector2Int, MapData.PropertiesGroup)>> { new List<(long, Vector2Int, MapData.PropertiesGroup)>() };
+        private List<(long id, Vector2Int cell, MapData.PropertiesGroup props)> objects => floors[floors.Count - 1];
         public readonly MapData.SceneData Data = new MapData.SceneData();
 
         /// <summary>A room of floor from (1,1) to (w,h) with walls round it.</summary>
@@ -16,6 +17,13 @@ namespace Game.Tests
             for (int x = 0; x <= w + 1; x++)
                 for (int y = 0; y <= h + 1; y++)
                     Put(x == 0 || y == 0 || x == w + 1 || y == h + 1 ? Board.WallId : Board.FloorId, x, y);
+            return this;
+        }
+
+        /// <summary>Starts the next floor (map area); later objects go there.</summary>
+        public QuestLevel NextFloor()
+        {
+            floors.Add(new List<(long, Vector2Int, MapData.PropertiesGroup)>());
             return this;
         }
 
@@ -58,23 +66,28 @@ namespace Game.Tests
 
         public byte[] Bytes()
         {
-            var area = new MapData.MapAreaData();
-            int n = objects.Count;
-            area.MapObjects.SceneId = new uint[n];
-            area.MapObjects.PrefabId = new long[n];
-            area.MapObjects.X = new byte[n];
-            area.MapObjects.Y = new byte[n];
-            area.MapObjects.RotationIndex = new byte[n];
-            area.MapObjects.PropertyGroups = new MapData.PropertiesGroup[n];
-            for (int i = 0; i < n; i++)
+            Data.MapAreas = new MapData.MapAreaData[floors.Count];
+            for (int f = 0; f < floors.Count; f++)
             {
-                area.MapObjects.SceneId[i] = (uint)(i + 1);
-                area.MapObjects.PrefabId[i] = objects[i].id;
-                area.MapObjects.X[i] = (byte)objects[i].cell.x;
-                area.MapObjects.Y[i] = (byte)objects[i].cell.y;
-                area.MapObjects.PropertyGroups[i] = objects[i].props;
+                var list = floors[f];
+                var area = new MapData.MapAreaData();
+                int n = list.Count;
+                area.MapObjects.SceneId = new uint[n];
+                area.MapObjects.PrefabId = new long[n];
+                area.MapObjects.X = new byte[n];
+                area.MapObjects.Y = new byte[n];
+                area.MapObjects.RotationIndex = new byte[n];
+                area.MapObjects.PropertyGroups = new MapData.PropertiesGroup[n];
+                for (int i = 0; i < n; i++)
+                {
+                    area.MapObjects.SceneId[i] = (uint)(f * 1000 + i + 1);
+                    area.MapObjects.PrefabId[i] = list[i].id;
+                    area.MapObjects.X[i] = (byte)list[i].cell.x;
+                    area.MapObjects.Y[i] = (byte)list[i].cell.y;
+                    area.MapObjects.PropertyGroups[i] = list[i].props;
+                }
+                Data.MapAreas[f] = area;
             }
-            Data.MapAreas = new[] { area };
             return new AbstractStorage(Data).ConvertDataStorageObjectToBytes();
         }
 

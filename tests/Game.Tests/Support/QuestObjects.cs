@@ -2,13 +2,14 @@
 // parts (MapObject, GlobalAssetId, MapPrefab), the object's own component and its inspector values.
 using UnityEngine;
 
-namespace Game.Tests
+namespace GameTests
 {
     public static class QuestObjects
     {
         public static readonly AssetId DoorId = new AssetId(900000000000000101);
         public static readonly AssetId MechanicalDoorId = new AssetId(900000000000000102);
         public static readonly AssetId LeverId = new AssetId(900000000000000103);
+        public static readonly AssetId PerceptionCheckId = new AssetId(900000000000000104);
 
         /// <summary>Adds the door, mechanical door and lever prefabs to the library the next board builds.</summary>
         public static void Register()
@@ -17,6 +18,7 @@ namespace Game.Tests
             QuestScene.ExtraPrefabs.Add(Door());
             QuestScene.ExtraPrefabs.Add(MechanicalDoor());
             QuestScene.ExtraPrefabs.Add(Lever());
+            QuestScene.ExtraPrefabs.Add(PerceptionCheck());
         }
 
         /// <summary>A door standing on its own floor cell: blocks paths and sight until opened; no portcullis is shown in this skin.</summary>
@@ -59,6 +61,18 @@ namespace Game.Tests
             lever.Untriggered = new[] { Board.Child(go, "Up") };
             lever.Triggered = new[] { Board.Child(go, "Down") };
             lever.OpenSfx = new AudioClip[0];
+            return go;
+        }
+
+        /// <summary>A spot on the floor that rolls for coins when a hero steps on it.</summary>
+        private static GameObject PerceptionCheck()
+        {
+            var go = Board.MapPrefab("PerceptionCheck", PerceptionCheckId, PrefabLibraryGroup.Triggers);
+            var states = go.AddComponent<SpriteStates>();
+            states.RendererRef = Board.Child(go, "Sprite").AddComponent<SpriteRenderer>();
+            var check = go.AddComponent<global::PerceptionCheck>();
+            check.Reward = global::PerceptionCheck.RewardType.Coins;
+            check.ClothesRef = states.RendererRef.gameObject;
             return go;
         }
 

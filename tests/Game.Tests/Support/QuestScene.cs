@@ -10,7 +10,7 @@ using Unity.Cinemachine;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Game.Tests
+namespace GameTests
 {
     public static class QuestScene
     {
@@ -55,6 +55,8 @@ namespace Game.Tests
 
             var library = Inactive("PrefabLibrary", objects).AddComponent<PrefabLibrary>();
             Board.BuildLibrary(library);
+            // Creatures keeps the last world's base prefab; a new board makes its own.
+            Creatures.BasePrefab = null;
             library.CreatureTemplate = Creatures.CreatureTemplate();
             library.CreatureTemplate.AddComponent<Interact>();
             library.CreatureTemplate.GetComponent<CreatureAI>().AIDataRef = library.CreatureTemplate.GetComponent<CreatureAIData>();
@@ -78,11 +80,14 @@ namespace Game.Tests
             all.RemoveAll(p => p.GetComponent<GlobalAssetId>().Id.Id == PrefabLibrary.SkeletonChickenId.Id || p.GetComponent<GlobalAssetId>().Id.Id == PrefabLibrary.MummyBasicId.Id);
             all.Add(chicken);
             all.AddRange(ExtraPrefabs);
+            ExtraPrefabs.Clear();
             library.AllPrefabs = all.ToArray();
             library.OverwhelmPowerPrefab = Creatures.Power<OverwhelmPower>("Overwhelm", CardGroupId.AttackCard, PowerTargetAcquireId.AdjacentManualSelectTargetAndFromPosition, PowerCastingTypeId.NoTarget, PowerCastingRequiredStateId.MustHaveCharacter);
             library.OverwhelmPowerPrefab.GetComponent<BasePower>().AIHowToUse = AIUsagePowerId.EnemyMelee;
             library.SkipTurnPowerPrefab = Creatures.Power<SkipTurnPower>("SkipTurn", CardGroupId.Unknown, PowerTargetAcquireId.None, PowerCastingTypeId.NoTarget);
             library.ExtraActionPowerPrefab = library.SkipTurnPowerPrefab;
+            library.Coin = EngineLoop.CreatePrefab("Coin", typeof(SpriteRenderer));
+            library.UICoin = EngineLoop.CreatePrefab("UICoin", typeof(Rigidbody2D), typeof(UICoin));
 
             var cameraGo = Inactive("WorldCamera", objects);
             cameraGo.transform.position = new Vector3(28f, -6f, -100f);
@@ -142,11 +147,17 @@ namespace Game.Tests
         }
 
         /// <summary>The TestQuest boot (GameBoot: profile 0, three heroes, then GameBoard + Game) on the given level, run until Game plays.</summary>
-        public static bool BootQuest(QuestLevel level)
+        public static bool BootQuest(QuestLevel level, bool tutorial = false)
         {
             Resources.Register(GameData.TestQuestLevel, new TextAsset(level.Bytes()));
+            // A fresh start: the game came from the menu, and no quest was won yet.
+            PlayerProfile.PreviousScene = PlayerProfile.SceneId.MainMenu;
+            HeroCamp.IsVictoriousFromGulak = false;
             RegisterScenes();
             BootScene.Build(D_I_V_I_N_E.GameBoot.GameBootOptions.TestQuest);
+            // The database asset names its tutorial map; the test quest is it only when asked.
+            var database = PlayerProfile.Instance.QuestDatabase_FullGame;
+            database.TutorialMap = tutorial ? database.QuestsInOrder[0] : new QuestDatabase.LevelData { UniqueId = new AssetId(999) };
             return EngineLoop.RunUntil(() => EngineLoop.ExceptionCount > 0 || GameState == "Playing", 600) && EngineLoop.ExceptionCount == 0;
         }
 
@@ -203,7 +214,7 @@ namespace Game.Tests
         {
             var objects = new List<GameObject>();
             var gameGo = Inactive("Game", objects);
-            dynamic game = gameGo.AddComponent(GameType);
+            var game = gameGo.AddComponent<global::Game>();
             game.CameraStartingPosition = Board.Child(gameGo, "CameraStart").transform;
             game.TextEffectPrefab = EngineLoop.CreatePrefab("TextEffect", typeof(TextMeshPro));
             var list = new Player[4];
@@ -253,6 +264,22 @@ namespace Game.Tests
             var pouch = (Pouch)Support.CampWiring.Add(Inactive("Pouch", objects), typeof(Pouch));
             pouch.UIRoot.AddComponent<UIScreenFader>();
             pouch.SecondaryCam.targetTexture = new RenderTexture(256, 256, 0);
+            // The tutorial's walkthrough: two hint bubbles (an arrow sprite and a localized text) and the big arrow.
+            var tutorial = Inactive("TutorialManager", objects).AddComponent<TutorialManager>();
+            tutorial.ObjectiveIndicators = new Transform[2];
+            for (int i = 0; i < 2; i++)
+            {
+                var indicator = Board.Child(tutorial.gameObject, "Objective" + i);
+                Board.Child(indicator, "Arrow").AddComponent<SpriteRenderer>();
+                var text = Board.Child(indicator, "Text");
+                text.AddComponent<TextMeshPro>();
+                text.AddComponent<Assets.SimpleLocalization.Scripts.LocalizeTextTMP>();
+                tutorial.ObjectiveIndicators[i] = indicator.transform;
+            }
+            var icon = Board.Child(tutorial.gameObject, "IconIndicator");
+            Board.Child(icon, "Arrow").AddComponent<SpriteRenderer>();
+            tutorial.IconIndicator = icon.AddComponent<TransformFollower>();
+
             // The skull's own animation (Spine eyes) plays no part here; it is there for HeroTrappedInsideSkull.
             Inactive("SkullOfFate", objects).AddComponent<SkullOfFate>().enabled = false;
 
@@ -305,10 +332,7 @@ namespace Game.Tests
 
         // ------------------------------------------------------------------ helpers
 
-        /// <summary>The game's Game class, named by reflection because the test namespace Game hides it.</summary>
-        public static readonly Type GameType = typeof(Player).Assembly.GetType("Game");
-
-        public static dynamic Game => GameType.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null);
+        public static global::Game Game => global::Game.Instance;
 
         public static string GameState => Game == null ? null : Game.State.ToString();
 
@@ -331,11 +355,13 @@ namespace Game.Tests
                     field.SetValue(component, AudioClip.Create(field.Name, 441, 1, 44100, false));
                 else if (type == typeof(AudioClip[]))
                     field.SetValue(component, new[] { AudioClip.Create(field.Name, 441, 1, 44100, false) });
+                else if (type == typeof(AnimationCurve))
+                    field.SetValue(component, new AnimationCurve());
                 else if (type == typeof(Material))
                     field.SetValue(component, new Material((Shader)null));
                 else if (type.IsArray && type.GetElementType().IsSubclassOf(typeof(UnityEngine.Object)))
                     field.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
-                else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type.Assembly != GameType.Assembly)
+                else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type.Assembly != typeof(global::Game).Assembly)
                 {
                     var added = Board.Child(component.gameObject, field.Name).AddComponent(type);
                     if (added is Renderer renderer)

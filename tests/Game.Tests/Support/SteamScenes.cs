@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Game.Tests.Support
+namespace GameTests.Support
 {
     /// <summary>The Steam screens as the menu, hero camp and game scenes hold them, with their inspector values.</summary>
     public static class SteamScenes
@@ -76,13 +76,11 @@ namespace Game.Tests.Support
         }
 
         /// <summary>The quest scene's Game (players 1-3 and the dungeon master, in Id order; cursors and the idle dungeon
-        /// master off), loaded and waiting for the other members, and MultiplayerMatch. Returns the players.
-        /// (The type Game is named by reflection: the test namespace Game hides it.)</summary>
+        /// master off), loaded and waiting for the other members, and MultiplayerMatch. Returns the players.</summary>
         public static Player[] Match()
         {
             var go = Inactive("Game");
-            var gameType = typeof(Player).Assembly.GetType("Game");
-            var game = go.AddComponent(gameType);
+            var game = go.AddComponent<Game>();
             var players = new Player[4];
             for (int i = 0; i < 3; i++)
             {
@@ -93,8 +91,8 @@ namespace Game.Tests.Support
             }
             players[3] = Child<DungeonMaster>(go.transform, "DungeonMaster", false);
             players[3].Id = PlayerId.ComputerDungeonMaster;
-            gameType.GetField("Players").SetValue(game, players);
-            gameType.GetProperty("State").SetValue(game, System.Enum.Parse(gameType.GetNestedType("GameStateId"), "WaitingForAllPlayersToCompleteLoading"));
+            game.Players = players;
+            game.State = Game.GameStateId.WaitingForAllPlayersToCompleteLoading;
             go.AddComponent<MultiplayerMatch>();
             go.SetActive(true);
             return players;
