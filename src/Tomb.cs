@@ -83,6 +83,13 @@ public class Tomb : Searchable
             }
         }
 
+        // An open tomb has no lid left to lift.
+        if (leadCandidate == null)
+        {
+            OnAnimationCompleted(eventArguments);
+            return;
+        }
+
         // The lid rises 3.5 units over 1.1 s and fades out during its last 0.15 s (delay 0.9 +
         // 0.15 = 1.05 s).
         var targetPos = leadCandidate.localPosition + Vector3.up * 3.5f;

@@ -31,14 +31,22 @@ namespace GameTests
             base.Dispose();
         }
 
-        /// <summary>The TestQuest boot (GameBoot → profile 0, three heroes → GameBoard + Game) on the given level, run until Game plays.</summary>
-        private global::Game Boot(QuestLevel level)
+        /// <summary>The real TestQuest boot (GameBoot → profile 0, three heroes → GameBoard + Game) on the level the editor saved, run until Game plays.
+        /// The library holds its MummyBasic as QuestScene holds the chicken.</summary>
+        private static global::Game BootTestQuest()
         {
-            Assert.True(QuestScene.BootQuest(level));
+            var mummy = Creatures.MonsterSkin("MummyBasic", PrefabLibrary.MummyBasicId, 5);
+            mummy.AddComponent<MapPrefab>().LibraryGroup = PrefabLibraryGroup.Enemies;
+            mummy.GetComponentInChildren<Spine.Unity.SkeletonAnimation>().skeletonDataAsset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+            QuestScene.ExtraPrefabs.Add(mummy);
+            Assert.True(QuestScene.BootQuest(QuestLevel.TestQuest()));
             return QuestScene.Game;
         }
 
         private static CharacterTurnSystem Turns => CharacterTurnSystem.Instance;
+
+        /// <summary>The exit of the saved test quest.</summary>
+        private static readonly Vector2Int Exit = new Vector2Int(7, 7);
 
         /// <summary>What a player does on a hero's turn, through the commands PlayerInput queues: attack an adjacent monster, walk up to one, or walk into the exit.</summary>
         private void PlayHeroTurn(Vector2Int exit)
@@ -57,7 +65,7 @@ namespace GameTests
             {
                 int sword = hero.Powers.FindIndex(p => p.PowerPrefabInstance is WeaponPower);
                 owner.CreateCommand(new InputActions.UsePower_InputCommand { PowerIndex = (byte)sword, TargetSquare = monster.AsMapObject.GridPosition, UseFromPosition = me.GridPosition });
-                turns.Add(hero.name + " hits " + monster.name + " at " + monster.AsMapObject.GridPosition);
+                turns.Add(hero.name + " hits " + monster.name + " at " + monster.AsMapObject.GridPosition + " (" + monster.HealthRef.Amount + " health)");
                 return;
             }
             var target = monster != null ? monster.AsMapObject.GridPosition : exit;
@@ -125,12 +133,13 @@ namespace GameTests
         [Fact]
         public void QuestPlaysFromLoadThroughCombatToVictory()
         {
-            var game = Boot(QuestLevel.Arena());
+            var game = BootTestQuest();
             Assert.Equal(3, (int)game.RegisteredHeroes.Count);
 
-            Assert.Equal("Victory", Play(new Vector2Int(7, 4)));
+            Assert.Equal("Victory", Play(Exit));
             Assert.Contains(turns, t => t.StartsWith("SkeletonChicken's turn (Combat)"));
             Assert.Contains(turns, t => t.Contains(" hits SkeletonChicken"));
+            Assert.Contains(turns, t => t.Contains(" hits MummyBasic"));
             Assert.True(turns.FindAll(t => t.Contains("takes the exit")).Count >= 3);
 
             EngineLoop.Frame();
@@ -158,7 +167,7 @@ namespace GameTests
                 .NextFloor().Room(7, 4)
                 .Put(PrefabLibrary.StairsId, 2, 2).WithByte(MapData.StoredPropertyId.ExitTileState_Byte, (byte)ExitTile.State.DecorationOnly)
                 .Put(PrefabLibrary.ExitId, 7, 4);
-            Boot(level);
+            Assert.True(QuestScene.BootQuest(level));
             Assert.Equal(0, Map.Instance.ActiveMapAreaIndex);
 
             Assert.Equal("Victory", Play(new Vector2Int(7, 4)));
@@ -169,15 +178,14 @@ namespace GameTests
         [Fact]
         public void QuestEndsInDefeatWhenAllHeroesFall()
         {
-            // Three chickens; the heroes only end their turns.
-            var level = QuestLevel.Arena().Put(PrefabLibrary.SkeletonChickenId, 3, 1).Put(PrefabLibrary.SkeletonChickenId, 3, 3);
-            Boot(level);
+            // The heroes only end their turns.
+            BootTestQuest();
             giveUp = true;
             // The final quest: a defeat there must not count as sparing the Gulak.
             PlayerProfile.Instance.ActiveProfile.Session.LastQuestId = PrefabLibrary.FinalQuestId;
             PlayerProfile.Instance.ActiveProfile.QuestProgressList[0].Asset_Id = PrefabLibrary.FinalQuestId;
 
-            Assert.Equal("Defeat", Play(new Vector2Int(7, 4), 200000));
+            Assert.Equal("Defeat", Play(Exit, 200000));
             EngineLoop.Frame();
             var saved = Saved();
             Assert.Equal(1, saved.QuestProgressList[0].FailedAttempts);

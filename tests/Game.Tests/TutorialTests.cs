@@ -18,13 +18,20 @@ namespace GameTests
         [Fact]
         public void TutorialHintsAdvanceStepByStep()
         {
-            QuestObjects.Register();
-            var level = new QuestLevel().Room(7, 4)
-                .Put(Board.StartLocationId, 1, 1).Put(Board.StartLocationId, 1, 2).Put(Board.StartLocationId, 1, 3)
-                .Put(QuestObjects.DoorId, 7, 2);
+            QuestTraps.Register();
+            // Three rooms in a row, split by walls at x = 6 and x = 11 with doors at (6,2) and (11,2); a skeleton chicken waits in the second.
+            var level = new QuestLevel();
+            for (int x = 0; x <= 16; x++)
+                for (int y = 0; y <= 5; y++)
+                {
+                    bool wall = x == 0 || y == 0 || x == 16 || y == 5 || ((x == 6 || x == 11) && y != 2);
+                    level.Put(wall ? Board.WallId : Board.FloorId, x, y);
+                }
+            level.Put(Board.StartLocationId, 1, 1).Put(Board.StartLocationId, 1, 2).Put(Board.StartLocationId, 1, 3)
+                .Put(QuestObjects.DoorId, 6, 2).Put(QuestObjects.DoorId, 11, 2).Put(PrefabLibrary.SkeletonChickenId, 9, 2);
             Assert.True(QuestScene.BootQuest(level, tutorial: true));
             var tutorial = Object.FindObjectOfType<TutorialManager>();
-            var door = Map.Instance.MapAreaRef.TileAt<Door>(new Vector2Int(7, 2));
+            var door = Map.Instance.MapAreaRef.TileAt<Door>(new Vector2Int(6, 2));
 
             // Step 1: move every hero.
             Assert.True(EngineLoop.RunUntil(() => Hint(tutorial) != null, 300));
@@ -50,6 +57,25 @@ namespace GameTests
             // Step 3: open the door.
             Assert.True(EngineLoop.RunUntil(() => Hint(tutorial) == LocalizationManager.Localize("Tutorial.Instruction.OpenDoor"), 600));
             Assert.NotNull(door.GetComponent<InteractableMapObject>());
+            var opener = Map.Instance.MapAreaRef.TileAt<Creature>(new Vector2Int(3, 2));
+            Assert.True(EngineLoop.RunUntil(() => Turns.IsAvaiableForPlayerInput(), 600));
+            var player = Turns.ActiveTurnCharacter.PlayerOwnerRef;
+            player.CreateCommand(new InputActions.ChangeActiveCharacter_InputCommand { GridPosition = opener.AsMapObject.GridPosition });
+            Assert.True(EngineLoop.RunUntil(() => Turns.IsAvaiableForPlayerInput() && Turns.ActiveTurnCharacter == opener, 600));
+            player.CreateCommand(new InputActions.Interact_InputCommand { TargetSquare = new Vector2Int(6, 2), UseFromPosition = new Vector2Int(5, 2) });
+
+            // Step 4: the fight; first the turn order, with the big arrow on the active hero's turn icon.
+            string click = LocalizationManager.Localize("Tutorial.Instruction.LeftClick");
+            Assert.True(EngineLoop.RunUntil(() => Hint(tutorial) == LocalizationManager.Localize("Tutorial.Instruction.TurnOrder", click), 1200), EngineLoop.LastException?.ToString() ?? Hint(tutorial));
+            Assert.True(tutorial.IconIndicator.gameObject.activeSelf);
+            Assert.Equal(Turns.State, CharacterTurnSystem.TurnBasedStateId.Combat);
+            Input.SetKey(KeyCode.Space, true);
+            EngineLoop.Frame();
+            Input.SetKey(KeyCode.Space, false);
+
+            // Then the chicken's stats: the hint moves to the enemy.
+            Assert.True(EngineLoop.RunUntil(() => Hint(tutorial) == LocalizationManager.Localize("Tutorial.Instruction.ViewHeroStats"), 1200), EngineLoop.LastException?.ToString() ?? Hint(tutorial));
+            Assert.False(tutorial.IconIndicator.gameObject.activeSelf);
             Assert.Equal(0, EngineLoop.ExceptionCount);
         }
     }

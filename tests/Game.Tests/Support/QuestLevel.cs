@@ -1,5 +1,5 @@
 // Small levels in the game's own level format (MapData.SceneData written by AbstractStorage), placed by
-// library id and grid cell as the editor stores them.
+// library id and grid cell as the editor stores them; or the test quest the editor itself saved.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,6 +10,11 @@ namespace GameTests
         private readonly List<List<(long id, Vector2Int cell, MapData.PropertiesGroup props)>> floors = new List<List<(long, Vector2Int, MapData.PropertiesGroup)>> { new List<(long, Vector2Int, MapData.PropertiesGroup)>() };
         private List<(long id, Vector2Int cell, MapData.PropertiesGroup props)> objects => floors[floors.Count - 1];
         public readonly MapData.SceneData Data = new MapData.SceneData();
+        private byte[] saved;
+
+        /// <summary>The test quest as the editor saved it (MapData.Save via Creator) in src/Resources/Levels/TestQuest.bytes: a walled room (2,2)-(7,7),
+        /// hero starts at (3,3), (4,3), (5,3), a SkeletonChicken at (5,6), a MummyBasic at (3,6), the exit at (7,7).</summary>
+        public static QuestLevel TestQuest() => new QuestLevel { saved = Resources.Load<TextAsset>(GameData.TestQuestLevel).bytes };
 
         /// <summary>A room of floor from (1,1) to (w,h) with walls round it.</summary>
         public QuestLevel Room(int w, int h)
@@ -66,6 +71,8 @@ namespace GameTests
 
         public byte[] Bytes()
         {
+            if (saved != null)
+                return saved;
             Data.MapAreas = new MapData.MapAreaData[floors.Count];
             for (int f = 0; f < floors.Count; f++)
             {
@@ -89,15 +96,6 @@ namespace GameTests
                 Data.MapAreas[f] = area;
             }
             return new AbstractStorage(Data).ConvertDataStorageObjectToBytes();
-        }
-
-        /// <summary>The quest used by QuestTests: a 7x4 room, three start locations on the left, a skeleton chicken and an exit on the right.</summary>
-        public static QuestLevel Arena()
-        {
-            return new QuestLevel().Room(7, 4)
-                .Put(Board.StartLocationId, 1, 1).Put(Board.StartLocationId, 1, 2).Put(Board.StartLocationId, 1, 3)
-                .Put(PrefabLibrary.SkeletonChickenId, 5, 2)
-                .Put(PrefabLibrary.ExitId, 7, 4);
         }
     }
 }

@@ -79,6 +79,8 @@ namespace GameTests.Support
         /// master off), loaded and waiting for the other members, and MultiplayerMatch. Returns the players.</summary>
         public static Player[] Match()
         {
+            // PreviousScene is a game static that outlives EngineLoop.Reset (a camp test leaves HeroCamp): start fresh.
+            PlayerProfile.PreviousScene = PlayerProfile.SceneId.MainMenu;
             var go = Inactive("Game");
             var game = go.AddComponent<Game>();
             var players = new Player[4];
