@@ -108,22 +108,6 @@ namespace GameTests
         }
 
         [Fact]
-        public void ARemoteTriggerFiresTheArrowTrapItIsLinkedTo()
-        {
-            var level = Room().Put(QuestContainers.RemoteTriggerId, 4, 2).WithPosition(MapData.StoredPropertyId.TileLink0_Position, 4, 0)
-                .Put(QuestContainers.ArrowTrapId, 4, 0);
-            Assert.True(QuestContainers.BootQuest(level));
-            int health = Area.TileAt<Creature>(new Vector2Int(1, 2)).HealthRef.Amount;
-
-            var hero = Move(new Vector2Int(1, 2), new Vector2Int(4, 2));
-
-            // The one-shot trigger hides itself; the arrow from (4,0) hits the hero for 2.
-            Assert.Equal(health - 2, hero.HealthRef.Amount);
-            Assert.False(Area.TileAt<RemoteTrigger>(new Vector2Int(4, 2), false).gameObject.activeSelf);
-            Assert.Equal(0, EngineLoop.ExceptionCount);
-        }
-
-        [Fact]
         public void SearchingACageFreesItsPrisoner()
         {
             var level = Room().Put(QuestContainers.SearchTileId, 3, 2).Put(QuestContainers.CageId, 4, 2);

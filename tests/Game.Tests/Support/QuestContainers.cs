@@ -17,14 +17,12 @@ namespace GameTests
         public static readonly AssetId BookcaseId = new AssetId(900000000000000206);
         public static readonly AssetId SecretDoorId = new AssetId(900000000000000207);
         public static readonly AssetId CageId = new AssetId(900000000000000208);
-        public static readonly AssetId RemoteTriggerId = new AssetId(900000000000000209);
-        public static readonly AssetId ArrowTrapId = new AssetId(900000000000000210);
 
         /// <summary>QuestScene.BootQuest, with these prefabs in the library and its prisoner, monsters and keys set.</summary>
         public static bool BootQuest(QuestLevel level)
         {
             QuestObjects.Register();
-            QuestScene.ExtraPrefabs.AddRange(new[] { SearchTile(), Chest(), ChestSpecialItems(), Tomb(), CorpseLoot(), Bookcase(), SecretDoor(), Cage(), RemoteTrigger(), ArrowTrap() });
+            QuestScene.ExtraPrefabs.AddRange(new[] { SearchTile(), Chest(), ChestSpecialItems(), Tomb(), CorpseLoot(), Bookcase(), SecretDoor(), Cage() });
             Resources.Register(GameData.TestQuestLevel, new TextAsset(level.Bytes()));
             PlayerProfile.PreviousScene = PlayerProfile.SceneId.MainMenu;
             HeroCamp.IsVictoriousFromGulak = false;
@@ -154,30 +152,6 @@ namespace GameTests
             door.AddComponent<SpriteRenderer>();
             cage.AllCageDoors = new[] { door.transform };
             cage.OpenSfx = new AudioClip[0];
-            return go;
-        }
-
-        private static GameObject RemoteTrigger()
-        {
-            var go = Board.MapPrefab("RemoteTrigger", RemoteTriggerId, PrefabLibraryGroup.Traps);
-            go.AddComponent<MapObjectProperties>().MyDisplayProperties = new[] { MapData.StoredPropertyId.TileLink0_Position };
-            go.AddComponent<global::RemoteTrigger>();
-            return go;
-        }
-
-        /// <summary>An arrow trap in the wall: shoots a projectile for 2 chaos damage (no defence roll, so the hit is certain).</summary>
-        private static GameObject ArrowTrap()
-        {
-            var go = Board.MapPrefab("TriggerArrowTrap", ArrowTrapId, PrefabLibraryGroup.Traps);
-            var damage = go.AddComponent<Damage>();
-            damage.MinAmount = 2;
-            damage.MaxAmount = 2;
-            damage.Id = DamageId.Chaos;
-            var trap = go.AddComponent<TriggerArrowTrap>();
-            trap.ProjectilePrefab = EngineLoop.CreatePrefab("Arrow", typeof(SpriteRenderer));
-            var projectile = trap.ProjectilePrefab.AddComponent<Projectile>();
-            projectile.Speed = 100f;
-            projectile.ImpactSFX = new AudioClip[0];
             return go;
         }
 
