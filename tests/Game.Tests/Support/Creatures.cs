@@ -242,7 +242,7 @@ namespace GameTests
             clothes.StartingTeam = team;
             clothes.MinStartingHealth = health;
             clothes.MaxStartingHealth = health;
-            clothes.DefaultBase = BasePrefab ?? MakeBasePrefab();
+            clothes.DefaultBase = BasePrefab != null ? BasePrefab : MakeBasePrefab();   // Unity null: a prefab of an earlier test is destroyed by EngineLoop.Reset
             clothes.CustomOverheadIconsPosition = Child(s, "OverheadIcons");
             clothes.StartingPowers = startingPowers;
             clothes.HeroCards = new GameObject[0];

@@ -80,7 +80,7 @@ namespace GameTests
         {
             var go = Board.MapPrefab(name, id, PrefabLibraryGroup.Connectors);
             var mo = go.GetComponent<MapObject>();
-            mo.IsPathBlocker = PathBlockingType.Static;
+            mo.IsPathBlocker = PathBlockingType.Dynamic;
             mo.IsVisionBlocker = true;
             go.AddComponent<InteractableMapObject>();
             var anims = go.AddComponent<MapObjectAnimations>();

@@ -33,6 +33,13 @@ namespace GameTests
             var input = PlayerInput.Instance;
             input.FloorCollisionLayer = 1 << FloorLayer;
             input.TransparentCollidersLayer = 1 << PropsLayer;
+            // The hover tooltip rows (icon, text) the skull's tooltip takes while a hero is trapped.
+            for (int i = 0; i < 3; i++)
+            {
+                var row = Child(input.OnHoverTooltip_RootOverheadIconTips, "Tip" + i).transform;
+                Child(row, "Icon").AddComponent<UnityEngine.UI.Image>();
+                Child(row, "Text").AddComponent<TextMeshProUGUI>();
+            }
             // The pouch starts closed, as CampScene has it.
             Pouch.Instance.UIRoot.SetActive(false);
             var bag = LootBag.Instance.gameObject;
