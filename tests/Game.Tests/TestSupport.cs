@@ -20,6 +20,13 @@ namespace GameTests
             Environment.SetEnvironmentVariable("HOME", Path.Combine(Root, "home"));
             Directory.CreateDirectory(Path.Combine(Root, "home", "Documents"));
             EngineLoop.Reset();
+            // The game's own statics live as long as the process: start each test as a fresh launch would.
+            PlayerProfile.ActiveLevelCreatorName = null;
+            PlayerProfile.ActiveLevelBytes = null;
+            PlayerProfile.PreviousScene = PlayerProfile.SceneId.MainMenu;
+            HeroCamp.SelectedStartingHeroes = new HeroCamp.StartingHeroData[3];
+            HeroCamp.IsVictoriousFromGulak = false;
+            IntroManager.DisplayMode = IntroManager.DisplayType.Intro;
         }
 
         public virtual void Dispose()
