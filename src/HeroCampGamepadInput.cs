@@ -222,9 +222,9 @@ public class HeroCampGamepadInput : SingletonMonoBehaviour<HeroCampGamepadInput>
         if (SingletonMonoBehaviour<GamepadManager>.Instance != null && SingletonMonoBehaviour<GamepadManager>.Instance.PrimaryGamepad != null)
             SingletonMonoBehaviour<GamepadManager>.Instance.PrimaryGamepad.OnButtonDownEvent.Remove(OnPrimaryGamepadButtonDown);
 
-        // This mirrors the subscription, which only happens in the gamepad version.
-        if(SingletonMonoBehaviour<GameBoot>.Instance != null &&  SingletonMonoBehaviour<GameBoot>.Instance.IsGamepadVersion())
-            LocalizationManager.OnLocalizationChanged -= UpdateAllCachedLocals;
+        // Removed whatever the input mode is now: the pad may be gone, and removing an absent
+        // handler is harmless.
+        LocalizationManager.OnLocalizationChanged -= UpdateAllCachedLocals;
 
         base.OnDestroy();
     }
