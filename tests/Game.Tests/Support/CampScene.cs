@@ -261,35 +261,7 @@ namespace GameTests.Support
             var grave = Add<UIGravediggerScreen>(graveGo);
             grave.Root.AddComponent<UIScreenFader>();
 
-            var heroScreen = Root("UIHeroScreen");
-            var hs = heroScreen.AddComponent<UIHeroScreen>();
-            hs.Root = Child(heroScreen.transform, "Root");
-            hs.Root.AddComponent<UIScreenFader>();
-            hs.Root_Buttons = Child(Child(hs.Root.transform, "Buttons").transform, "Row").transform;
-            for (int i = 0; i < 5; i++)
-                Child(hs.Root_Buttons, "Tab" + i);
-            hs.Root_Skills = Skills(hs.Root.transform);
-            hs.Root_Cards = Child(hs.Root.transform, "Cards").transform;
-            for (int i = 0; i < 4; i++)
-            {
-                var slot = Child(hs.Root_Cards, "CardSlot" + i).transform;
-                for (int j = 0; j < 4; j++)
-                    Add(Child(slot, "Type" + j), typeof(UICard));
-            }
-            var name = Child(hs.Root.transform, "Name");
-            hs.Name = name.AddComponent<TMP_InputField>();
-            hs.Name.textComponent = Child(name.transform, "Text").AddComponent<TextMeshProUGUI>();
-            hs.Name.onEndEdit.AddListener(hs.OnEditNameEnded);
-            Fill(hs);
-
-            var monster = Root("UIMonsterScreen");
-            var ms = monster.AddComponent<UIMonsterScreen>();
-            ms.Root = Child(monster.transform, "Root");
-            ms.Root_Skills = Skills(ms.Root.transform);
-            Fill(ms);
-            ms.Root.AddComponent<UIScreenFader>();
-            for (int i = 0; i < 2; i++)
-                Child(ms.Root_Buttons, "Tab" + i);
+            var (heroScreen, hs, monster, ms) = HeroAndMonsterScreens();
 
             foreach (var screen in new[] { p.UIRoot, e.Root, grave.Root, smith.Root, alchemist.Root, trainer.Root, wagon.Root, menu.RootScreen, hs.Root, ms.Root, us.Root })
                 screen.SetActive(false);
@@ -325,6 +297,41 @@ namespace GameTests.Support
             t.OverheadText = Add(Child(go.transform, "Tooltip"), typeof(LocalizeTextTMP)).GetComponent<TMP_Text>();
             Child(go.transform, "Outline").AddComponent<Outlinable>();
             return go;
+        }
+
+        /// <summary>The hero and monster screens, inactive, as their prefabs hold them.</summary>
+        public static (GameObject, UIHeroScreen, GameObject, UIMonsterScreen) HeroAndMonsterScreens()
+        {
+            var heroScreen = Root("UIHeroScreen");
+            var hs = heroScreen.AddComponent<UIHeroScreen>();
+            hs.Root = Child(heroScreen.transform, "Root");
+            hs.Root.AddComponent<UIScreenFader>();
+            hs.Root_Buttons = Child(Child(hs.Root.transform, "Buttons").transform, "Row").transform;
+            for (int i = 0; i < 5; i++)
+                Child(hs.Root_Buttons, "Tab" + i);
+            hs.Root_Skills = Skills(hs.Root.transform);
+            hs.Root_Cards = Child(hs.Root.transform, "Cards").transform;
+            for (int i = 0; i < 4; i++)
+            {
+                var slot = Child(hs.Root_Cards, "CardSlot" + i).transform;
+                for (int j = 0; j < 4; j++)
+                    Add(Child(slot, "Type" + j), typeof(UICard));
+            }
+            var name = Child(hs.Root.transform, "Name");
+            hs.Name = name.AddComponent<TMP_InputField>();
+            hs.Name.textComponent = Child(name.transform, "Text").AddComponent<TextMeshProUGUI>();
+            hs.Name.onEndEdit.AddListener(hs.OnEditNameEnded);
+            Fill(hs);
+
+            var monster = Root("UIMonsterScreen");
+            var ms = monster.AddComponent<UIMonsterScreen>();
+            ms.Root = Child(monster.transform, "Root");
+            ms.Root_Skills = Skills(ms.Root.transform);
+            Fill(ms);
+            ms.Root.AddComponent<UIScreenFader>();
+            for (int i = 0; i < 2; i++)
+                Child(ms.Root_Buttons, "Tab" + i);
+            return (heroScreen, hs, monster, ms);
         }
 
         private static Transform Skills(Transform parent)

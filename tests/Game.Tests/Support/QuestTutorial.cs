@@ -56,34 +56,7 @@ namespace GameTests
 
             QuestTraps.Skull();
 
-            var heroScreen = Root("UIHeroScreen");
-            var hs = heroScreen.AddComponent<UIHeroScreen>();
-            hs.Root = Child(heroScreen.transform, "Root");
-            hs.Root.AddComponent<UIScreenFader>();
-            hs.Root_Buttons = Child(Child(hs.Root.transform, "Buttons").transform, "Row").transform;
-            for (int i = 0; i < 5; i++)
-                Child(hs.Root_Buttons, "Tab" + i);
-            hs.Root_Skills = Skills(hs.Root.transform);
-            hs.Root_Cards = Child(hs.Root.transform, "Cards").transform;
-            for (int i = 0; i < 4; i++)
-            {
-                var slot = Child(hs.Root_Cards, "CardSlot" + i).transform;
-                for (int j = 0; j < 4; j++)
-                    Add(Child(slot, "Type" + j), typeof(UICard));
-            }
-            var name = Child(hs.Root.transform, "Name");
-            hs.Name = name.AddComponent<TMP_InputField>();
-            hs.Name.textComponent = Child(name.transform, "Text").AddComponent<TextMeshProUGUI>();
-            Fill(hs);
-
-            var monster = Root("UIMonsterScreen");
-            var ms = monster.AddComponent<UIMonsterScreen>();
-            ms.Root = Child(monster.transform, "Root");
-            ms.Root_Skills = Skills(ms.Root.transform);
-            Fill(ms);
-            ms.Root.AddComponent<UIScreenFader>();
-            for (int i = 0; i < 2; i++)
-                Child(ms.Root_Buttons, "Tab" + i);
+            var (heroScreen, hs, monster, ms) = GameTests.Support.CampScene.HeroAndMonsterScreens();
             hs.Root.SetActive(false);
             ms.Root.SetActive(false);
             heroScreen.SetActive(true);
@@ -144,27 +117,6 @@ namespace GameTests
             chest.Closed = new[] { Board.Child(go, "Closed") };
             chest.Opened = new[] { Board.Child(go, "Opened") };
             chest.Opened[0].SetActive(false);
-            return go;
-        }
-
-        private static Transform Skills(Transform parent)
-        {
-            var skills = Child(parent, "Skills").transform;
-            for (int i = 0; i < 8; i++)
-            {
-                var row = Child(skills, "Skill" + i).transform;
-                for (int j = 0; j < 4; j++)
-                    Child(row, "Part" + j);
-                Add(row.GetChild(0).gameObject, typeof(UIAttributeTooltip));
-                row.GetChild(3).gameObject.AddComponent<TextMeshProUGUI>();
-            }
-            return skills;
-        }
-
-        private static GameObject Root(string name)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
             return go;
         }
     }
