@@ -52,25 +52,7 @@ namespace GameTests
 
             BuildLibrary(Inactive("PrefabLibrary", objects).AddComponent<PrefabLibrary>());
 
-            var cameraGo = Inactive("WorldCamera", objects);
-            cameraGo.transform.position = new Vector3(28f, -6f, -100f);
-            var camera = cameraGo.AddComponent<Camera>();
-            camera.orthographic = true;
-            camera.orthographicSize = 40f;
-            var worldCamera = cameraGo.AddComponent<WorldCameraManager>();
-            worldCamera.CameraRef = camera;
-            worldCamera.CullingMaskCreator = ~0;
-            worldCamera.CullingMaskGame = ~0;
-            var vcam = Inactive("VirtualCamera", objects);
-            vcam.transform.position = new Vector3(28f, -6f, -100f);
-            worldCamera.VirtualCameraRef = vcam.AddComponent<CinemachineVirtualCamera>();
-            vcam.AddComponent<CameraManagement>();
-
-            var sceneSetup = Inactive("WorldCameraSceneSetup", objects).AddComponent<WorldCameraSceneSetup>();
-            sceneSetup.TopLeftBounds = Child(sceneSetup.gameObject, "TopLeft");
-            sceneSetup.TopLeftBounds.transform.position = new Vector3(-60f, 60f, 0f);
-            sceneSetup.BottomRightBounds = Child(sceneSetup.gameObject, "BottomRight");
-            sceneSetup.BottomRightBounds.transform.position = new Vector3(120f, -60f, 0f);
+            WorldCamera(objects);
 
             var audio = Inactive("AudioManager", objects);
             var manager = audio.AddComponent<AudioManager>();
@@ -388,6 +370,30 @@ namespace GameTests
         private static AudioClip Clip(string name)
         {
             return AudioClip.Create(name, 441, 1, 44100, false);
+        }
+
+        /// <summary>The board's world camera, its virtual camera and the camera bounds, as the GameBoard scene holds them.</summary>
+        public static void WorldCamera(List<GameObject> objects)
+        {
+            var cameraGo = Inactive("WorldCamera", objects);
+            cameraGo.transform.position = new Vector3(28f, -6f, -100f);
+            var camera = cameraGo.AddComponent<Camera>();
+            camera.orthographic = true;
+            camera.orthographicSize = 40f;
+            var worldCamera = cameraGo.AddComponent<WorldCameraManager>();
+            worldCamera.CameraRef = camera;
+            worldCamera.CullingMaskCreator = ~0;
+            worldCamera.CullingMaskGame = ~0;
+            var vcam = Inactive("VirtualCamera", objects);
+            vcam.transform.position = new Vector3(28f, -6f, -100f);
+            worldCamera.VirtualCameraRef = vcam.AddComponent<CinemachineVirtualCamera>();
+            vcam.AddComponent<CameraManagement>();
+
+            var sceneSetup = Inactive("WorldCameraSceneSetup", objects).AddComponent<WorldCameraSceneSetup>();
+            sceneSetup.TopLeftBounds = Child(sceneSetup.gameObject, "TopLeft");
+            sceneSetup.TopLeftBounds.transform.position = new Vector3(-60f, 60f, 0f);
+            sceneSetup.BottomRightBounds = Child(sceneSetup.gameObject, "BottomRight");
+            sceneSetup.BottomRightBounds.transform.position = new Vector3(120f, -60f, 0f);
         }
 
         private static GameObject Inactive(string name, List<GameObject> objects)

@@ -89,23 +89,7 @@ namespace GameTests
             library.Coin = EngineLoop.CreatePrefab("Coin", typeof(SpriteRenderer));
             library.UICoin = EngineLoop.CreatePrefab("UICoin", typeof(Rigidbody2D), typeof(UICoin));
 
-            var cameraGo = Inactive("WorldCamera", objects);
-            cameraGo.transform.position = new Vector3(28f, -6f, -100f);
-            var camera = cameraGo.AddComponent<Camera>();
-            camera.orthographic = true;
-            camera.orthographicSize = 40f;
-            var worldCamera = cameraGo.AddComponent<WorldCameraManager>();
-            worldCamera.CameraRef = camera;
-            worldCamera.CullingMaskCreator = ~0;
-            worldCamera.CullingMaskGame = ~0;
-            var vcam = Inactive("VirtualCamera", objects);
-            worldCamera.VirtualCameraRef = vcam.AddComponent<CinemachineVirtualCamera>();
-            vcam.AddComponent<CameraManagement>();
-            var sceneSetup = Inactive("WorldCameraSceneSetup", objects).AddComponent<WorldCameraSceneSetup>();
-            sceneSetup.TopLeftBounds = Board.Child(sceneSetup.gameObject, "TopLeft");
-            sceneSetup.TopLeftBounds.transform.position = new Vector3(-60f, 60f, 0f);
-            sceneSetup.BottomRightBounds = Board.Child(sceneSetup.gameObject, "BottomRight");
-            sceneSetup.BottomRightBounds.transform.position = new Vector3(120f, -60f, 0f);
+            Board.WorldCamera(objects);
 
             var audio = Inactive("AudioManager", objects);
             var manager = audio.AddComponent<AudioManager>();
