@@ -22,7 +22,6 @@ namespace UnityEngine
     public static class Application
     {
         public static string LastOpenedURL { get; private set; }
-        public static bool isEditor => false;
         public static bool isFocused { get; set; } = true;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;

@@ -36,8 +36,6 @@ namespace UnityEngine
         public virtual int width { get => m_Width; set => m_Width = value; }
         public virtual int height { get => m_Height; set => m_Height = value; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public virtual bool isReadable => true;
-        public Vector2 texelSize => new Vector2(m_Width > 0 ? 1f / m_Width : 0f, m_Height > 0 ? 1f / m_Height : 0f);
     }
 
     public class Texture2D : Texture
@@ -225,8 +223,6 @@ namespace UnityEngine
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
         public AudioClip() { }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
-        public bool GetData(float[] data, int offsetSamples) { Array.Clear(data, 0, data.Length); return true; }
-        public bool SetData(float[] data, int offsetSamples) => true;
     }
 
     public class Shader : Object
@@ -304,8 +300,6 @@ namespace UnityEngine
     {
         public Font() { }
         public Font(string name) { this.name = name; }
-        public int fontSize { get; set; } = 16;
-        public bool dynamic => true;
         public Material material { get; set; }
     }
 }
@@ -315,11 +309,8 @@ namespace UnityEngine.U2D
     public class SpriteAtlas : Object
     {
         internal readonly System.Collections.Generic.List<Sprite> m_Sprites = new System.Collections.Generic.List<Sprite>();
-        public int spriteCount => m_Sprites.Count;
-        public bool isVariant => false;
         public void Add(Sprite sprite) => m_Sprites.Add(sprite);
         public Sprite GetSprite(string name) { foreach (var s in m_Sprites) if (s.name == name || s.name == name + "(Clone)") return Object.Instantiate(s); return null; }
-        public int GetSprites(Sprite[] sprites) { int n = System.Math.Min(sprites.Length, m_Sprites.Count); for (int i = 0; i < n; i++) sprites[i] = Object.Instantiate(m_Sprites[i]); return m_Sprites.Count; }
         public bool CanBindTo(Sprite sprite) => m_Sprites.Contains(sprite);
     }
 }
