@@ -9,7 +9,6 @@ namespace Pathfinding
 {
     public struct Int3 : IEquatable<Int3>
     {
-        public const int Precision = 1000;
         public const float FloatPrecision = 1000f;
         public const float PrecisionFactor = 0.001f;
 
@@ -190,7 +189,6 @@ namespace Pathfinding
     public class GraphCollision
     {
         public bool collisionCheck = true;
-        public bool use2D = true;
         public float diameter = 1f;
         public int mask = -1;
     }

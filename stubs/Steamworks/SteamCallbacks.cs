@@ -134,8 +134,6 @@ namespace Steamworks
     public struct LobbyEnter_t
     {
         public ulong m_ulSteamIDLobby;
-        public uint m_rgfChatPermissions;
-        public bool m_bLocked;
         public uint m_EChatRoomEnterResponse;
     }
 
@@ -244,7 +242,6 @@ namespace Steamworks
 
     public struct SteamUGCRequestUGCDetailsResult_t
     {
-        public SteamUGCDetails_t m_details;
         public bool m_bCachedData;
     }
 

@@ -113,8 +113,6 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position;
         public InputButton button;
-        public GameObject pointerEnter;
-        public GameObject pointerPress;
     }
 
     public interface IEventSystemHandler

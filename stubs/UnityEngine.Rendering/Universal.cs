@@ -26,7 +26,6 @@ namespace UnityEngine.Rendering.Universal
     public class UniversalAdditionalCameraData : Behaviour
     {
         public AntialiasingMode antialiasing;
-        public bool renderPostProcessing;
     }
 
     public class Light2D : Behaviour

@@ -73,9 +73,6 @@ namespace UnityEngine
         public bool IsInTransition(int layerIndex) => false;
 
         public void SetTrigger(string name) { m_Bools[name] = true; }
-        public void ResetTrigger(string name) { m_Bools[name] = false; }
-        public void SetBool(string name, bool value) { m_Bools[name] = value; }
-        public bool GetBool(string name) => m_Bools.TryGetValue(name, out var v) && v;
         public void SetInteger(string name, int value) { m_Ints[name] = value; }
         public int GetInteger(string name) => m_Ints.TryGetValue(name, out var v) ? v : 0;
         public void SetFloat(string name, float value) { m_Floats[name] = value; }

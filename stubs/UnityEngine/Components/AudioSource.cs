@@ -9,11 +9,8 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
         public float panStereo;
-        public float spatialBlend;
-        public AudioMixerGroup outputAudioMixerGroup;
 
         private bool m_Playing;
         private bool m_Paused;

@@ -10,7 +10,6 @@ namespace UnityEngine
         public float farClipPlane = 1000f;
         public float depth;
         public int cullingMask = -1;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
         public RenderTexture targetTexture;
 

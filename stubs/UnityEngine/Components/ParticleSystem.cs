@@ -26,7 +26,6 @@ namespace UnityEngine
 
         public bool isPlaying => m_Running && !m_Paused && gameObject.activeInHierarchy && (m_Loop || Elapsed < m_Duration);
         public bool isPaused => m_Running && m_Paused;
-        public bool isStopped => !isPlaying && !isPaused;
 
         public void Play() => Play(true);
 

@@ -78,7 +78,6 @@ namespace UnityEngine
     {
         public Vector2 linearVelocity;
 
-        public float linearVelocityX { get => linearVelocity.x; set => linearVelocity.x = value; }
         public float linearVelocityY { get => linearVelocity.y; set => linearVelocity.y = value; }
     }
 

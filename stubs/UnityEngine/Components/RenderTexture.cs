@@ -25,7 +25,6 @@ namespace UnityEngine
             this.format = format;
         }
 
-        public bool IsCreated() => m_Pixels != null;
 
         public bool Create()
         {

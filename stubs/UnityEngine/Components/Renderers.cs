@@ -126,7 +126,6 @@ namespace UnityEngine
             m_Positions[index] = position;
         }
 
-        public Vector3 GetPosition(int index) => m_Positions[index];
     }
 
     public class Mesh : Object
@@ -145,7 +144,6 @@ namespace UnityEngine
         public Color[] colors { get => m_Colors.ToArray(); set => SetColors(new List<Color>(value ?? new Color[0])); }
         public Vector2[] uv { get => m_UV.ToArray(); set => SetUVs(0, new List<Vector2>(value ?? new Vector2[0])); }
         public Vector3[] normals => m_Normals.ToArray();
-        public int vertexCount => m_Vertices.Count;
 
         public void Clear()
         {

@@ -33,7 +33,6 @@ namespace UnityEngine
 
         public static string persistentDataPath => Dir(Env("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "unity-standin", companyName, productName)));
         public static string dataPath => Env("UNITY_DATA_PATH", AppContext.BaseDirectory.TrimEnd('/', '\\'));
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
 
         private static string Env(string name, string fallback) { var v = Environment.GetEnvironmentVariable(name); return string.IsNullOrEmpty(v) ? fallback : v; }
         private static string Dir(string p) { try { Directory.CreateDirectory(p); } catch (Exception) { } return p; }

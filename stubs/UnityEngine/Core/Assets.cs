@@ -23,7 +23,6 @@ namespace UnityEngine
             }
         }
         public byte[] bytes => m_Bytes;
-        public long dataSize => m_Bytes.Length;
         public override string ToString() => text;
     }
 
@@ -68,8 +67,6 @@ namespace UnityEngine
         {
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
-        public Color32[] GetPixels32() { var r = new Color32[m_Pixels.Length]; for (int i = 0; i < r.Length; i++) r[i] = m_Pixels[i]; return r; }
-        public void SetPixels32(Color32[] colors) { for (int i = 0; i < Math.Min(colors.Length, m_Pixels.Length); i++) m_Pixels[i] = colors[i]; }
         public bool LoadRawTextureData(byte[] data)
         {
             int bpp = format == TextureFormat.RGB24 ? 3 : format == TextureFormat.Alpha8 || format == TextureFormat.R8 ? 1 : 4;
@@ -82,7 +79,6 @@ namespace UnityEngine
             }
             return true;
         }
-        public byte[] GetRawTextureData() { var r = new byte[m_Pixels.Length * 4]; for (int i = 0; i < m_Pixels.Length; i++) { Color32 c = m_Pixels[i]; r[i * 4] = c.r; r[i * 4 + 1] = c.g; r[i * 4 + 2] = c.b; r[i * 4 + 3] = c.a; } return r; }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
@@ -202,7 +198,6 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Bounds bounds => new Bounds(new Vector3((rect.width / 2f - pivot.x) / pixelsPerUnit, (rect.height / 2f - pivot.y) / pixelsPerUnit, 0f), new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0.2f));
@@ -250,7 +245,6 @@ namespace UnityEngine
         private HashSet<string> m_Keywords = new HashSet<string>();
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
-        public string[] shaderKeywords { get { var a = new string[m_Keywords.Count]; m_Keywords.CopyTo(a); return a; } set { m_Keywords = new HashSet<string>(value ?? new string[0]); } }
         internal Material() : this((Shader)null) { }
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
         public Material(Material source) { CopyPropertiesFromMaterial(source); shader = source.shader; name = source.name; renderQueue = source.renderQueue; }
@@ -261,10 +255,8 @@ namespace UnityEngine
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
         public bool HasProperty(string n) => m_Props.ContainsKey(n);
         public bool HasProperty(int id) => HasProperty(Shader.NameOf(id));
-        public bool HasFloat(string n) => m_Props.TryGetValue(n, out var v) && v is float;
         public void SetFloat(string n, float v) => m_Props[n] = v;
         public void SetFloat(int id, float v) => SetFloat(Shader.NameOf(id), v);
         public float GetFloat(string n) => Get(n, 0f);
@@ -291,9 +283,6 @@ namespace UnityEngine
         public Vector2 GetTextureOffset(string n) => Get(n + "_ST_offset", Vector2.zero);
         public void SetTextureScale(string n, Vector2 v) => m_Props[n + "_ST_scale"] = v;
         public Vector2 GetTextureScale(string n) => Get(n + "_ST_scale", Vector2.one);
-        public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
     }
 
     public class Font : Object
@@ -310,7 +299,5 @@ namespace UnityEngine.U2D
     {
         internal readonly System.Collections.Generic.List<Sprite> m_Sprites = new System.Collections.Generic.List<Sprite>();
         public void Add(Sprite sprite) => m_Sprites.Add(sprite);
-        public Sprite GetSprite(string name) { foreach (var s in m_Sprites) if (s.name == name || s.name == name + "(Clone)") return Object.Instantiate(s); return null; }
-        public bool CanBindTo(Sprite sprite) => m_Sprites.Contains(sprite);
     }
 }

@@ -46,6 +46,5 @@ namespace UnityEngine.Assertions
 {
     public static class Assert
     {
-        public static void IsTrue(bool condition, string message = null) { if (!condition) throw new Exception("Assertion failed. " + message); }
     }
 }

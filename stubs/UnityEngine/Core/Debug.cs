@@ -29,7 +29,6 @@ namespace UnityEngine
         public static void Assert(bool condition, object message) { if (!condition) LogAssertion(message); }
         public static void Assert(bool condition, string message) { if (!condition) LogAssertion(message); }
         public static void Assert(bool condition, object message, Object context) { if (!condition) LogAssertion(message); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) LogAssertion(string.Format(format, args)); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }

@@ -277,6 +277,5 @@ namespace UnityEngine
         }
         internal static void SetCoroutineName(Coroutine co, string name) { if (co != null) co.m_MethodName = name; }
 
-        public static int RunningCoroutineCount { get { int n = 0; foreach (var c in s_Coroutines) if (!c.m_Done) n++; return n; } }
     }
 }

@@ -19,7 +19,6 @@ namespace UnityEngine.Events
         protected void RemoveDelegate(Delegate d) { if (m_Listeners == null || d == null) return; int i = m_Listeners.LastIndexOf(d); if (i >= 0) m_Listeners.RemoveAt(i); }
         protected Delegate[] Snapshot() => m_Listeners == null ? new Delegate[0] : m_Listeners.ToArray();
         public void RemoveAllListeners() { m_Listeners?.Clear(); }
-        public int ListenerCount => m_Listeners == null ? 0 : m_Listeners.Count;
     }
 
     [Serializable]

@@ -140,7 +140,6 @@ namespace UnityEngine
 
         public static GameObject Find(string name) => EngineLoop.FindGameObject(name);
         public static GameObject FindWithTag(string tag) { var a = EngineLoop.FindWithTag(tag); return a.Count > 0 ? a[0] : null; }
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => EngineLoop.FindWithTag(tag).ToArray();
     }
 
@@ -188,9 +187,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
         public bool didStart => m_Started;
-        public bool didAwake => m_Awoken;
         public Coroutine StartCoroutine(System.Collections.IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
         public Coroutine StartCoroutine(string methodName, object value)
@@ -207,6 +204,5 @@ namespace UnityEngine
         public void StopCoroutine(System.Collections.IEnumerator routine) => EngineLoop.StopCoroutine(this, routine);
         public void StopCoroutine(string methodName) => EngineLoop.StopCoroutineByName(this, methodName);
         public void StopAllCoroutines() => EngineLoop.StopAllCoroutines(this);
-        public static void print(object message) => Debug.Log(message);
     }
 }

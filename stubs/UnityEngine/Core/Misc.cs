@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         private static ulong s_State = (ulong)DateTime.Now.Ticks | 1UL;
 
-        public static void InitState(int seed) { s_State = (ulong)(uint)seed * 0x9E3779B97F4A7C15UL + 0x2545F4914F6CDD1DUL; if (s_State == 0) s_State = 1; Next(); }
         private static uint Next()
         {
             s_State ^= s_State << 13; s_State ^= s_State >> 7; s_State ^= s_State << 17;
@@ -21,7 +20,6 @@ namespace UnityEngine
             if (maxExclusive <= minInclusive) return minInclusive;
             return minInclusive + (int)(Next() % (uint)(maxExclusive - minInclusive));
         }
-        public static Vector2 insideUnitCircle { get { float a = Range(0f, Mathf.PI * 2f), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); } }
     }
 
     [Serializable]
@@ -58,7 +56,6 @@ namespace UnityEngine
             return Array.IndexOf(m_Keys, key);
         }
         public void RemoveKey(int index) { var l = new List<Keyframe>(m_Keys); l.RemoveAt(index); m_Keys = l.ToArray(); }
-        public int MoveKey(int index, Keyframe key) { RemoveKey(index); return AddKey(key); }
         public float Evaluate(float time)
         {
             var k = m_Keys;
@@ -80,7 +77,6 @@ namespace UnityEngine
             }
             return k[k.Length - 1].value;
         }
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));

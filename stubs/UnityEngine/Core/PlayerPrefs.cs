@@ -32,16 +32,12 @@ namespace UnityEngine
         private static void Set(string key, object value) { Values[key] = JsonSerializer.SerializeToElement(value); Save(); }
         public static void SetInt(string key, int value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, value);
-        public static void SetString(string key, string value) => Set(key, value ?? "");
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out var i) ? i : defaultValue;
         public static float GetFloat(string key) => GetFloat(key, 0f);
         public static float GetFloat(string key, float defaultValue) => Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue;
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save()
         {
             try { File.WriteAllText(FilePath, JsonSerializer.Serialize(Values)); }

@@ -19,7 +19,6 @@ namespace UnityEngine
             if (asset != null && string.IsNullOrEmpty(asset.name)) asset.name = LastPart(path);
             s_Registry[path] = asset;
         }
-        public static void RegisterPlaceholderType(Type type) => s_PlaceholderTypes.Add(type);
         internal static void ResetRegistry() { s_Registry.Clear(); s_Cache.Clear(); }
 
         public static IEnumerable<string> Roots

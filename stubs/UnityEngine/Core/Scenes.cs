@@ -25,7 +25,6 @@ namespace UnityEngine.SceneManagement
         public string path { get { var d = Data; return d != null ? "Assets/Scenes/" + d.name + ".unity" : ""; } }
         public int buildIndex { get { var d = Data; return d != null ? d.buildIndex : -1; } }
         public bool isLoaded { get { var d = Data; return d != null && d.isLoaded; } }
-        public int rootCount => EngineLoop.RootsOf(m_Handle).Length;
         public bool IsValid() { var d = Data; return d != null && d.isLoaded; }
         public GameObject[] GetRootGameObjects() => IsValid() ? EngineLoop.RootsOf(m_Handle) : new GameObject[0];
         public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
@@ -55,8 +54,6 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         public static int sceneCount => s_Scenes.Count;
-        public static int loadedSceneCount { get { int n = 0; foreach (var s in s_Scenes) if (s.isLoaded) n++; return n; } }
-        public static int sceneCountInBuildSettings => EngineLoop.BuildScenes.Count;
 
         internal static void ResetScenes(string first)
         {

@@ -12,7 +12,6 @@ namespace UnityEngine
         public static float unscaledTime => s_UnscaledTime;
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
         public static float realtimeSinceStartup => s_Realtime;
-        public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
         public static float fixedDeltaTime { get; set; } = 1f / 60f;
         public static int frameCount => s_FrameCount;
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = value < 0f ? 0f : value; }

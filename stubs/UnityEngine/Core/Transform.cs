@@ -29,7 +29,6 @@ namespace UnityEngine
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays) => EngineLoop.SetParent(this, p, worldPositionStays);
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_Parent) if (t == p) return true; return false; }
-        public void DetachChildren() { foreach (var c in m_Children.ToArray()) c.SetParent(null, true); }
         public Transform Find(string n)
         {
             var t = this;
@@ -134,8 +133,6 @@ namespace UnityEngine
         private Rect ParentRect => m_Parent is RectTransform p ? p.rect : new Rect(0, 0, 0, 0);
         private Vector2 AnchorReference { get { var pr = ParentRect; return new Vector2(pr.x + pr.width * Mathf.LerpUnclamped(m_AnchorMin.x, m_AnchorMax.x, m_Pivot.x), pr.y + pr.height * Mathf.LerpUnclamped(m_AnchorMin.y, m_AnchorMax.y, m_Pivot.y)); } }
 
-        public Vector2 anchorMin { get => m_AnchorMin; set { var ap = anchoredPosition; m_AnchorMin = value; anchoredPosition = ap; } }
-        public Vector2 anchorMax { get => m_AnchorMax; set { var ap = anchoredPosition; m_AnchorMax = value; anchoredPosition = ap; } }
         public Vector2 pivot { get => m_Pivot; set { var ap = anchoredPosition; m_Pivot = value; anchoredPosition = ap; } }
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
         public Vector2 anchoredPosition

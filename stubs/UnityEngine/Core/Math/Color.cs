@@ -23,7 +23,6 @@ namespace UnityEngine
         public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
         public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
-        public float maxColorComponent => Math.Max(r, Math.Max(g, b));
         public static Color Lerp(Color a, Color b, float t) { t = Mathf.Clamp01(t); return LerpUnclamped(a, b, t); }
         public static Color LerpUnclamped(Color a, Color b, float t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);

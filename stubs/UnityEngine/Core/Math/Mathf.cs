@@ -35,7 +35,6 @@ namespace UnityEngine
         public static float Log(float f, float p) => (float)Math.Log(f, p);
         public static float Log(float f) => (float)Math.Log(f);
         public static float Log10(float f) => (float)Math.Log10(f);
-        public static float Ceil(float f) => (float)Math.Ceiling(f);
         public static float Floor(float f) => (float)Math.Floor(f);
         public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
@@ -47,17 +46,12 @@ namespace UnityEngine
         public static float Clamp01(float value) => value < 0f ? 0f : (value > 1f ? 1f : value);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-        public static float LerpAngle(float a, float b, float t) { float d = Repeat(b - a, 360f); if (d > 180f) d -= 360f; return a + d * Clamp01(t); }
         public static float MoveTowards(float current, float target, float maxDelta) => Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-        public static float MoveTowardsAngle(float current, float target, float maxDelta) { float d = DeltaAngle(current, target); if (-maxDelta < d && d < maxDelta) return target; return MoveTowards(current, current + d, maxDelta); }
         public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = -2f * t * t * t + 3f * t * t; return to * t + from * (1f - t); }
-        public static bool Approximately(float a, float b) => Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
         public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
         public static float DeltaAngle(float current, float target) { float d = Repeat(target - current, 360f); if (d > 180f) d -= 360f; return d; }
-        public static bool IsPowerOfTwo(int value) => value > 0 && (value & (value - 1)) == 0;
-        public static int NextPowerOfTwo(int value) { int p = 1; while (p < value) p <<= 1; return p; }
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed = Infinity) => SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {

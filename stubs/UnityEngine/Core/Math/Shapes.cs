@@ -12,7 +12,6 @@ namespace UnityEngine
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
         public Rect(Rect source) : this(source.x, source.y, source.width, source.height) { }
         public static Rect zero => new Rect(0, 0, 0, 0);
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
         public float x { get => m_X; set => m_X = value; }
         public float y { get => m_Y; set => m_Y = value; }
         public float width { get => m_Width; set => m_Width = value; }
@@ -30,8 +29,6 @@ namespace UnityEngine
         public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
         public bool Contains(Vector3 p) => Contains((Vector2)p);
         public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
-        public static Vector2 NormalizedToPoint(Rect r, Vector2 n) => new Vector2(Mathf.Lerp(r.x, r.xMax, n.x), Mathf.Lerp(r.y, r.yMax, n.y));
-        public static Vector2 PointToNormalized(Rect r, Vector2 p) => new Vector2(Mathf.InverseLerp(r.x, r.xMax, p.x), Mathf.InverseLerp(r.y, r.yMax, p.y));
         public static bool operator ==(Rect a, Rect b) => a.Equals(b);
         public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
         public bool Equals(Rect o) => m_X == o.m_X && m_Y == o.m_Y && m_Width == o.m_Width && m_Height == o.m_Height;
@@ -58,7 +55,6 @@ namespace UnityEngine
         public bool Contains(Vector3 p) { var a = min; var b = max; return p.x >= a.x && p.y >= a.y && p.z >= a.z && p.x <= b.x && p.y <= b.y && p.z <= b.z; }
         public bool Intersects(Bounds o) { var a = min; var b = max; var c = o.min; var d = o.max; return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z; }
         public Vector3 ClosestPoint(Vector3 p) => Vector3.Max(min, Vector3.Min(max, p));
-        public float SqrDistance(Vector3 p) => (ClosestPoint(p) - p).sqrMagnitude;
         public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
         public static bool operator !=(Bounds a, Bounds b) => !(a == b);
         public bool Equals(Bounds o) => m_Center.Equals(o.m_Center) && m_Extents.Equals(o.m_Extents);
@@ -73,7 +69,6 @@ namespace UnityEngine
         public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
         public Vector3 origin { get => m_Origin; set => m_Origin = value; }
         public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
         public override string ToString() => string.Format("Origin: {0}, Dir: {1}", m_Origin, m_Direction);
     }
 }
