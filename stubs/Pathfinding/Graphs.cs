@@ -103,10 +103,6 @@ namespace Pathfinding
             get { return AstarData.GetGraph(this); }
         }
 
-        public Vector3 RandomPointOnSurface()
-        {
-            return (Vector3)position;
-        }
     }
 
     public class GridNode : GraphNode
@@ -223,18 +219,6 @@ namespace Pathfinding
             list.Add(graph);
             graphs = list.ToArray();
             return graph;
-        }
-
-        public bool RemoveGraph(NavGraph graph)
-        {
-            var list = new List<NavGraph>(graphs);
-            bool removed = list.Remove(graph);
-            graphs = list.ToArray();
-            if (removed)
-            {
-                graph.DestroyAllNodes();
-            }
-            return removed;
         }
 
         public static NavGraph GetGraph(GraphNode node)

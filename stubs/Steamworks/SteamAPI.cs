@@ -22,16 +22,6 @@ namespace Steamworks
             s_Initialized = false;
         }
 
-        public static bool IsSteamRunning()
-        {
-            return s_Initialized;
-        }
-
-        public static bool RestartAppIfNecessary(AppId_t unOwnAppID)
-        {
-            return false;
-        }
-
         public static void RunCallbacks()
         {
             SteamStandIn.RunCallbacks();
@@ -45,18 +35,10 @@ namespace Steamworks
             return SteamStandIn.LocalUser;
         }
 
-        public static bool BLoggedOn()
-        {
-            return true;
-        }
     }
 
     public static class SteamFriends
     {
-        public static string GetPersonaName()
-        {
-            return SteamStandIn.Local.Name;
-        }
 
         public static string GetFriendPersonaName(CSteamID steamIDFriend)
         {
@@ -84,11 +66,6 @@ namespace Steamworks
         {
             var user = SteamStandIn.FindUser(steamIDFriend.m_SteamID);
             return user != null ? SteamUtils.AvatarHandleFor(user.Id) : 0;
-        }
-
-        public static void ActivateGameOverlay(string pchDialog)
-        {
-            SteamStandIn.LastOverlay = "dialog:" + pchDialog;
         }
 
         public static void ActivateGameOverlayToWebPage(string pchURL, EActivateGameOverlayToWebPageMode eMode = EActivateGameOverlayToWebPageMode.k_EActivateGameOverlayToWebPageMode_Default)
@@ -135,10 +112,6 @@ namespace Steamworks
             return string.Empty;
         }
 
-        public static void ClearRichPresence()
-        {
-            SteamStandIn.Local.RichPresence.Clear();
-        }
     }
 
     public static class SteamUtils
@@ -159,11 +132,6 @@ namespace Steamworks
         public static bool IsSteamRunningOnSteamDeck()
         {
             return Environment.GetEnvironmentVariable("STEAM_DECK") == "1";
-        }
-
-        public static bool IsOverlayEnabled()
-        {
-            return false;
         }
 
         private static readonly List<ulong> s_AvatarOwners = new List<ulong>();

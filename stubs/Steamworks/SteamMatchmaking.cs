@@ -152,28 +152,6 @@ namespace Steamworks
             return new CSteamID(lobby.Owner);
         }
 
-        public static bool SetLobbyJoinable(CSteamID steamIDLobby, bool bLobbyJoinable)
-        {
-            var lobby = SteamStandIn.FindLobby(steamIDLobby.m_SteamID);
-            if (lobby == null || lobby.Owner != SteamStandIn.Local.Id)
-            {
-                return false;
-            }
-            lobby.Joinable = bLobbyJoinable;
-            return true;
-        }
-
-        public static bool SetLobbyType(CSteamID steamIDLobby, ELobbyType eLobbyType)
-        {
-            var lobby = SteamStandIn.FindLobby(steamIDLobby.m_SteamID);
-            if (lobby == null || lobby.Owner != SteamStandIn.Local.Id)
-            {
-                return false;
-            }
-            lobby.Type = eLobbyType;
-            return true;
-        }
-
         /// <summary>Only the owner may write; a null or empty value removes the key.</summary>
         public static bool SetLobbyData(CSteamID steamIDLobby, string pchKey, string pchValue)
         {
@@ -204,11 +182,6 @@ namespace Steamworks
                 return value;
             }
             return string.Empty;
-        }
-
-        public static bool DeleteLobbyData(CSteamID steamIDLobby, string pchKey)
-        {
-            return SetLobbyData(steamIDLobby, pchKey, null);
         }
 
         public static void SetLobbyMemberData(CSteamID steamIDLobby, string pchKey, string pchValue)
@@ -337,14 +310,6 @@ namespace Steamworks
             local.AcceptedP2P.Add(steamIDRemote.m_SteamID);
             local.RequestedP2P.Remove(steamIDRemote.m_SteamID);
             return true;
-        }
-
-        public static bool CloseP2PSessionWithUser(CSteamID steamIDRemote)
-        {
-            var local = SteamStandIn.Local;
-            local.RequestedP2P.Remove(steamIDRemote.m_SteamID);
-            local.Inbox.RemoveAll(p => p.Sender == steamIDRemote.m_SteamID);
-            return local.AcceptedP2P.Remove(steamIDRemote.m_SteamID);
         }
 
         public static bool IsP2PPacketAvailable(out uint pcubMsgSize, int nChannel = 0)

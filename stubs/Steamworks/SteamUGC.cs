@@ -484,11 +484,6 @@ namespace Steamworks
             return false;
         }
 
-        public static bool ReleaseQueryUGCRequest(UGCQueryHandle_t handle)
-        {
-            return s_Queries.Remove(handle.m_UGCQueryHandle);
-        }
-
         // Subscriptions, downloads and votes
 
         public static SteamAPICall_t SubscribeItem(PublishedFileId_t nPublishedFileID)

@@ -25,7 +25,6 @@ namespace UnityEngine
             this.format = format;
         }
 
-
         public bool Create()
         {
             if (m_Pixels == null || m_Pixels.Length != m_Width * m_Height) m_Pixels = new Color[Math.Max(0, m_Width * m_Height)];

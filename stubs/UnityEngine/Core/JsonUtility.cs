@@ -39,12 +39,6 @@ namespace UnityEngine
             return o;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
-            using (var doc = Parse(json)) ReadObject(doc.RootElement, objectToOverwrite, objectToOverwrite.GetType(), 0);
-        }
-
         private static JsonDocument Parse(string json)
         {
             try { return JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }); }

@@ -83,10 +83,5 @@ namespace UnityEngine
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
         }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
     }
 }

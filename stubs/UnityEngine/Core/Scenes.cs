@@ -111,19 +111,6 @@ namespace UnityEngine.SceneManagement
             foreach (var s in s_Scenes) if (s.buildIndex == buildIndex) return new Scene(s.handle);
             return new Scene(0);
         }
-        public static Scene CreateScene(string sceneName)
-        {
-            foreach (var s in s_Scenes) if (s.name == sceneName) throw new ArgumentException("A scene with the name '" + sceneName + "' already exists");
-            var d = new SceneData { handle = ++s_NextHandle, name = sceneName, buildIndex = -1, isLoaded = true };
-            s_Scenes.Add(d);
-            return new Scene(d.handle);
-        }
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            var d = GetData(scene.handle);
-            if (d == null || !d.isLoaded) throw new ArgumentException("Scene is not valid or not loaded");
-            EngineLoop.MoveToScene(go, d.handle);
-        }
 
         private static string NameOf(int buildIndex)
         {

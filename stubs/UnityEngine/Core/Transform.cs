@@ -73,7 +73,6 @@ namespace UnityEngine
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
 
-
         public Vector3 TransformPoint(Vector3 p)
         {
             var v = m_LocalRotation * Vector3.Scale(m_LocalScale, p) + m_LocalPosition;

@@ -153,12 +153,6 @@ namespace UnityEngine
             return c != null && c.wasPressedThisFrame;
         }
 
-        public static bool GetKeyUp(KeyCode key)
-        {
-            ButtonControl c = Resolve(key);
-            return c != null && c.wasReleasedThisFrame;
-        }
-
         public static bool GetMouseButton(int button)
         {
             ButtonControl c = MouseButton(button);
@@ -259,14 +253,5 @@ namespace UnityEngine
                 InputState.Set(Mouse.current.position, new Vector2(position.x, position.y));
         }
 
-        public static void SetAxis(string axisName, float value)
-        {
-            s_Axes[axisName] = value;
-        }
-
-        public static void SetTouches(params Touch[] touches)
-        {
-            s_Touches = touches ?? new Touch[0];
-        }
     }
 }
