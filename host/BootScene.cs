@@ -30,17 +30,13 @@ public static class BootScene
         Inactive("GameSettings", objects).AddComponent<GameSettings>();
         Inactive("VisualEffectsManagement", objects).AddComponent<VisualEffectsManagement>();
 
-        var localization = Inactive("LocalizationController", objects).AddComponent<LocalizationController>();
-        var font = ScriptableObject.CreateInstance<TMP_FontAsset>();
-        var languages = (SupportedLanguages[])System.Enum.GetValues(typeof(SupportedLanguages));
-        localization.SupportedLanguagesSpecs = new LanguageData[languages.Length];
-        for (int i = 0; i < languages.Length; i++)
-            localization.SupportedLanguagesSpecs[i] = new LanguageData { language = languages[i], Primary = font, Secondary = font, Header = font };
+        Localization(Inactive("LocalizationController", objects));
 
         var profile = Inactive("PlayerProfile", objects).AddComponent<PlayerProfile>();
         profile.QuestDatabase_FullGame = GameData.Quests();
         profile.QuestDatabase_Demo = profile.QuestDatabase_FullGame;
         profile.StartingHeroesForNewProfile = GameData.StartingHeroes();
+        GameData.Library(Inactive("PrefabLibrary", objects).AddComponent<PrefabLibrary>(), profile.StartingHeroesForNewProfile);
 
         var loading = Inactive("LoadingManager", objects).AddComponent<LoadingManager>();
         var fade = new GameObject("FadeScreen", typeof(RectTransform));
@@ -74,6 +70,23 @@ public static class BootScene
         foreach (var go in objects)
             go.SetActive(true);
         return boot;
+    }
+
+    /// <summary>The boot scene's LocalizationController: a font asset per language, named after it, and the global words.</summary>
+    public static LocalizationController Localization(GameObject go)
+    {
+        var localization = go.AddComponent<LocalizationController>();
+        var languages = (SupportedLanguages[])System.Enum.GetValues(typeof(SupportedLanguages));
+        localization.SupportedLanguagesSpecs = new LanguageData[languages.Length];
+        for (int i = 0; i < languages.Length; i++)
+        {
+            var font = ScriptableObject.CreateInstance<TMP_FontAsset>();
+            font.name = languages[i].ToString();
+            localization.SupportedLanguagesSpecs[i] = new LanguageData { language = languages[i], Primary = font, Secondary = font, Header = font };
+        }
+        localization.GLW_Back = new TextData("HeroCamp.GamepadButtonHelper.Back");
+        localization.GLW_Apply = new TextData("Global.None");
+        return localization;
     }
 
     private static GameObject SteamPlatform()

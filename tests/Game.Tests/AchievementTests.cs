@@ -31,6 +31,7 @@ namespace GameTests
             go.SetActive(false);
             var pouch = CampWiring.Add<Pouch>(go);
             pouch.UIRoot.AddComponent<UIScreenFader>();
+            pouch.SecondaryCam.targetTexture = new RenderTexture(256, 256, 0);
             pouch.ReplacedCoinsCount = 10;
             go.SetActive(true);
             var manager = new GameObject("AchievementManager").AddComponent<AchievementManager>();

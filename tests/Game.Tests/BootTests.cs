@@ -58,6 +58,27 @@ namespace GameTests
             Assert.Equal(Steamworks.SteamUser.GetSteamID(), HeroCamp.SelectedStartingHeroes[2].PlayerId);
         }
 
+        [Theory]
+        [InlineData(GameBoot.GameBootOptions.HeroCamp, "HeroCamp")]
+        [InlineData(GameBoot.GameBootOptions.TestQuest, "Game")]
+        public void ASavedProfileHoldingBoughtItemsBootsAndKeepsThem(GameBoot.GameBootOptions option, string scene)
+        {
+            Boot(GameBoot.GameBootOptions.HeroCamp);
+            var hero = PlayerProfile.Instance.ActiveProfile.UnlockedHeroes[0];
+            hero.Potions.Add(PrefabLibrary.HealingPotionId);
+            hero.Equipment.Add(PrefabLibrary.BodyDamageEquipmentId);
+            hero.Runes.Add(GameData.HealthRuneId);
+            PlayerProfile.Instance.SaveImmediately();
+
+            EngineLoop.Reset();
+            Boot(option);
+            Assert.True(Loaded("GameBoard") && Loaded(scene));
+            PlayerProfile.Instance.SaveImmediately();
+            var saved = (PlayerProfile.ProfileData)AbstractStorage.Load(File.ReadAllBytes(PlayerProfile.GetDirectoryForProfiles("Profile0")));
+            hero = saved.UnlockedHeroes[0];
+            Assert.Equal((PrefabLibrary.HealingPotionId, PrefabLibrary.BodyDamageEquipmentId, GameData.HealthRuneId), (hero.Potions[0], hero.Equipment[0], hero.Runes[0]));
+        }
+
         [Fact]
         public void IntroSceneLoadsIntro()
         {

@@ -146,9 +146,6 @@ namespace GameTests
         public void SpeechBubbleFadesInAndOut()
         {
             Boot();
-            var loc = Inactive("Localization", typeof(LocalizationController));
-            loc.GetComponent<LocalizationController>().SupportedLanguagesSpecs = new[] { new LanguageData { language = SupportedLanguages.EN } };
-            loc.SetActive(true);
 
             var displayer = Inactive("Bubble", typeof(TransformFollower));
             var pivot = new GameObject("Pivot");

@@ -18,7 +18,6 @@ namespace GameTests
         /// <summary>The "Intro" scene: the storybook with its book, hand, quill and text camera; the music and menus it reads.</summary>
         private static void BuildIntroScene()
         {
-            ProfilesUi.Localization();
             ProfilesUi.Audio();
             ProfilesUi.MessageBox();
             var music = new GameObject("Soundtrack");

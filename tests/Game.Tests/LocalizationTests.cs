@@ -1,5 +1,6 @@
 using Assets.SimpleLocalization.Scripts;
 using D_I_V_I_N_E;
+using GameTests.Support;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -46,7 +47,7 @@ namespace GameTests
         [Theory]
         [InlineData(true, "FR")]
         [InlineData(false, "DE")]
-        public void SavedLanguageSurvivesRestartOverSystemLanguage(bool userChose, string expected)
+        public void SavedLanguageSurvivesRestartAndTheCampsLoadOverSystemLanguage(bool userChose, string expected)
         {
             BootScene.Build(GameBoot.GameBootOptions.MainMenu);
             EngineLoop.RunFrames(2);
@@ -56,8 +57,9 @@ namespace GameTests
 
             EngineLoop.Reset();
             Application.systemLanguage = SystemLanguage.German;
-            BootScene.Build(GameBoot.GameBootOptions.MainMenu);
-            EngineLoop.RunFrames(100);
+            CampScene.Register();
+            BootScene.Build(GameBoot.GameBootOptions.HeroCamp);
+            Assert.True(EngineLoop.RunUntil(() => HeroCamp.Instance != null && HeroCamp.Instance.HasFinishLoading, 600));
 
             Assert.Equal(expected, LocalizationManager.Language);
             Assert.Equal(0, EngineLoop.ExceptionCount);

@@ -22,7 +22,6 @@ namespace GameTests
         private static void BootMenu()
         {
             BootScene.Build(GameBoot.GameBootOptions.MainMenu);
-            ProfilesUi.Localization();
             EngineLoop.RunFrames(200);
         }
 

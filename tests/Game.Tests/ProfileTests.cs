@@ -76,7 +76,6 @@ namespace GameTests
             profiles.ActiveProfile.QuestProgressList.Add(new PlayerProfile.QuestProgressData { CompletedAttempts = 1 });
             profiles.SaveImmediately();
             File.WriteAllBytes(ProfileFile(2), new byte[] { 9, 0, 0, 0, 1, 2 });
-            ProfilesUi.Localization();
             ProfilesUi.Audio();
             var box = ProfilesUi.MessageBox();
             var ui = ProfilesUi.Profiles(3);
@@ -116,10 +115,10 @@ namespace GameTests
             {
                 profiles.NewProfile(0);
                 profiles.ActiveProfile.CollectedCoins = 17;
+                profiles.ActiveProfile.UnlockedHeroes[0].Runes.Add(GameData.HealthRuneId);
                 profiles.SaveImmediately();
             }
             profiles.NewProfile(2);
-            ProfilesUi.Localization();
             ProfilesUi.Audio();
             ProfilesUi.MessageBox();
             var ui = ProfilesUi.Profiles(3);
@@ -130,6 +129,7 @@ namespace GameTests
             Assert.True(File.Exists(ProfileFile(0)));
             Assert.Equal(0, profiles.ActiveProfileSlot);
             Assert.Equal(existing ? 17 : 0, profiles.ActiveProfile.CollectedCoins);
+            Assert.Equal(existing ? 1 : 0, profiles.ActiveProfile.UnlockedHeroes[0].Runes.Count);
             Assert.Equal(0, EngineLoop.ExceptionCount);
         }
     }

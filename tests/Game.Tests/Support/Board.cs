@@ -3,7 +3,7 @@
 //
 //   Board.RegisterScenes()      SceneBuilders for "GameBoard" and "Creator" (SceneLoader loads them by name).
 //   Board.BuildGameBoard()      the board scene's objects now, in the active scene (Map, TilesetManager,
-//                               PrefabLibrary, cameras, audio, localization, MapEvents).
+//                               cameras, audio, MapEvents), and fills the boot scene's PrefabLibrary.
 //   Board.BuildCreator()        the Creator scene's objects now (Creator, cursor, input, grid helper, UI).
 //   Board.Floor, Wall, Exit, Stairs, StartLocation, SkeletonChicken, MummyBasic, Barbarian, Dwarf, Wizard,
 //   HealingPotion …             the library prefabs of the last build.
@@ -50,7 +50,7 @@ namespace GameTests
             root.transform.SetParent(tilesets.transform);
             tilesets.AddComponent<TilesetManager>().Root = root.transform;
 
-            BuildLibrary(Inactive("PrefabLibrary", objects).AddComponent<PrefabLibrary>());
+            BuildLibrary(PrefabLibrary.Instance);
 
             WorldCamera(objects);
 
@@ -63,7 +63,6 @@ namespace GameTests
             files.UISelectAcceptClip = manager.UISelectAcceptClip;
             files.UIErrorClip = manager.UIErrorClip;
 
-            Inactive("LocalizationController", objects).AddComponent<LocalizationController>();
             Inactive("RichPresenceManager", objects).AddComponent<RichPresenceManager>();
             Inactive("MapEvents", objects).AddComponent<MapEvents>();
 

@@ -61,7 +61,6 @@ namespace GameTests.Support
             music.Tracks = new[] { AudioClip.Create("t1", 441000, 2, 44100, false), AudioClip.Create("t2", 441000, 2, 44100, false) };
             audio.AddComponent<RichPresenceManager>();
             audio.AddComponent<MessageSystem>();
-            Add<LocalizationController>(audio);
 
             var camera = Root("CameraManagement");
             Add<CameraManagement>(camera);
@@ -74,8 +73,7 @@ namespace GameTests.Support
             bounds.TopLeftBounds.transform.position = new Vector3(-200, 200, 0);
             bounds.BottomRightBounds.transform.position = new Vector3(200, -200, 0);
 
-            var lib = Root("PrefabLibrary");
-            var library = lib.AddComponent<PrefabLibrary>();
+            var library = PrefabLibrary.Instance;
             library.CreatureTemplate = CreatureTemplate();
             library.AllAvailablePlayerCharacters = new[]
             {
@@ -94,7 +92,7 @@ namespace GameTests.Support
             var events = Root("EventSystem");
             events.AddComponent<EventSystem>();
 
-            foreach (var go in new[] { audio, cam, camera, lib, events })
+            foreach (var go in new[] { audio, cam, camera, events })
                 go.SetActive(true);
         }
 

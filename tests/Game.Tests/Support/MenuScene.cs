@@ -53,7 +53,6 @@ namespace GameTests
 
         private static void Build()
         {
-            ProfilesUi.Localization();
             ProfilesUi.Audio();
             ProfilesUi.MessageBox();
             ProfilesUi.CameraAndTime();

@@ -53,7 +53,7 @@ namespace GameTests
             var tilesets = Inactive("TilesetManager", objects);
             tilesets.AddComponent<TilesetManager>().Root = Board.Child(tilesets, "TilesetRoot").transform;
 
-            var library = Inactive("PrefabLibrary", objects).AddComponent<PrefabLibrary>();
+            var library = PrefabLibrary.Instance;
             Board.BuildLibrary(library);
             // Creatures keeps the last world's base prefab; a new board makes its own.
             Creatures.BasePrefab = null;
@@ -95,7 +95,6 @@ namespace GameTests
             var manager = audio.AddComponent<AudioManager>();
             manager.OneOffSource = audio.AddComponent<AudioSource>();
             AutoWire(audio.AddComponent<AudioFiles>());
-            Inactive("LocalizationController", objects).AddComponent<LocalizationController>();
             Inactive("RichPresenceManager", objects).AddComponent<RichPresenceManager>();
             Inactive("MapEvents", objects).AddComponent<MapEvents>();
             Inactive("WorldCameraDirectionEffect", objects).AddComponent<WorldCameraDirectionEffect>();
@@ -153,6 +152,7 @@ namespace GameTests
             settings.AddComponent<GameSettings>();
             var profile = settings.AddComponent<PlayerProfile>();
             profile.ActiveProfile = new PlayerProfile.ProfileData();
+            settings.AddComponent<PrefabLibrary>();
             settings.SetActive(true);
             BuildBoard();
             // Without the boot scene the camera has no settings to follow; it plays no part here.
