@@ -695,7 +695,7 @@ public class PlayerProfile : SingletonMonoBehaviour<PlayerProfile>
     }
 
     /// <summary>
-    /// Creates the world folder as a side effect.
+    /// Creates the world folder as a side effect, so DoesWorldExist is true afterwards.
     /// </summary>
     public static string GetWorldFile(string sceneName)
     {
@@ -753,7 +753,7 @@ public class PlayerProfile : SingletonMonoBehaviour<PlayerProfile>
         if (!Directory.Exists(folder))
             Directory.CreateDirectory(folder);
 
-        if (File.Exists(folder + sceneName + "/world.bytes"))
+        if (Directory.Exists(folder+sceneName))
         {
             return true;
         }

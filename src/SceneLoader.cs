@@ -93,7 +93,7 @@ public class SceneLoader : SingletonMonoBehaviour<SceneLoader>
 
     public void LoadHeroCampFromGame()
     {
-        StartCoroutine(LoadGameRoutine(new [] {GameScene, BoardScene }, new [] {BoardScene, HeroCamp }));
+        StartCoroutine(LoadGameRoutine(new [] {GameScene }, new [] {HeroCamp }));
     }
 
     public void LoadCreatorFromMenu()

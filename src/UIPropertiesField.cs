@@ -72,9 +72,9 @@ public class UIPropertiesField : MonoBehaviour
 
         var storedByte = mapObjectProperties.GetData_Byte(id);
         if (storedByte != null)
-            InputField_Integers.text = ((byte)storedByte).ToString();
+            InputField_Integers.SetTextWithoutNotify(((byte)storedByte).ToString());
         else
-            InputField_Integers.text = "";
+            InputField_Integers.SetTextWithoutNotify("");
 
         InputField_Integers.transform.GetChild(0).GetComponent<TMP_Text>().text = title;
         LastStoredPropertyId                                                   = id;

@@ -303,6 +303,11 @@ namespace TMPro
             set { SetText(value, true); }
         }
 
+        public void SetTextWithoutNotify(string input)
+        {
+            SetText(input, false);
+        }
+
         private void SetText(string value, bool sendCallback)
         {
             string v = value ?? string.Empty;

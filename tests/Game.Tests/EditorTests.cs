@@ -15,9 +15,11 @@ namespace GameTests
     {
         private static readonly Vector2Int A = new Vector2Int(2, 2), B = new Vector2Int(3, 3), C = new Vector2Int(4, 4);
 
-        private static void BootCreator()
+        private static void BootCreator(bool questScenes = false)
         {
             Board.RegisterScenes();
+            if (questScenes)
+                QuestScene.RegisterScenes();
             BootScene.Build(GameBoot.GameBootOptions.Creator);
             Assert.True(EngineLoop.RunUntil(() => Creator.Instance != null && Creator.Instance.LoadRoutineIsFinished, 600));
             EngineLoop.RunFrames(60);
@@ -100,6 +102,50 @@ namespace GameTests
         }
 
         [Fact]
+        public void TestPlayAndTheWayBackGiveTheMapOnce()
+        {
+            BootCreator(true);
+            Place(Board.Floor, A, C);
+            Place(Board.StartLocation, A, new Vector2Int(4, 2));
+            UICreator.Instance.FloorsDropdown.value = 1;
+            Drag(A, B);
+            var heroes = new[] { PrefabLibrary.BarbarianId, PrefabLibrary.DwarfId, PrefabLibrary.WizardId };
+            for (int i = 0; i < 3; i++)
+                Creator.Instance.HeroesSpawnData[i].HeroId = heroes[i];
+            NoExceptions();
+
+            Key(UnityEngine.InputSystem.Key.F1);
+            Assert.True(EngineLoop.RunUntil(() => QuestScene.GameState == "Playing" || EngineLoop.ExceptionCount > 0, 600), QuestScene.GameState);
+            NoExceptions();
+            Assert.Equal((Creator.MaxAreas, 9 + 3 + 3), (Map.Instance.transform.childCount, Map.Instance.GetMapAreaByIndex(0).AllMapObjects.Count));
+            Key(UnityEngine.InputSystem.Key.F3);
+            Assert.True(EngineLoop.RunUntil(() => Creator.Instance != null && Creator.Instance.LoadRoutineIsFinished, 600));
+            Assert.Equal((Creator.MaxAreas, 9 + 3, 4), (Map.Instance.transform.childCount, Map.Instance.MapAreaRef.AllMapObjects.Count, Map.Instance.GetMapAreaByIndex(1).AllMapObjects.Count));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void AnIntegerPropertyIsSavedUnderItsOwnIdAfterAnotherRow()
+        {
+            BootCreator();
+            Place(Board.SkeletonChicken, A, A);
+            Drag(C, C);
+            Place(Board.Exit, B, B);
+            Click(1, A);
+            Row(r => r.InputField_Integers.gameObject.activeSelf).InputField_Integers.text = "7";
+            // A right click closes the inspector; the next one opens it on the cell: the other creature, the exit, the first again.
+            foreach (var cell in new[] { C, B, A })
+            {
+                Click(1, cell);
+                Click(1, cell);
+            }
+            NoExceptions();
+
+            var chicken = Map.Instance.MapAreaRef.TilesAt(A).Single(o => o.GetComponent<Creature>() != null).GetComponent<MapObjectProperties>();
+            Assert.Equal(((byte?)7, (byte?)null), (chicken.GetData_Byte(MapData.StoredPropertyId.ExtraHealth_Byte), chicken.GetData_Byte(MapData.StoredPropertyId.ExitTileState_Byte)));
+        }
+
+        [Fact]
         public void HeroSetupEditIsAutosaved()
         {
             BootCreator();
@@ -117,10 +163,8 @@ namespace GameTests
         }
 
         [Fact]
-        public void CreatorOpensWithGridDebugAndWithAWorldFolderThatHasNoWorldFile()
+        public void CreatorOpensWithGridDebug()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(PlayerProfile.GetWorldFile("DEFAULTLOADBOOT")));
-            File.WriteAllBytes(Path.ChangeExtension(PlayerProfile.GetWorldFile("DEFAULTLOADBOOT"), ".jpg"), new byte[] { 1 });
             Board.RegisterScenes();
             var build = EngineLoop.SceneBuilders[SceneLoader.CreatorScene];
             EngineLoop.SceneBuilders[SceneLoader.CreatorScene] = scene =>
@@ -146,9 +190,11 @@ namespace GameTests
             EngineLoop.RunUntil(() => UICreatorNewMap.Instance != null, 300);
             EngineLoop.RunFrames(60);
 
-            // New map: named, then the editor creates it; one placement is autosaved.
+            // New map: an empty name is refused; named, the editor creates it; one placement is autosaved.
             UICreatorNewMap.Instance.Show();
             EngineLoop.RunFrames(60);
+            UICreatorNewMap.Instance.LoadNewQuest();
+            Assert.True(UICreatorNewMap.Instance.TimeToStopShowingQuestExistAlready > Time.time);
             UICreatorNewMap.Instance.NameField.text = "Crypt";
             UICreatorNewMap.Instance.LoadNewQuest();
             Assert.True(EngineLoop.RunUntil(() => Creator.Instance != null && Creator.Instance.LoadRoutineIsFinished, 600));

@@ -16,6 +16,7 @@ namespace GameTests
             PlayerProfile.Instance.ActiveProfile = new PlayerProfile.ProfileData();
             RNG.Initialize(7);
             Board.BuildGameBoard();
+            new GameObject("Map").AddComponent<Map>();
             EngineLoop.RunFrames(2);
             var bytes = Resources.Load<TextAsset>(GameData.TestQuestLevel).bytes;
             var saved = (MapData.SceneData)AbstractStorage.Load(bytes);

@@ -154,6 +154,7 @@ namespace GameTests
 
             Continue(SceneLoader.HeroCamp);
             Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName(SceneLoader.GameScene).isLoaded);
+            Assert.Empty(Object.FindObjectsOfType<Creature>(true));
             Assert.Equal(0, EngineLoop.ExceptionCount);
         }
 

@@ -2,9 +2,9 @@
 // with the game's own components and inspector values. Other test files reuse these read-only.
 //
 //   Board.RegisterScenes()      SceneBuilders for "GameBoard" and "Creator" (SceneLoader loads them by name).
-//   Board.BuildGameBoard()      the board scene's objects now, in the active scene (Map, TilesetManager,
-//                               cameras, audio, MapEvents), and fills the boot scene's PrefabLibrary.
-//   Board.BuildCreator()        the Creator scene's objects now (Creator, cursor, input, grid helper, UI).
+//   Board.BuildGameBoard()      the board scene's objects now, in the active scene (TilesetManager, cameras,
+//                               audio, MapEvents), and fills the boot scene's PrefabLibrary.
+//   Board.BuildCreator()        the Creator scene's objects now (Map, Creator, cursor, input, grid helper, UI).
 //   Board.Floor, Wall, Exit, Stairs, StartLocation, SkeletonChicken, MummyBasic, Barbarian, Dwarf, Wizard,
 //   HealingPotion …             the library prefabs of the last build.
 //   Board.CellToScreen(cell)    the mouse position over a board cell, for the creator cursor.
@@ -42,8 +42,6 @@ namespace GameTests
         {
             RegisterResources();
             var objects = new List<GameObject>();
-
-            Inactive("Map", objects).AddComponent<Map>();
 
             var tilesets = Inactive("TilesetManager", objects);
             var root = new GameObject("TilesetRoot");
@@ -235,6 +233,7 @@ namespace GameTests
         {
             var objects = new List<GameObject>();
 
+            Inactive("Map", objects).AddComponent<Map>();
             var creator = Inactive("Creator", objects).AddComponent<Creator>();
             creator.CreatorCameraTransform = Child(creator.gameObject, "CreatorCamera").transform;
             creator.CreatorCameraTransform.localPosition = new Vector3(28f, -6f, -100f);

@@ -1,6 +1,6 @@
 // The quest's scenes as the QUEST helper's tests need them: the "GameBoard" scene with a wired pathfinding
-// object and a library of quest prefabs, and the "Game" scene (Game, turn system, players, input, HUD, end
-// screen). Inspector references that the code only shows or animates are filled with plain children.
+// object, filling the library with quest prefabs, and the "Game" scene (Map, Game, turn system, players,
+// input, HUD, end screen). Inspector references that the code only shows or animates are filled with plain children.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -49,12 +49,12 @@ namespace GameTests
             foreach (var name in Enum.GetNames(typeof(TilesetManager.TilesetType)))
                 Resources.Register("Walls/WallSkin_" + name, WallSkinPrefab("WallSkin_" + name));
             var objects = new List<GameObject>();
-            Inactive("Map", objects).AddComponent<Map>();
             var tilesets = Inactive("TilesetManager", objects);
             tilesets.AddComponent<TilesetManager>().Root = Board.Child(tilesets, "TilesetRoot").transform;
 
             var library = PrefabLibrary.Instance;
             Board.BuildLibrary(library);
+            var all = new List<GameObject>(library.AllPrefabs);
             // Creatures keeps the last world's base prefab; a new board makes its own.
             Creatures.BasePrefab = null;
             library.CreatureTemplate = Creatures.CreatureTemplate();
@@ -76,7 +76,6 @@ namespace GameTests
             chicken.AddComponent<MapPrefab>().LibraryGroup = PrefabLibraryGroup.Enemies;
             foreach (var power in chicken.GetComponent<CreatureClothes>().StartingPowers)
                 power.GetComponent<BasePower>().AIHowToUse = AIUsagePowerId.EnemyMelee;
-            var all = new List<GameObject>(library.AllPrefabs);
             all.RemoveAll(p => p.GetComponent<GlobalAssetId>().Id.Id == PrefabLibrary.SkeletonChickenId.Id || p.GetComponent<GlobalAssetId>().Id.Id == PrefabLibrary.MummyBasicId.Id);
             all.Add(chicken);
             all.AddRange(ExtraPrefabs);
@@ -153,6 +152,7 @@ namespace GameTests
             var profile = settings.AddComponent<PlayerProfile>();
             profile.ActiveProfile = new PlayerProfile.ProfileData();
             settings.AddComponent<PrefabLibrary>();
+            settings.AddComponent<Map>();
             settings.SetActive(true);
             BuildBoard();
             // Without the boot scene the camera has no settings to follow; it plays no part here.
@@ -197,6 +197,7 @@ namespace GameTests
         public static void BuildGame()
         {
             var objects = new List<GameObject>();
+            Inactive("Map", objects).AddComponent<Map>();
             var gameGo = Inactive("Game", objects);
             var game = gameGo.AddComponent<global::Game>();
             game.CameraStartingPosition = Board.Child(gameGo, "CameraStart").transform;
