@@ -2,7 +2,7 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// On initialization adds BonusDamage to every GeneralAttack damage of creatures under non dungeon
+/// After loading, adds BonusDamage to every GeneralAttack damage of creatures under non dungeon
 /// master players.
 /// </summary>
 public class Rune_BodyDamagePower : BasePower
@@ -13,7 +13,11 @@ public class Rune_BodyDamagePower : BasePower
 
     public override void Initialize()
     {
-        // Runs once at Initialize, so creatures joining a party later do not get the bonus.
+        SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.LoadingCompleted, LoadingCompleted, this);
+    }
+
+    private void LoadingCompleted(EventArguments eventArgs)
+    {
         for (int k = 0; k < SingletonMonoBehaviour<Game>.Instance.Players.Length; k++)
         {
             if (SingletonMonoBehaviour<Game>.Instance.Players[k].Id != PlayerId.ComputerDungeonMaster)

@@ -14,11 +14,16 @@ public class Rune_MagicDamagePower : BasePower
 		return string.Format(baseText, BonusDamage);
 	}
 
+	public override void Initialize()
+	{
+		SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.LoadingCompleted, LoadingCompleted, this);
+	}
+
 	/// <summary>
 	/// Runs once; each call adds BonusDamage again, so a second call would stack. Example: a 2–4
 	/// magic power with BonusDamage 1 becomes 3–5.
 	/// </summary>
-	public override void Initialize()
+	private void LoadingCompleted(EventArguments eventArgs)
 	{
 		for (int i = 0; i < SingletonMonoBehaviour<Game>.Instance.Players.Length; i++)
 		{

@@ -150,6 +150,7 @@ public class UISteamLobby : SingletonMonoBehaviour<UISteamLobby>
     void RefreshAllSlotsFlag()
     {
         RequiresRefreshAllSlotsCounter++;
+        RequiresRefreshAllLobbyDataCounter++;
     }
 
     private void OnFriendRequestedYouToJoinHisHerLobby(CSteamID user, ulong lobbyId)

@@ -163,6 +163,30 @@ namespace GameTests
             NoErrors();
         }
 
+        [Fact]
+        public void J15_DamageRunesTheHeroBringsIntoABootedQuestRaiseHisHits()
+        {
+            // The profile's first hero holds both runes (+2 body, +1 magic) and a 3-damage fireball card.
+            var body = PowerCase.Prefab(typeof(Rune_BodyDamagePower), CardGroupId.RuneCard, PowerTargetAcquireId.None, p => p.GetComponent<Rune_BodyDamagePower>().BonusDamage = 2);
+            var magic = PowerCase.Prefab(typeof(Rune_MagicDamagePower), CardGroupId.RuneCard, PowerTargetAcquireId.None, null);
+            var fireball = PowerCase.Prefab(typeof(FireballPower), CardGroupId.HeroCard, PowerTargetAcquireId.NTargets, p => { var d = p.AddComponent<Damage>(); d.Id = DamageId.Magic; d.MinAmount = d.MaxAmount = 3; });
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                if (scene.name != SceneLoader.GameScene) return;
+                PrefabLibrary.Instance.Runes = new[] { body, magic };
+                var data = HeroCamp.SelectedStartingHeroes[0].HeroData;
+                data.Runes.AddRange(PrefabLibrary.Instance.Runes.Select(r => r.GetComponent<GlobalAssetId>().Id));
+                data.HeroCards.Add(fireball.GetComponent<GlobalAssetId>().Id);
+                PrefabLibrary.Instance.FindCharacter(data.Asset_Id).GetComponentInChildren<CreatureClothes>(true).HeroCards = new[] { fireball };
+            };
+            Assert.True(QuestScene.BootQuest(new QuestLevel().Room(5, 3).Put(Board.StartLocationId, 1, 1).Put(Board.StartLocationId, 1, 2).Put(Board.StartLocationId, 1, 3)));
+            var heroes = QuestScene.Game.RegisteredHeroes.Select(h => h.GetComponent<Creature>()).ToList();
+            SetSkills(heroes[1], 0);
+            int Hit<T>() where T : BasePower => heroes[1].HealthRef.ReceiveDamageSource(heroes[0].Powers.First(s => s.PowerPrefabInstance is T).PowerPrefabInstance, heroes[0].AsMapObject).HealthLostAfterDamage;
+            Assert.Equal((4, 4), (Hit<WeaponPower>(), Hit<FireballPower>()));
+            NoErrors();
+        }
+
         // ------------------------------------------------------------------ J15: every power class
 
         public static IEnumerable<object[]> AllPowers() => PowerCase.All.Select(c => new object[] { c.Type.Name });

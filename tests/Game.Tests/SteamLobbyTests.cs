@@ -153,6 +153,30 @@ namespace GameTests
         }
 
         [Fact]
+        public void HostKeepsBoardInputWhenAMemberLeavesMidQuest()
+        {
+            SteamStandIn.Reset();
+            SteamStandIn.AddRemoteUser(Friend.m_SteamID, "Friend");
+            var ui = Boot();
+            ui.OnCreateLobby();
+            EngineLoop.RunFrames(3);
+            var lobbyId = SteamLobby.Instance.myLobbyId;
+            AsFriend(() => SteamMatchmaking.JoinLobby(lobbyId));
+            EngineLoop.RunFrames(3);
+
+            // Each client's Game marks its member as loaded; then the friend leaves mid-quest.
+            SteamMatchmaking.SetLobbyMemberData(lobbyId, UISteamLobby.MetaData_IsLoadComplete, "true");
+            AsFriend(() => SteamMatchmaking.SetLobbyMemberData(lobbyId, UISteamLobby.MetaData_IsLoadComplete, "true"));
+            EngineLoop.RunFrames(3);
+            Assert.True(ui.HaveAllPlayersLoaded());
+            AsFriend(() => SteamMatchmaking.LeaveLobby(lobbyId));
+            EngineLoop.RunFrames(3);
+            Assert.Equal(1, ui.GetTotalPlayers());
+            Assert.True(ui.HaveAllPlayersLoaded(), "PlayerInput drops the host's board clicks");
+            Assert.True(EngineLoop.ExceptionCount == 0, EngineLoop.LastException?.ToString());
+        }
+
+        [Fact]
         public void MemberJoinsByInvitationAndLeavesWhenTheHostDisbands()
         {
             SteamStandIn.Reset();

@@ -145,6 +145,8 @@ namespace GameTests
         static PowerCase Active<T>(CardGroupId group = CardGroupId.HeroCard) where T : BasePower => new PowerCase { Type = typeof(T), Group = group };
         static PowerCase Weapon<T>() where T : BasePower => new PowerCase { Type = typeof(T), Group = CardGroupId.AttackCard, Acquire = PowerTargetAcquireId.AdjacentManualSelectTargetAndFromPosition, Setup = Dmg(2) };
 
+        static void Loaded(Fight f) => MapEvents.Instance.RaiseWorldEvent(GameServerObjectEventId.LoadingCompleted);
+
         static void Ran(Fight f) => Assert.Equal(1, f.Power.PowerSlotRef.TimesUsedThisCombat);
 
         public static readonly PowerCase[] All = new[]
@@ -246,10 +248,10 @@ namespace GameTests
             new PowerCase(Active<Rune_EquipmentPower>(CardGroupId.RuneCard)) { Run = f => f.Use(Fight.H), Check = Ran },
             new PowerCase(Active<Rune_OverwhelmPower>(CardGroupId.RuneCard)) { Run = f => f.Use(Fight.H), Check = Ran },
             new PowerCase(Active<Rune_PotionPower>(CardGroupId.RuneCard)) { Run = f => f.Use(Fight.H), Check = Ran },
-            new PowerCase(Active<Rune_BodyDamagePower>(CardGroupId.RuneCard)) { Check = f => { Assert.Equal(3, f.Hero.GetDefaultWeapon().PowerPrefabInstance.GetComponent<Damage>().MinAmount); Assert.Equal(3, f.Ally.GetDefaultWeapon().PowerPrefabInstance.GetComponent<Damage>().MinAmount); } },
-            new PowerCase(Active<Rune_MagicDamagePower>(CardGroupId.RuneCard)) { Arrange = f => f.Ally.AddNewPower(Prefab(typeof(FireballPower), CardGroupId.HeroCard, PowerTargetAcquireId.NTargets, Dmg(1, DamageId.Magic))),
+            new PowerCase(Active<Rune_BodyDamagePower>(CardGroupId.RuneCard)) { Run = Loaded, Check = f => { Assert.Equal(3, f.Hero.GetDefaultWeapon().PowerPrefabInstance.GetComponent<Damage>().MinAmount); Assert.Equal(3, f.Ally.GetDefaultWeapon().PowerPrefabInstance.GetComponent<Damage>().MinAmount); } },
+            new PowerCase(Active<Rune_MagicDamagePower>(CardGroupId.RuneCard)) { Arrange = f => f.Ally.AddNewPower(Prefab(typeof(FireballPower), CardGroupId.HeroCard, PowerTargetAcquireId.NTargets, Dmg(1, DamageId.Magic))), Run = Loaded,
                 Check = f => Assert.Equal(2, f.Ally.Powers.First(s => s.PowerPrefabInstance is FireballPower).PowerPrefabInstance.GetComponent<Damage>().MinAmount) },
-            new PowerCase(Active<Rune_HealthPower>(CardGroupId.RuneCard)) { Run = f => MapEvents.Instance.RaiseWorldEvent(GameServerObjectEventId.LoadingCompleted), Check = f => { Assert.Equal(11, f.Hp(f.Hero)); Assert.Equal(11, f.Hp(f.Ally)); } },
+            new PowerCase(Active<Rune_HealthPower>(CardGroupId.RuneCard)) { Run = Loaded, Check = f => { Assert.Equal(11, f.Hp(f.Hero)); Assert.Equal(11, f.Hp(f.Ally)); } },
             new PowerCase(Active<Rune_SacrificePower>(CardGroupId.RuneCard)) { Run = f => f.Use(Fight.H), Check = f => { Assert.Equal(20, f.Hp(f.Ally)); Assert.True(f.Hero.HealthRef.IsDead); } },
             new PowerCase(Active<Rune_MirrorPower>(CardGroupId.RuneCard)) { Run = f => f.Use(Fight.H),
                 Check = f => { var copy = f.NewCreature(); Assert.NotNull(copy); Assert.Equal(CreatureTeamId.Heroes, copy.Team); Assert.True(copy.IsSummon); f.EndCombat(); Assert.True(copy.HealthRef.IsDead); } },
