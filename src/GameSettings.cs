@@ -67,10 +67,10 @@ public class GameSettings : SingletonMonoBehaviour<GameSettings>
         /// Computed properties carry the storage attribute, but only the Step fields hold state.
         /// </summary>
         [AbstractStorageField]
-        public float MusicVolume => MasterVolume * (MusicVolumeStep / 10.0f);
+        public float MusicVolume => MasterVolume * (MusicVolumeStep / 10.0f) * (int)MusicToggle;
 
         [AbstractStorageField]
-        public float SoundVolume => MasterVolume * (SoundVolumeStep / 10.0f);
+        public float SoundVolume => MasterVolume * (SoundVolumeStep / 10.0f) * (int)SfxToggle;
 
         [AbstractStorageField]
         public float Voice => MasterVolume * (VoiceStep / 10.0f);

@@ -507,6 +507,7 @@ public class OptionsManager : SingletonMonoBehaviour<OptionsManager>
 		Debug.Log($"Antialising changed to: {temp.ToString()}");
 
 		SingletonMonoBehaviour<GameSettings>.Instance.Options.Graphics.Antialiasing = temp;
+		SingletonMonoBehaviour<WorldCameraManager>.Instance.CameraRef.gameObject.GetComponent<UniversalAdditionalCameraData>().antialiasing = temp;
 	}
 
 	public void OnRumbleChanged(int newOnOffIndex)

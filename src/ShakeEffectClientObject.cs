@@ -22,6 +22,11 @@ public class ShakeEffectClientObject : IVisualEffect
     [ContextMenu("Play")]
     public override void Play()
     {
+        if (SingletonMonoBehaviour<GameSettings>.Instance.Options.Graphics.ScreenShake == ToggleOption.Off)
+        {
+            Stop();
+            return;
+        }
         bool m_MultiShake = true;
         CameraShake shaker = ShakeSystem.Instance.Shaker;
         shaker.Shake(shaker.shakeType, numberOfShakes, ShakePositionAmount, EulerRotation, distance, speed, decay, uiShakeModifier, true, () =>

@@ -1,5 +1,6 @@
 using Unity.Cinemachine;
 using UnityEngine;
+using UnityEngine.Rendering.Universal;
 
 public class WorldCameraManager : SingletonMonoBehaviour<WorldCameraManager>
 {
@@ -13,6 +14,12 @@ public class WorldCameraManager : SingletonMonoBehaviour<WorldCameraManager>
 
     private Vector3 AppliedShakePosition;
     private Vector3 AppliedShakeRotation;
+
+    protected override void Awake()
+    {
+        base.Awake();
+        CameraRef.GetUniversalAdditionalCameraData().antialiasing = SingletonMonoBehaviour<GameSettings>.Instance.Options.Graphics.Antialiasing;
+    }
 
     private void LateUpdate()
     {

@@ -28,6 +28,15 @@ namespace UnityEngine.Rendering.Universal
         public AntialiasingMode antialiasing;
     }
 
+    public static class CameraExtensions
+    {
+        public static UniversalAdditionalCameraData GetUniversalAdditionalCameraData(this Camera camera)
+        {
+            var data = camera.GetComponent<UniversalAdditionalCameraData>();
+            return data != null ? data : camera.gameObject.AddComponent<UniversalAdditionalCameraData>();
+        }
+    }
+
     public class Light2D : Behaviour
     {
         public float intensity = 1f;

@@ -20,7 +20,7 @@ namespace GameTests
         }
 
         /// <summary>The game board's camera rig: the world camera (a tilted Camera and the virtual camera with its noise), the scene bounds and the shake system.</summary>
-        private static WorldCameraManager CameraRig()
+        internal static WorldCameraManager CameraRig()
         {
             var rig = Inactive("World Camera", typeof(WorldCameraManager), typeof(WorldCameraSceneSetup));
             var world = rig.GetComponent<WorldCameraManager>();

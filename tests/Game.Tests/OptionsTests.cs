@@ -4,6 +4,7 @@ using Assets.SimpleLocalization.Scripts;
 using D_I_V_I_N_E;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 using Xunit;
 
@@ -72,6 +73,104 @@ namespace GameTests
             Assert.Equal(0.5f, Options.Graphics.JoystickDeadZoneThreshold);
             Assert.Equal(KeyCode.W, GameSettings.Instance.GetActionKey(HotkeyId.MoveUp));
             Assert.Equal(KeyCode.None, GameSettings.Instance.GetActionKey(HotkeyId.MoveDown));
+            Assert.Equal(0, EngineLoop.ExceptionCount);
+        }
+
+        private static OptionsManager ShowOptions()
+        {
+            ProfilesUi.Audio();
+            ProfilesUi.CameraAndTime();
+            var om = ProfilesUi.Options();
+            EngineLoop.RunFrames(2);
+            om.Show();
+            return om;
+        }
+
+        private static AntialiasingMode CameraAntialiasing => WorldCameraManager.Instance.CameraRef.GetComponent<UniversalAdditionalCameraData>().antialiasing;
+
+        [Fact]
+        public void AntialiasingReachesTheWorldCameraAndIsKeptAfterRestart()
+        {
+            BootMenu();
+            var om = ShowOptions();
+            ProfilesUi.Field<UIOptions_Dropdown>(om, "_antialiasing_KeyboardMouse").OnSelectionChanged(2);
+            om.Hide();
+            EngineLoop.RunFrames(60);
+            Assert.Equal(AntialiasingMode.SubpixelMorphologicalAntiAliasing, CameraAntialiasing);
+
+            EngineLoop.Reset();
+            BootMenu();
+            om = ShowOptions();
+            Assert.Equal(AntialiasingMode.SubpixelMorphologicalAntiAliasing, CameraAntialiasing);
+            Assert.Equal(2, ProfilesUi.Field<UIOptions_Carousel_LocalizedChoices>(om, "_antialiasing").SelectedIndex);
+            Assert.Equal(0, EngineLoop.ExceptionCount);
+        }
+
+        private static AudioSource Soundtrack()
+        {
+            var go = new GameObject("Soundtrack");
+            go.SetActive(false);
+            var music = go.AddComponent<AudioSoundtrack>();
+            music.MusicSource = go.AddComponent<AudioSource>();
+            music.MenuAndHeroCampTrack = AudioClip.Create("menu", 441000, 2, 44100, false);
+            go.SetActive(true);
+            EngineLoop.RunFrames(90);
+            return music.MusicSource;
+        }
+
+        [Fact]
+        public void MusicAndSoundOffSilenceThemAfterHideAndAfterRestart()
+        {
+            BootMenu();
+            var om = ShowOptions();
+            foreach (var name in new[] { "_musicToggle", "_sfxToggle" })
+            {
+                var toggle = ProfilesUi.Field<UIOptions_Carousel_LocalizedChoices>(om, name);
+                toggle.Move_Left();
+                toggle.OnConfirm();
+            }
+            om.Hide();
+            var music = Soundtrack();
+            Assert.True(music.isPlaying);
+            Assert.Equal((0f, 0f), (music.volume, AudioManager.Instance.OneOffSource.volume));
+
+            EngineLoop.Reset();
+            BootMenu();
+            ShowOptions();
+            music = Soundtrack();
+            Assert.Equal((0f, 0f), (music.volume, AudioManager.Instance.OneOffSource.volume));
+            Assert.Equal(0, EngineLoop.ExceptionCount);
+        }
+
+        private static float ShakeDistance()
+        {
+            var world = CameraEffectsTests.CameraRig();
+            EngineLoop.Frame();
+            var start = world.transform.position;
+            VisualEffectsManagement.Instance.PlayEffect("DefaultShakeEffect", Vector3.zero);
+            float furthest = 0f;
+            for (int i = 0; i < 60; i++)
+            {
+                EngineLoop.Frame();
+                furthest = Mathf.Max(furthest, Vector3.Distance(world.transform.position, start));
+            }
+            return furthest;
+        }
+
+        [Fact]
+        public void ScreenShakeOffKeepsTheCameraStillAfterHideAndAfterRestart()
+        {
+            Resources.Register("Prefabs/Effects/DefaultShakeEffect", EngineLoop.CreatePrefab("DefaultShakeEffect", typeof(ShakeEffectClientObject)));
+            BootMenu();
+            var om = ShowOptions();
+            om.OnScreenShakeChanged((int)ToggleOption.Off);
+            om.Hide();
+            Assert.Equal(0f, ShakeDistance());
+
+            EngineLoop.Reset();
+            Resources.Register("Prefabs/Effects/DefaultShakeEffect", EngineLoop.CreatePrefab("DefaultShakeEffect", typeof(ShakeEffectClientObject)));
+            BootMenu();
+            Assert.Equal(0f, ShakeDistance());
             Assert.Equal(0, EngineLoop.ExceptionCount);
         }
 
