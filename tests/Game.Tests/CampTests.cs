@@ -152,6 +152,42 @@ namespace GameTests
         }
 
         [Fact]
+        public void TheShippedQuestStartsFromTheElder()
+        {
+            // The board holds the quest's and the camp's objects; the quest's creatures come back when the Game scene loads.
+            CampScene.Register();
+            QuestScene.RegisterScenes();
+            GameObject template = null;
+            GameObject[] heroes = null;
+            EngineLoop.SceneBuilders[SceneLoader.BoardScene] = scene =>
+            {
+                QuestScene.BuildBoard();
+                (template, heroes) = (PrefabLibrary.Instance.CreatureTemplate, PrefabLibrary.Instance.AllAvailablePlayerCharacters);
+                CampScene.Board();
+            };
+            EngineLoop.SceneBuilders[SceneLoader.GameScene] = scene =>
+            {
+                (PrefabLibrary.Instance.CreatureTemplate, PrefabLibrary.Instance.AllAvailablePlayerCharacters) = (template, heroes);
+                QuestScene.BuildGame();
+            };
+            BootScene.Build(GameBoot.GameBootOptions.HeroCamp);
+            Assert.True(EngineLoop.RunUntil(() => HeroCamp.Instance != null && HeroCamp.Instance.HasFinishLoading, 600));
+            var elder = UIElderScreen.Instance;
+            elder.FirstQuest.QuestUniqueId = PlayerProfile.Instance.QuestDatabase_FullGame.QuestsInOrder[0].UniqueId;
+            Click(GameObject.Find("ElderTrigger").transform.position);
+            Run(60);
+            elder.FirstQuest.OnPointerClick();
+            CampScene.Press(CampScene.ElderAccept);
+            Run(60);
+            foreach (var id in new[] { PrefabLibrary.BarbarianId, PrefabLibrary.DwarfId, PrefabLibrary.WizardId })
+                Click(HeroPosition(id));
+            EngineLoop.RunUntil(() => QuestScene.GameState == "Playing" || EngineLoop.ExceptionCount > 0, 600);
+            NoExceptions();
+            Assert.Equal("Playing", QuestScene.GameState);
+            Assert.Equal("Test Quest", Steamworks.SteamFriends.GetFriendRichPresence(Steamworks.SteamUser.GetSteamID(), "score"));
+        }
+
+        [Fact]
         public void PartyTakesThreeHeroesAndAClickOnUIIsNotAWorldClick()
         {
             BootCamp(p => p.UnlockedHeroes.Add(new PlayerProfile.UnlockedCharacterData { Asset_Id = CampScene.KnightId, HasPlayedOnceSpawnAnimationOnUnlock = true }));
