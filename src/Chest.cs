@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
 
@@ -138,6 +139,12 @@ public class Chest : Searchable
 
                     Vector2 pos = (Vector2)this.transform.position + new Vector2(0.5f, 1.5f);
                     SingletonMonoBehaviour<LootBag>.Instance.PlayGetCoinsAnimation(pos, coins);
+
+                    if (this.LootPool.Length > 0)
+                    {
+                        SingletonMonoBehaviour<UILootCardScreen>.Instance.Populate(new List<TreasureCard>(this.LootPool));
+                        SingletonMonoBehaviour<UILootCardScreen>.Instance.Show();
+                    }
 
                     break;
                 }

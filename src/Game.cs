@@ -135,6 +135,8 @@ public class Game : SingletonMonoBehaviour<Game>
                 // random layout differs between lobby members.
                 RNG.Initialize(seed);
 
+                PlayerProfile.Instance.ActiveProfile.Session.TreasureCardsFound.Clear();
+
                 // Create the map.
                 MapData data = new();
                 data.Load(PlayerProfile.ActiveLevelBytes);

@@ -115,13 +115,13 @@ namespace GameTests
         }
 
         /// <summary>The profile as saved on disk.</summary>
-        private static PlayerProfile.ProfileData Saved()
+        internal static PlayerProfile.ProfileData Saved()
         {
             return (PlayerProfile.ProfileData)AbstractStorage.Load(PlayerProfile.GetDirectoryForProfiles("Profile0"));
         }
 
         /// <summary>Presses Space once the end screen takes input, and runs until the next scene has loaded.</summary>
-        private static void Continue(string scene)
+        internal static void Continue(string scene)
         {
             EngineLoop.RunFrames(200);
             Input.SetKey(KeyCode.Space, true);

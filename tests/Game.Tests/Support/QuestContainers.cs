@@ -69,6 +69,7 @@ namespace GameTests
             var go = Furniture("Chest", ChestId, MapData.StoredPropertyId.ChestState_Byte);
             var chest = go.AddComponent<global::Chest>();
             chest.OpenSound = new AudioClip[0];
+            chest.LootPool = new TreasureCard[0];
             chest.Closed = new[] { Board.Child(go, "Closed") };
             chest.Opened = new[] { Board.Child(go, "Opened") };
             chest.Opened[0].SetActive(false);

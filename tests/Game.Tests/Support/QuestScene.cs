@@ -1,6 +1,6 @@
 // The quest's scenes as the QUEST helper's tests need them: the "GameBoard" scene with a wired pathfinding
 // object, filling the library with quest prefabs, and the "Game" scene (Map, Game, turn system, players,
-// input, HUD, end screen). Inspector references that the code only shows or animates are filled with plain children.
+// input, HUD, loot screen, end screen). Inspector references that the code only shows or animates are filled with plain children.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -42,7 +42,7 @@ namespace GameTests
 
         // ------------------------------------------------------------------ GameBoard scene
 
-        /// <summary>Board.BuildGameBoard's objects, with the pathfinding object wired and the library's creatures as Creatures builds them (template with movement and AI, heroes and monsters with a sword).</summary>
+        /// <summary>Board.BuildGameBoard's objects but MapEvents (the Game scene holds it, so a later quest hears none of the last quest's creatures), with the pathfinding object wired and the library's creatures as Creatures builds them (template with movement and AI, heroes and monsters with a sword).</summary>
         public static void BuildBoard()
         {
             Board.RegisterResources();
@@ -95,7 +95,6 @@ namespace GameTests
             manager.OneOffSource = audio.AddComponent<AudioSource>();
             AutoWire(audio.AddComponent<AudioFiles>());
             Inactive("RichPresenceManager", objects).AddComponent<RichPresenceManager>();
-            Inactive("MapEvents", objects).AddComponent<MapEvents>();
             Inactive("WorldCameraDirectionEffect", objects).AddComponent<WorldCameraDirectionEffect>();
             foreach (var go in objects)
                 go.SetActive(true);
@@ -153,6 +152,7 @@ namespace GameTests
             profile.ActiveProfile = new PlayerProfile.ProfileData();
             settings.AddComponent<PrefabLibrary>();
             settings.AddComponent<Map>();
+            settings.AddComponent<MapEvents>();
             settings.SetActive(true);
             BuildBoard();
             // Without the boot scene the camera has no settings to follow; it plays no part here.
@@ -198,6 +198,7 @@ namespace GameTests
         {
             var objects = new List<GameObject>();
             Inactive("Map", objects).AddComponent<Map>();
+            Inactive("MapEvents", objects).AddComponent<MapEvents>();
             var gameGo = Inactive("Game", objects);
             var game = gameGo.AddComponent<global::Game>();
             game.CameraStartingPosition = Board.Child(gameGo, "CameraStart").transform;
@@ -249,6 +250,17 @@ namespace GameTests
             var pouch = (Pouch)Support.CampWiring.Add(Inactive("Pouch", objects), typeof(Pouch));
             pouch.UIRoot.AddComponent<UIScreenFader>();
             pouch.SecondaryCam.targetTexture = new RenderTexture(256, 256, 0);
+            // The treasure-card pickup screen: a faded root over three slots, each holding a treasure card.
+            var loot = Inactive("UILootCardScreen", objects).AddComponent<UILootCardScreen>();
+            loot.Root = Support.CampWiring.Child(loot.transform, "Root");
+            loot.Root.AddComponent<UIScreenFader>();
+            loot.Root.SetActive(false);
+            loot.CardsRoot = Support.CampWiring.Child(loot.Root.transform, "Cards");
+            for (int i = 0; i < 3; i++)
+            {
+                var card = Support.CampWiring.Child(Support.CampWiring.Child(loot.CardsRoot.transform, "Slot" + i).transform, "Card");
+                card.AddComponent<UITreasureCard>().UICardRef = Support.CampWiring.Add<UICard>(card);
+            }
             // The tutorial's walkthrough: two hint bubbles (an arrow sprite and a localized text) and the big arrow.
             var tutorial = Inactive("TutorialManager", objects).AddComponent<TutorialManager>();
             tutorial.ObjectiveIndicators = new Transform[2];

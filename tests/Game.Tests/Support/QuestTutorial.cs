@@ -114,6 +114,7 @@ namespace GameTests
             anims.MoveUpFade_TransformTarget = Board.Child(go, "Skin").transform;
             var chest = go.AddComponent<global::Chest>();
             chest.OpenSound = new AudioClip[0];
+            chest.LootPool = new TreasureCard[0];
             chest.Closed = new[] { Board.Child(go, "Closed") };
             chest.Opened = new[] { Board.Child(go, "Opened") };
             chest.Opened[0].SetActive(false);
