@@ -3,7 +3,7 @@
 //
 //   Board.RegisterScenes()      SceneBuilders for "GameBoard" and "Creator" (SceneLoader loads them by name).
 //   Board.BuildGameBoard()      the board scene's objects now, in the active scene (TilesetManager, cameras,
-//                               audio, MapEvents), and fills the boot scene's PrefabLibrary.
+//                               audio), and fills the boot scene's PrefabLibrary.
 //   Board.BuildCreator()        the Creator scene's objects now (Map, Creator, cursor, input, grid helper, UI).
 //   Board.Floor, Wall, Exit, Stairs, StartLocation, SkeletonChicken, MummyBasic, Barbarian, Dwarf, Wizard,
 //   HealingPotion …             the library prefabs of the last build.
@@ -62,7 +62,6 @@ namespace GameTests
             files.UIErrorClip = manager.UIErrorClip;
 
             Inactive("RichPresenceManager", objects).AddComponent<RichPresenceManager>();
-            Inactive("MapEvents", objects).AddComponent<MapEvents>();
 
             Activate(objects);
         }

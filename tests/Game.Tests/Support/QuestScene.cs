@@ -42,7 +42,7 @@ namespace GameTests
 
         // ------------------------------------------------------------------ GameBoard scene
 
-        /// <summary>Board.BuildGameBoard's objects but MapEvents (the Game scene holds it, so a later quest hears none of the last quest's creatures), with the pathfinding object wired and the library's creatures as Creatures builds them (template with movement and AI, heroes and monsters with a sword).</summary>
+        /// <summary>Board.BuildGameBoard's objects (MapEvents is the Game scene's, so a later quest hears none of the last quest's creatures), with the pathfinding object wired and the library's creatures as Creatures builds them (template with movement and AI, heroes and monsters with a sword).</summary>
         public static void BuildBoard()
         {
             Board.RegisterResources();
