@@ -84,8 +84,8 @@ public static class BootScene
             font.name = languages[i].ToString();
             localization.SupportedLanguagesSpecs[i] = new LanguageData { language = languages[i], Primary = font, Secondary = font, Header = font };
         }
-        localization.GLW_Back = new TextData("HeroCamp.GamepadButtonHelper.Back");
-        localization.GLW_Apply = new TextData("Global.None");
+        localization.GLW_Back = new TextData("Global.Back");
+        localization.GLW_Apply = new TextData("Global.Apply");
         return localization;
     }
 
