@@ -120,17 +120,16 @@ public class AchievementManager : SingletonMonoBehaviour<AchievementManager>
             UnlockAndRegister(Achievement.RescuePrince);
         }
 
-        // Only the first special item found is unlocked per check; the others follow on later
-        // polls once the earlier one is already recorded.
+        // Each special item found unlocks its own achievement on the same check.
         if (SingletonMonoBehaviour<Game>.Instance.SpecialItemsCollected.Contains(ChestSpecialItems.SpecialLootId.VeziLootChest))
         {
             UnlockAndRegister(Achievement.UnlockLaboratory);
         }
-        else if (SingletonMonoBehaviour<Game>.Instance.SpecialItemsCollected.Contains(ChestSpecialItems.SpecialLootId.IdolTowerChest))
+        if (SingletonMonoBehaviour<Game>.Instance.SpecialItemsCollected.Contains(ChestSpecialItems.SpecialLootId.IdolTowerChest))
         {
             UnlockAndRegister(Achievement.UnlockTowerOfMirrors);
         }
-        else if (SingletonMonoBehaviour<Game>.Instance.SpecialItemsCollected.Contains(ChestSpecialItems.SpecialLootId.SpecialChest))
+        if (SingletonMonoBehaviour<Game>.Instance.SpecialItemsCollected.Contains(ChestSpecialItems.SpecialLootId.SpecialChest))
         {
             UnlockAndRegister(Achievement.UnlockTreasureRoom2);
         }
