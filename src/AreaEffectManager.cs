@@ -75,8 +75,8 @@ public class AreaEffectManager : SingletonMonoBehaviour<AreaEffectManager>
         Vector2Int next = from;
 
         int count = 0;
-        // The number of steps is the larger axis distance; the path moves along x first and only
-        // along y when x is equal.
+        // The number of steps is the larger axis distance; the line runs along x when the x values
+        // differ, else along y, and never turns.
         int max = Mathf.Max(Mathf.Abs(from.x - target.x), Mathf.Abs(from.y - target.y));
         do
         {
@@ -135,7 +135,7 @@ public class AreaEffectManager : SingletonMonoBehaviour<AreaEffectManager>
             go.transform.position = Queries.GetRenderCoordinatesFromGridCell(next);
             count++;
         }
-        while (count <= 100 && next != target);
+        while (count <= max && next != target);
 
         var allShown = d.Indicators;
 
