@@ -429,6 +429,21 @@ public abstract class BasePower : MonoBehaviour
                         }
                     }
                 }
+                else if (HowToTarget.TargetAcquire == PowerTargetAcquireId.MoveToTargetLocation && !HelperCanCastFromCurrentPositionWithoutMoving(args))
+                {
+                    //try to find a path to the target cell
+                    AStarSearchQuery searchQuery = ResolveMovementToUsePower(args.Caster, args.TargetPosition, args.UseFromPosition);
+                    if (searchQuery == null || searchQuery.CalculatedPath.Count < 2)
+                    {
+                        errors.Add(FunctionResultId.ErrNoPathFound);
+                        break;
+                    }
+                    //verify if it is more squares than allowed to move
+                    if (searchQuery.CalculatedPath.Count - 1 > args.Caster.GetComponent<Creature>().PrimaryActions.MaxSquaresToMovePerAction)
+                    {
+                        errors.Add(FunctionResultId.ErrPathHasTooManyNodes);
+                    }
+                }
                 break;
         }        
     }
