@@ -52,9 +52,9 @@ public class BreakArmorPower : BasePower
                 continue;
             if (Stacks[i].CreatureRef.Team == CreatureTeamId.Heroes)
             {
-                // Adds back the full penalty for every stack. Any part that was clamped away at
-                // zero is added back as well, so defence can end higher than before.
-                Stacks[i].CreatureRef.GetComponentInChildren<HeroAttributes>().BaseDefence += (PenaltyAmount * Stacks[i].Count);
+                // Adds back only the defence that the stacks actually removed, so any part that
+                // was clamped away at zero is not added back.
+                Stacks[i].CreatureRef.GetComponentInChildren<HeroAttributes>().BaseDefence += Stacks[i].Removed;
                 RemoveAsActiveStatusPower(Stacks[i].CreatureRef);
                 Stacks.RemoveAt(i);
                 // Step back after removing so the loop does not skip the entry that moved into
@@ -101,14 +101,16 @@ public class BreakArmorPower : BasePower
             }
             foundStack.Count++;
 
+            var defenceBefore = foundStack.CreatureRef.GetComponentInChildren<HeroAttributes>().BaseDefence;
             foundStack.CreatureRef.GetComponentInChildren<HeroAttributes>().BaseDefence -= PenaltyAmount;
 
-            // Defence is clamped at zero, but Count still grows, so a later restore can add more
-            // than was taken away.
+            // Defence is clamped at zero; only the amount actually removed is recorded for the
+            // later restore.
             if (foundStack.CreatureRef.GetComponentInChildren<HeroAttributes>().BaseDefence < 0)
             {
                 foundStack.CreatureRef.GetComponentInChildren<HeroAttributes>().BaseDefence = 0;
             }
+            foundStack.Removed += defenceBefore - foundStack.CreatureRef.GetComponentInChildren<HeroAttributes>().BaseDefence;
 
             // Play sound
             SingletonMonoBehaviour<AudioManager>.Instance.PlaySfx(SoundFxGroup1);
@@ -119,5 +121,6 @@ public class BreakArmorPower : BasePower
     {
         public Creature CreatureRef;
         public int Count;
+        public int Removed;
     }
 }
