@@ -26,7 +26,8 @@ public class CameraFollower : SingletonMonoBehaviour<CameraFollower>
         // SpeedPerMovement 5 takes 2 s. SpeedPerMovement must not be zero.
         dist = dist / SpeedPerMovement;
 
-        // Each call starts a new tween without stopping one that is still running.
+        // Each call stops a tween that is still running before starting a new one.
+        DOTween.Kill(transform);
         transform.DOLocalMove(target, dist).SetEase(Interpolation);
     }
 }
