@@ -405,6 +405,7 @@ public class CameraManagement : SingletonMonoBehaviour<CameraManagement>
     {
         transform.localPosition = StoredDefaultPosition;
         CameraZoomNext = CameraZoomNow = transform.localPosition.z;
+        NewScrollingPosition = transform.localPosition;
     }
 
     public void ResetToPosition(Vector3 v)
