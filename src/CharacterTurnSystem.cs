@@ -108,7 +108,11 @@ public class CharacterTurnSystem : SingletonMonoBehaviour<CharacterTurnSystem>
                 int initiative = BattleTurnOrder[BattleTurnOrder.Count - 1].GetComponent<CreaturePresentation>().BattleTurnOrderIndex; //get last order number
                 this.BattleTurnOrder.Add(c);
                 c.GetComponent<CreaturePresentation>().SetTurnOrder(initiative + 1);
-                c.GetComponentInChildren<HeroAttributes>().ActiveInitiative = initiative + 1;
+                HeroAttributes attributes = c.GetComponentInChildren<HeroAttributes>();
+                if (attributes != null)
+                {
+                    attributes.ActiveInitiative = initiative + 1;
+                }
 
                 CreaturePresentation p = c.GetComponent<CreaturePresentation>();
                 p.TurnOrderIndicatorRef.SetActive(false);
