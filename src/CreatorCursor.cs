@@ -90,6 +90,7 @@ public class CreatorCursor : SingletonMonoBehaviour<CreatorCursor>
     private T GetFromRaycast<T>(RaycastHit[] allHits, ref Vector3 hitPoint) where T: MonoBehaviour
     {
         // Closest distance priority
+        Array.Sort(allHits, (a, b) => a.distance.CompareTo(b.distance));
         for (int i = 0; i < allHits.Length; i++)
         {
             var hit = allHits[i];
@@ -105,7 +106,7 @@ public class CreatorCursor : SingletonMonoBehaviour<CreatorCursor>
             if (Helper.IsPixelAreaVisibleEnough(hit.collider.GetComponent<Renderer>(), hit.textureCoord) == false)
                 continue;
 
-            // Returns the first hit in array order that passes both checks; null if none does.
+            // Returns the closest hit that passes both checks; null if none does.
             hitPoint = hit.point;
             return component;
         }
