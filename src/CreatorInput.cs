@@ -14,6 +14,8 @@ public class CreatorInput : SingletonMonoBehaviour<CreatorInput>
 	public Vector2Int LeftCursorCoordinates_OnDown;
 	public Vector2Int RightCursorCoordinates_OnDown;
 
+	private bool consumeRightClickRelease;
+
 	public UnityEngine.InputSystem.Keyboard KeyboardInput
 	{
 		get { return UnityEngine.InputSystem.Keyboard.current; }
@@ -26,6 +28,9 @@ public class CreatorInput : SingletonMonoBehaviour<CreatorInput>
 
 	private void Update()
 	{
+		bool rightReleaseConsumed = consumeRightClickRelease && Input.GetMouseButtonUp(1);
+		if (Input.GetMouseButtonUp(1))
+			consumeRightClickRelease = false;
 		//======================================================================================
 		//GLOBAL MENU
 		//======================================================================================
@@ -71,6 +76,7 @@ public class CreatorInput : SingletonMonoBehaviour<CreatorInput>
 				// A right click that closes the inspector is consumed so it does not reopen the
 				// inspector on release.
 				UIPropertiesManager.Instance.Hide();
+				consumeRightClickRelease = true;
 				return;
 			}
 			else if (!Helper.IsMouseOverUI())
@@ -225,7 +231,7 @@ public class CreatorInput : SingletonMonoBehaviour<CreatorInput>
 		//RIGHT CLICK INSPECTOR
 		//======================================================================================
 		if (Input.GetMouseButtonUp(1) && CreatorCursor.Instance.IsOverTile && !CameraManagement.Instance.WasScrolling
-			&& !UIPropertiesManager.Instance.IsVisible() && !UIPrefabLibrary.Instance.IsVisible())
+			&& !UIPropertiesManager.Instance.IsVisible() && !UIPrefabLibrary.Instance.IsVisible() && !rightReleaseConsumed)
 		{
 			List<MapObject> objects = Map.Instance.MapAreaRef.TilesAt(CreatorCursor.Instance.CursorPosition);
 			//map object
