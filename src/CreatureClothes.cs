@@ -199,7 +199,7 @@ public class CreatureClothes : MonoBehaviour
                 }
             }
 
-            if (AllowQuestModifiers())
+            if (AllowQuestModifiers() && StartingTeam == CreatureTeamId.Heroes)
             {
                 var originalPowers = new List<GameObject>(StartingPowers);
                 foreach (PowerSlot power in creature.Powers)
