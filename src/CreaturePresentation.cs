@@ -45,6 +45,8 @@ public class CreaturePresentation : MonoBehaviour
     public float BehindCharacterAlpha { get; set; } = 1.0f;
 
     private float LastBehindCharacterAlpha;
+
+    private Vector3 HealthBarTrembleOffset;
     #endregion
 
     #region TurnOrderIndicator
@@ -149,7 +151,9 @@ public class CreaturePresentation : MonoBehaviour
         var yPingPongPosValue = HealthEffect_MoveRange.y;
         Vector2 pingPongPosValue = new Vector2(xPingPongPosValue, yPingPongPosValue);
         Vector2 targetPosValue = Vector2.Lerp(basePosValue, pingPongPosValue, HealthEffect_AmountNormalized);
-        HealthBarRoot.transform.localPosition = Vector3.Lerp(HealthBarRoot.transform.localPosition, targetPosValue, Time.deltaTime * HealthEffect_MoveSpeed);
+        Vector3 healthBarBasePos = HealthBarRoot.transform.localPosition - HealthBarTrembleOffset;
+        HealthBarTrembleOffset = Vector3.Lerp(HealthBarTrembleOffset, targetPosValue, Time.deltaTime * HealthEffect_MoveSpeed);
+        HealthBarRoot.transform.localPosition = healthBarBasePos + HealthBarTrembleOffset;
 
 
         // The amount keeps falling below 0 without a clamp; the curve decides what those values
