@@ -101,8 +101,11 @@ public class DuplicateOnHitPower : BasePower
             // The clone copies the owner's current health, not its maximum.
             obj.GetComponent<Health>().Set( OwnerRef.GetComponent<Health>().Amount );
 
-            // The clone joins the owner's player so it fights on the same side.
-            OwnerRef.GetComponent<Creature>().PlayerOwnerRef.AddCreatureToMyCommand(obj.GetComponent<Creature>());
+            // The clone joins the owner's player, if any, so it fights on the same side.
+            if (OwnerRef.GetComponent<Creature>().PlayerOwnerRef != null)
+            {
+                OwnerRef.GetComponent<Creature>().PlayerOwnerRef.AddCreatureToMyCommand(obj.GetComponent<Creature>());
+            }
 
             obj.GetComponent<CreatureAnimations>().SpawnFall();
             MapEvents.Instance.RaiseWorldEvent(GameServerObjectEventId.OnSummoned);
