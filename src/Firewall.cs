@@ -12,6 +12,7 @@ public class Firewall : MonoBehaviour
     public AudioClip[] RevealSFX;
     public CreatureTeamId Team;
     IVisualEffect ActiveFX;
+    IVisualEffect BirthFX;
     public FirewallPower PowerUsed { get; set; }
 
     public Vector3 RandomMaxScale = Vector3.one;
@@ -54,6 +55,7 @@ public class Firewall : MonoBehaviour
         // The loop effect is created only when the birth effect completes, so ActiveFX stays null
         // until then.
         fx.OnCompleted += SpawnLoopEffect;
+        BirthFX = fx;
 
         // Damage to a creature already standing here is deferred to the turn system's waiting
         // events rather than applied during Start.
@@ -72,6 +74,13 @@ public class Firewall : MonoBehaviour
         GetComponent<MapObject>().OnMapObjectMovedOnMe -= ActivateTrapOnMove;
 
         var destroyTIme = 0.6f;
+
+        // The birth effect is still playing: skip the loop effect and hide when the birth ends.
+        if (ActiveFX == null)
+        {
+            BirthFX.OnCompleted = (f, g) => gameObject.SetActive(false);
+            return;
+        }
 
 
 
