@@ -542,9 +542,9 @@ public class Game : SingletonMonoBehaviour<Game>
             
             QuestDatabase.LevelData d = PlayerProfile.Instance.FindQuestInDatabase(questId);
             bool reward = true;
-            // d comes from the quest database lookup and is dereferenced here without a null
-            // check.
-            if (d.IsRewardOnlyOnce)
+            // d comes from the quest database lookup and is null for quests without an entry,
+            // such as the tutorial.
+            if (d != null && d.IsRewardOnlyOnce)
             {
                 // One-time quests pay out only when CompletedAttempts was zero before this win.
                 // The counter goes up afterwards either way, so the check has to come first.
