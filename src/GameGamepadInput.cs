@@ -447,6 +447,7 @@ public class GameGamepadInput : SingletonMonoBehaviour<GameGamepadInput>
         ShowSelectHeroScreen();
 
         // After the screen has faded out, each hero jumps in turn, 0.15 s apart.
+        yield return new WaitUntil(SelectHero_IsVisibleAndInteractive);
         yield return new WaitWhile(SelectHero_IsVisibleAndInteractive);
         yield return new WaitForSeconds(0.35f);
         foreach (Creature hero in AllHeroesForMultiplayer)
