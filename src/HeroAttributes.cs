@@ -72,7 +72,7 @@ public class HeroAttributes : MonoBehaviour
         Vector3 pos =  mapObject.transform.position;
 
         CreatureClothes clothes = mapObject.GetComponentInChildren<CreatureClothes>();
-        if (clothes != null)
+        if (clothes != null && clothes.CustomOverheadIconsPosition != null)
         {
             pos = clothes.CustomOverheadIconsPosition.transform.position;
         }
