@@ -135,7 +135,7 @@ public class HeroCamp : SingletonMonoBehaviour<HeroCamp>
         for (int i = 0; i < SpawnedHeroes.Count; i++)
         {
             GameObject heroInstance = SpawnedHeroes[i];
-            GameObject overheadIcon = heroInstance.GetComponentInChildren<HeroCampOverheadIcon>().gameObject;
+            GameObject overheadIcon = heroInstance.GetComponentInChildren<HeroCampOverheadIcon>(true).gameObject;
 
             // Only active heroes get icon data. Icons on inactive heroes are left untouched.
             if (heroInstance.activeSelf)
@@ -221,7 +221,7 @@ public class HeroCamp : SingletonMonoBehaviour<HeroCamp>
                     }
                 }
 
-                randomHero.GetComponentInChildren<SpineAnimation>().PlayCastSpell();
+                if (randomHero.activeSelf) randomHero.GetComponentInChildren<SpineAnimation>().PlayCastSpell();
                 float delayBetweenCharacters = UnityEngine.Random.Range(DelayBetweenCharacters.x, DelayBetweenCharacters.y);
                 yield return new WaitForSeconds(delayBetweenCharacters);
 
@@ -317,7 +317,7 @@ public class HeroCamp : SingletonMonoBehaviour<HeroCamp>
         //Bring in heroes new heroes that have just been unlocked
         foreach (GameObject hero in SpawnedHeroes)
         {
-            CreatureClothes heroClothes = hero.GetComponentInChildren<CreatureClothes>();
+            CreatureClothes heroClothes = hero.GetComponentInChildren<CreatureClothes>(true);
             var heroData = PlayerProfile.Instance.ActiveProfile.FindUnlockedHeroData(heroClothes.GetComponent<GlobalAssetId>().Id);
 
             // Heroes not in the profile's unlocked data stay inactive.
@@ -423,7 +423,7 @@ public class HeroCamp : SingletonMonoBehaviour<HeroCamp>
         GameObject obj = null;
         for (int i = 0; i < SpawnedHeroes.Count; i++)
         {
-            if (SpawnedHeroes[i].GetComponentInChildren<GlobalAssetId>().Id == id)
+            if (SpawnedHeroes[i].GetComponentInChildren<GlobalAssetId>(true).Id == id)
             {
                 obj = SpawnedHeroes[i];
             }
