@@ -87,10 +87,14 @@ public class Interact : MonoBehaviour
 		{
 			if (Queries.IsTargetAdjacentTo(creature.GetComponent<MapObject>(), interactable.GetComponent<MapObject>()) == true) //already next to target)
 			{
-				// When already adjacent, no action is spent on the interaction.
+				// When already adjacent, the action is spent here on the interaction.
 				if (interactable.OnInteract != null)
 				{
 					interactable.OnInteract(creature);
+				}
+				if (args.IsPlayerAction)
+				{
+					creature.PrimaryActions.OnActionCompleted();
 				}
 			}
 			else

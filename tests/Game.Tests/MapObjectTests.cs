@@ -17,6 +17,7 @@ namespace GameTests
             player.CreateCommand(new InputActions.ChangeActiveCharacter_InputCommand { GridPosition = heroCell });
             Assert.True(EngineLoop.RunUntil(() => Turns.IsAvaiableForPlayerInput() && Turns.ActiveTurnCharacter.AsMapObject.GridPosition == heroCell, 600));
             player.CreateCommand(new InputActions.Interact_InputCommand { TargetSquare = target, UseFromPosition = heroCell });
+            Assert.True(EngineLoop.RunUntil(() => !player.HasCommandsWaiting(), 600));
             EngineLoop.RunFrames(5);
             Assert.True(EngineLoop.RunUntil(() => Turns.ActiveEvents.Count == 0 && Turns.WaitingEvents.Count == 0, 600), "the turn system stays busy");
         }
