@@ -54,8 +54,10 @@ public class InvisibilityPower : BasePower
 	{
 		SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Add(this);
 		
-		// Only one target is tracked; using the power again replaces the reference without
-		// clearing the earlier target's state.
+		// Only one target is tracked; using the power again clears the earlier target's state
+		// before replacing the reference.
+		if (TargetCreature != null)
+			TargetCreature.RemoveModifiedState(ModifiedStateId.CannotBeTargetedDirectly);
 		TargetCreature = SingletonMonoBehaviour<Map>.Instance.MapAreaRef.TileAt<Creature>(args.TargetPosition, false);
 		
 		TargetCreature.AddModifiedState(ModifiedStateId.CannotBeTargetedDirectly);
