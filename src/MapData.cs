@@ -43,7 +43,7 @@ public class MapData
                 MapObject mapObject = mapArea.transform.GetChild(j).GetComponent<MapObject>();
                 GlobalAssetId glob = mapObject.GetComponentInChildren<GlobalAssetId>(true);
                 MapObjectRotation rotation =  mapObject.GetComponent<MapObjectRotation>();
-                MapObjectProperties properties = mapObject.GetComponentInChildren<MapObjectProperties>();
+                MapObjectProperties properties = mapObject.GetComponentInChildren<MapObjectProperties>(true);
                 CreaturePresentation creaturePresentation = mapObject.GetComponent<CreaturePresentation>();
                 
                 mapAreaData.MapObjects.SceneId[j] = mapObject.SceneId;
