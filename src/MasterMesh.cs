@@ -31,8 +31,8 @@ public class MasterMesh : SingletonMonoBehaviour<MasterMesh>
 
         float texDivWidth = 1f / divisions;
         float texDivHeight = 1f / divisions;
-        // Depth is divided by the division count as well, so more divisions flatten the slope.
-        float depthDivide = 1f / divisions;
+        // Depth does not depend on the division count, so the slope stays the same.
+        float depthDivide = 1f;
 
         for (int i = 0; i < divisions; i++)
         {
