@@ -108,6 +108,8 @@ public class OptionsManager : SingletonMonoBehaviour<OptionsManager>
 
 	private const int NUMBER_OF_VISIBLE_UIOPTIONS = 6;
 
+	private bool _mobileLayoutScaled;
+
 	public static void LoadResolutions()
 	{
 		var resolutions = Screen.resolutions;
@@ -221,9 +223,11 @@ public class OptionsManager : SingletonMonoBehaviour<OptionsManager>
 			ConsoleButtons.gameObject.SetActive(false);
 
 			_rootGamepad.gameObject.SetActive(true);
-			// Multiplies the current scale, so this runs again on every Show on mobile and the
-			// panel grows each time the menu is opened.
-			_rootGamepad.localScale *= 1.2f;
+			// Multiplies the current scale, so it is applied only on the first Show on mobile.
+			if (!_mobileLayoutScaled)
+			{
+				_rootGamepad.localScale *= 1.2f;
+			}
 			_rootGamepad.GetComponent<RectTransform>().anchoredPosition = Vector3.down * 180f;
 			
 			for (int i = 0; i < _mobileOptions.Length; i++)
@@ -234,13 +238,16 @@ public class OptionsManager : SingletonMonoBehaviour<OptionsManager>
 				for (int j = 0; j < et.Length; j++)
 				{
 					var temp = et[j].transform.localScale;
-					// Same compounding applies: event trigger children get 1.75x larger on every
-					// Show.
-					temp *= 1.75f;
+					// Event trigger children are enlarged 1.75x only on the first Show.
+					if (!_mobileLayoutScaled)
+					{
+						temp *= 1.75f;
+					}
 					et[j].transform.localScale = temp;
 				}
 				
 			}
+			_mobileLayoutScaled = true;
 			
 
 		}
@@ -443,9 +450,10 @@ public class OptionsManager : SingletonMonoBehaviour<OptionsManager>
 				{
 					_refreshRate_KeyboardMouse.SetCurrentChoiceWithoutNotify(i);
 					
-					for (int j = 0; j < refreshRateObj.AvailableResolutions.Count; j++)
+					// The resolution choices are built from group 0, so the index is found there.
+					for (int j = 0; j < AvailableRefreshRateGroups[0].AvailableResolutions.Count; j++)
 					{
-						var currentResolution = refreshRateObj.AvailableResolutions[j];
+						var currentResolution = AvailableRefreshRateGroups[0].AvailableResolutions[j];
 						if (currentResolution.width == Screen.currentResolution.width)
 						{
 							if (currentResolution.height == Screen.currentResolution.height)
@@ -605,13 +613,13 @@ public class OptionsManager : SingletonMonoBehaviour<OptionsManager>
 		{
 			for (int i = 0; i < AvailableRefreshRateGroups.Count; i++)
 			{
-				// Index is resolved against the group for the current refresh rate, which matches
-				// the choices only while that group is group 0.
+				// Index is resolved against group 0, which feeds the choices; the current
+				// refresh rate group supplies the rate.
 				if (AvailableRefreshRateGroups[i].RefreshRate.value == Screen.currentResolution.refreshRateRatio.value)
 				{
-					var res = AvailableRefreshRateGroups[i].AvailableResolutions[newResolutionIndex];
+					var res = AvailableRefreshRateGroups[0].AvailableResolutions[newResolutionIndex];
 					Debug.Log($"OnResolutionChanged: {res.width}x{res.height}x{Screen.currentResolution.refreshRateRatio.value}");
-					Screen.SetResolution(res.width, res.height, Screen.fullScreenMode, res.refreshRateRatio);
+					Screen.SetResolution(res.width, res.height, Screen.fullScreenMode, AvailableRefreshRateGroups[i].RefreshRate);
 					return;
 				}
 			}
