@@ -200,7 +200,7 @@ public class OverwhelmPower : BasePower
 	{
 		SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Add(this); // Without this we encounter issues with the master reordering the events.
 		
-		OwnerRef.GetComponent<Creature>().AddModifiedState(ModifiedStateId.CannotBeTargetedDirectly);
+		UpdateSitutation();
 		
 		yield return null;
 		
