@@ -10,6 +10,7 @@ public class Potion_ArmorPower : BasePower
 {
     public int Amount;
     private Creature TargetCreatureRef;
+    private List<Creature> TargetCreatureRefs = new List<Creature>();
 
     public override void VerifyCaRun(UsePowerArgs args, List<FunctionResultId> errors)
     {
@@ -45,9 +46,12 @@ public class Potion_ArmorPower : BasePower
     {
         RemoveAsActiveStatusPower();
         SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
-        // Undoes the bonus added in UseRoutine; this relies on TargetCreatureRef still pointing at
-        // the creature that received it.
-        TargetCreatureRef.GetComponentInChildren<HeroAttributes>().BaseDefence -= Amount;
+        // Undoes the bonus added in UseRoutine for every creature that received it.
+        foreach (Creature target in TargetCreatureRefs)
+        {
+            target.GetComponentInChildren<HeroAttributes>().BaseDefence -= Amount;
+        }
+        TargetCreatureRefs.Clear();
     }
 
     /// <summary>
@@ -66,6 +70,7 @@ public class Potion_ArmorPower : BasePower
         AddAsActiveStatusPower();
         
         TargetCreatureRef = HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition);
+        TargetCreatureRefs.Add(TargetCreatureRef);
 
         HeroAttributes heroAttribute = TargetCreatureRef.GetComponentInChildren<HeroAttributes>();
 
