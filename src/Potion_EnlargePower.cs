@@ -26,11 +26,13 @@ public class Potion_EnlargePower : BasePower
         }
 
         bool freespace = false;
-        // The three neighbouring tiles checked are taken from the caster's grid position, not the
-        // target's, and each must be standable.
-        if (Queries.CanCreatureStandOnTile(args.Caster, args.Caster.GridPosition + Queries.TopRight_orRIGHT, true)
-            && Queries.CanCreatureStandOnTile(args.Caster, args.Caster.GridPosition + Queries.BottomRight_orBOTTOM, true)
-            && Queries.CanCreatureStandOnTile(args.Caster, args.Caster.GridPosition + Queries.BottomLeft_orLEFT, true))
+        Creature target = HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition);
+        // The three neighbouring tiles checked are taken from the target's grid position, and
+        // each must be standable.
+        if (target != null
+            && Queries.CanCreatureStandOnTile(target.AsMapObject, target.AsMapObject.GridPosition + Queries.TopRight_orRIGHT, true)
+            && Queries.CanCreatureStandOnTile(target.AsMapObject, target.AsMapObject.GridPosition + Queries.BottomRight_orBOTTOM, true)
+            && Queries.CanCreatureStandOnTile(target.AsMapObject, target.AsMapObject.GridPosition + Queries.BottomLeft_orLEFT, true))
         {
             freespace = true;
         }
