@@ -10,6 +10,7 @@ public class Potion_ResistancePower : BasePower
     public int Amount;
     public Color PotionColor = Color.white;
     private Creature TargetCreatureRef;
+    private Queue<Creature> buffedTargets = new Queue<Creature>();
 
     public override void VerifyCaRun(UsePowerArgs args, List<FunctionResultId> errors)
     {
@@ -45,9 +46,10 @@ public class Potion_ResistancePower : BasePower
     {
         RemoveAsActiveStatusPower();
         SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
-        // Undoes the bonus from UseRoutine; it relies on TargetCreatureRef still pointing at the
-        // buffed creature.
-        TargetCreatureRef.GetComponentInChildren<HeroAttributes>().BaseMagicResistance -= Amount;
+        // Undoes the bonus from UseRoutine for every creature buffed since the last exit; this
+        // handler runs once per exit.
+        while (buffedTargets.Count > 0)
+            buffedTargets.Dequeue().GetComponentInChildren<HeroAttributes>().BaseMagicResistance -= Amount;
     }
 
     protected override IEnumerator UseRoutine(UsePowerArgs args)
@@ -61,6 +63,7 @@ public class Potion_ResistancePower : BasePower
         AddAsActiveStatusPower();
 
         TargetCreatureRef = HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition);
+        buffedTargets.Enqueue(TargetCreatureRef);
 
         HeroAttributes heroAttribute = TargetCreatureRef.GetComponentInChildren<HeroAttributes>();
 
