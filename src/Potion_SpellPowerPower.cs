@@ -11,6 +11,7 @@ public class Potion_SpellPowerPower : BasePower
     public int BonusDamage = 5;
     public Color PotionColor = Color.white;
     private Creature TargetCreatureRef;
+    private List<Creature> TargetCreatureRefs = new List<Creature>();
 
     public override void VerifyCaRun(UsePowerArgs args, List<FunctionResultId> errors)
     {
@@ -32,7 +33,11 @@ public class Potion_SpellPowerPower : BasePower
 
     private void ExitCombat(EventArguments args)
     {
-        RemoveAsActiveStatusPower(TargetCreatureRef);
+        foreach (Creature target in TargetCreatureRefs)
+        {
+            RemoveAsActiveStatusPower(target);
+        }
+        TargetCreatureRefs.Clear();
         SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
         SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
     }
@@ -53,11 +58,15 @@ public class Potion_SpellPowerPower : BasePower
     protected override IEnumerator UseRoutine(UsePowerArgs args)
     {
         SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Add(this);
-        // Both handlers are subscribed per use and removed together on combat exit.
-        SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
-        SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
+        // Both handlers are subscribed on the first use in a combat and removed together on combat exit.
+        if (TargetCreatureRefs.Count == 0)
+        {
+            SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
+            SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
+        }
 
         TargetCreatureRef = HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition);
+        TargetCreatureRefs.Add(TargetCreatureRef);
 
         AddAsActiveStatusPower(TargetCreatureRef);
 
@@ -78,7 +87,7 @@ public class Potion_SpellPowerPower : BasePower
             && d.Attacker.gameObject.GetComponent<Creature>() != null
              && d.CardUsed != null
               && d.CardUsed.IsDefaultNormalWeaponCard() == false
-            && d.Attacker == TargetCreatureRef.AsMapObject
+            && TargetCreatureRefs.Exists(c => c != null && d.Attacker == c.AsMapObject)
             && d.AttackDamageId == DamageId.Magic)
         {
             d.BonusDamage += BonusDamage;
