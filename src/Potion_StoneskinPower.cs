@@ -10,6 +10,7 @@ public class Potion_StoneskinPower : BasePower
     public int Amount;
     public Color PotionColor = Color.white;
     private Creature TargetCreatureRef;
+    private List<Creature> TargetCreatures = new List<Creature>();
 
     public override void VerifyCaRun(UsePowerArgs args, List<FunctionResultId> errors)
     {
@@ -45,14 +46,18 @@ public class Potion_StoneskinPower : BasePower
     {
 
         SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
-        RemoveAsActiveStatusPower(TargetCreatureRef);
-        HeroAttributes heroAttribute = TargetCreatureRef.GetComponentInChildren<HeroAttributes>();
+        foreach (Creature target in TargetCreatures)
+        {
+            RemoveAsActiveStatusPower(target);
+            HeroAttributes heroAttribute = target.GetComponentInChildren<HeroAttributes>();
 
 
-        // Both stats are reduced by the same Amount added in UseRoutine, restoring their previous
-        // values.
-        heroAttribute.BaseMagicResistance -= Amount;
-        heroAttribute.BaseDefence -= Amount;
+            // Both stats are reduced by the same Amount added in UseRoutine, restoring their previous
+            // values.
+            heroAttribute.BaseMagicResistance -= Amount;
+            heroAttribute.BaseDefence -= Amount;
+        }
+        TargetCreatures.Clear();
     }
 
     protected override IEnumerator UseRoutine(UsePowerArgs args)
@@ -62,10 +67,14 @@ public class Potion_StoneskinPower : BasePower
         yield return null;
 
 
-        // Subscribed per use; the handler unsubscribes itself on combat exit.
-        SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
+        // Subscribed on the first use in a combat; the handler unsubscribes itself on combat exit.
+        if (TargetCreatures.Count == 0)
+        {
+            SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
+        }
         
         TargetCreatureRef = HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition);
+        TargetCreatures.Add(TargetCreatureRef);
         AddAsActiveStatusPower(TargetCreatureRef);
 
         HeroAttributes heroAttribute = TargetCreatureRef.GetComponentInChildren<HeroAttributes>();
