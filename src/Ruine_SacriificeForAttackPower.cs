@@ -14,8 +14,8 @@ public class Ruine_SacriificeForAttackPower : BasePower
     {
         base.VerifyCaRun(args, errors);
         Creature targetCreature = HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition);
-        // A creature on another team is rejected.
-        if (targetCreature != null && targetCreature.Team != OwnerRef.GetComponent<Creature>().Team)
+        // A missing creature or one on another team is rejected.
+        if (targetCreature == null || targetCreature.Team != OwnerRef.GetComponent<Creature>().Team)
         {
             errors.Add(FunctionResultId.InvalidTarget);
         }
