@@ -55,8 +55,11 @@ public class Rune_MirrorPower : BasePower
 		SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Add(this);
 		yield return null;
 		Creature item = Duplicate(args.Caster.GetComponent<Creature>(), args.Caster.GetComponent<Creature>().PlayerOwnerRef, args.Caster.GetComponent<Creature>().Team, copyHeroCards: true);
-		// Duplicate can return null when no cell is free, so this list may hold null entries.
-		SpawnedObjects.Add(item);
+		// Duplicate can return null when no cell is free, so only real copies are tracked.
+		if (item != null)
+		{
+			SpawnedObjects.Add(item);
+		}
 		SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Remove(this);
 	}
 
