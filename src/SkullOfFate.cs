@@ -213,7 +213,7 @@ public class SkullOfFate : SingletonMonoBehaviour<SkullOfFate>
         hero.gameObject.SetActive(false);
         HeroTrappedInsideSkull = hero;
 
-        CreatureClothes clothes = hero.GetComponentInChildren<CreatureClothes>();
+        CreatureClothes clothes = hero.GetComponentInChildren<CreatureClothes>(true);
         GlobalAssetId assetId = clothes.GetComponent<GlobalAssetId>();
 
         SingletonMonoBehaviour<AudioManager>.Instance.PlaySfx(HeroTrapSfx, 0.0f);
