@@ -303,6 +303,11 @@ public class SoundFXEngineAudioClipLoopData:SoundFXEngineAudioClipData
 
 	private Coroutine VolumeRoutine;
 
+	public override void Play()
+	{
+		Play(SoundPosition);
+	}
+
 	public override void Play(Vector3 soundPosition)
 	{
 		// A restart cancels any running fade and stops the old voice, so Update recycles it.
