@@ -9,6 +9,7 @@ using System.Collections.Generic;
 public class SplitShotPower : BasePower
 {
     private List<GameObject> ProjectileInstances = new List<GameObject>();
+    private int PendingProjectiles;
     public AudioClip[] Impact;
     public GameObject ProjectilePrefab;
 
@@ -79,8 +80,9 @@ public class SplitShotPower : BasePower
 
     protected override IEnumerator UseRoutine(UsePowerArgs args)
     {
-        // Every projectile that lands on a creature removes this entry again in OnReachedTarget.
+        // This entry is removed again once every fired projectile has landed.
         CharacterTurnSystem.Instance.ActiveEvents.Add(this); //This will block new actions while the attacking chain is going
+        PendingProjectiles = 1;
 
         Creature target;
         GameObject projectileGO;
@@ -94,6 +96,7 @@ public class SplitShotPower : BasePower
                 projectileGO = Instantiate(ProjectilePrefab) as GameObject;
 
                 ProjectileRef = projectileGO.GetComponent<Projectile>();
+                PendingProjectiles++;
                 ProjectileRef.ShootFromTo( OwnerRef.GridPosition, args.NTargets[i], OnReachedTarget);
 
                 ProjectileInstances.Add(projectileGO);
@@ -102,6 +105,7 @@ public class SplitShotPower : BasePower
                 yield return null;
             }
         }
+        ReleasePending();
     }
     void OnReachedTarget(Projectile projectile)
     {
@@ -112,11 +116,19 @@ public class SplitShotPower : BasePower
         {
             target.GetComponent<Health>().ReceiveDamageSource(this, OwnerRef);
 
-            CharacterTurnSystem.Instance.ActiveEvents.Remove(this);
-
             VisualEffectsManagement.Instance.PlayEffect("DefaultShakeEffect", Vector2.zero);
         }
 
         Destroy(projectile.gameObject);
+        ReleasePending();
+    }
+
+    private void ReleasePending()
+    {
+        PendingProjectiles--;
+        if (PendingProjectiles == 0)
+        {
+            CharacterTurnSystem.Instance.ActiveEvents.Remove(this);
+        }
     }
 }
