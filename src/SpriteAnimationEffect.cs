@@ -33,6 +33,7 @@ public class SpriteAnimationEffect : IVisualEffect
     private float CurrentTexture;
     private float StartTime;
     private int RandomOffset;
+    private bool ImpactFrameReached;
 
     public int ImpactFrame;
     /// <summary>
@@ -74,6 +75,7 @@ public class SpriteAnimationEffect : IVisualEffect
             Framerate = UnityEngine.Random.Range(MinFramerate, MaxFramerate);
         }
         StartTime = Time.time;
+        ImpactFrameReached = false;
         // Multiplies the current scale rather than replacing it.
         transform.localScale = new Vector3(transform.localScale.x * UnityEngine.Random.Range(RandomMinScale.x, RandomMaxScale.x), transform.localScale.y * UnityEngine.Random.Range(RandomMinScale.y, RandomMaxScale.y), transform.localScale.z * UnityEngine.Random.Range(RandomMinScale.z, RandomMaxScale.z));
         // Mirrors on X half the time.
@@ -91,15 +93,16 @@ public class SpriteAnimationEffect : IVisualEffect
         {
 
             // Fractional frame position: at 10 fps, 0.35 s gives 3.5, which shows frame 3.
-            CurrentTexture = (Time.time - StartTime) * Framerate;
+            CurrentTexture = (Time.time - StartTime) * Framerate + (RandomStartingFrame ? RandomOffset : 0);
             if (!RandomStartingFrame)
             {
                 // An ImpactFrame of 0 disables the callback, and random-start animations never
                 // raise it.
                 if (ImpactFrame != 0)
                 {
-                    if (CurrentTexture >= ImpactFrame)
+                    if (!ImpactFrameReached && CurrentTexture >= ImpactFrame)
                     {
+                        ImpactFrameReached = true;
                         if (OnImpactFrameReached != null)
                         {
                             OnImpactFrameReached(this.gameObject, ActionGameObjectAffected);
