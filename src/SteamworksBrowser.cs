@@ -143,6 +143,8 @@ public class SteamworksBrowser : SingletonMonoBehaviour<SteamworksBrowser>
 			}
 		}
 
+		SteamUGC.ReleaseQueryUGCRequest(pCallback.m_handle);
+
 		SingletonMonoBehaviour<UISteamworksBrowser>.Instance.ShowWorldsForPage(maps, metadata, previewUrls);
 	}
 

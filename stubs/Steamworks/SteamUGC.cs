@@ -448,6 +448,11 @@ namespace Steamworks
             return call;
         }
 
+        public static bool ReleaseQueryUGCRequest(UGCQueryHandle_t handle)
+        {
+            return s_Queries.Remove(handle.m_UGCQueryHandle);
+        }
+
         public static bool GetQueryUGCResult(UGCQueryHandle_t handle, uint index, out SteamUGCDetails_t pDetails)
         {
             Query query;
