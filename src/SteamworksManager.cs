@@ -182,6 +182,8 @@ public class SteamworksManager : SingletonMonoBehaviour<SteamworksManager>
 			}
 		}
 
+		SteamUGC.ReleaseQueryUGCRequest(pCallback.m_handle);
+
 		SingletonMonoBehaviour<UISteamworksEditWorlds>.Instance.OnMyWorldsLoaded(maps, metadata);
 	}
 
