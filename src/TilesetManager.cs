@@ -43,17 +43,17 @@ public class TilesetManager : SingletonMonoBehaviour<TilesetManager>
         {
             UpdateDropdown();
             // Rebuilds the option labels whenever the language changes; only subscribed when a
-            // dropdown exists, which OnDestroy mirrors.
+            // dropdown exists, and OnDestroy unsubscribes whenever one was assigned.
             LocalizationManager.OnLocalizationChanged += UpdateDropdown;
         }
     }
 
     protected override void OnDestroy() 
     {
-        if(CreatorDropdown)
+        if(!ReferenceEquals(CreatorDropdown, null))
         {
-            // Unsubscribes under the same condition used in Start so the static event does not
-            // keep calling into a destroyed object.
+            // Unsubscribes whenever a dropdown was assigned, even one already destroyed, so the
+            // static event does not keep calling into a destroyed object.
             LocalizationManager.OnLocalizationChanged -= UpdateDropdown;
         }
         base.OnDestroy();
