@@ -25,15 +25,16 @@ public class TurnPageSpineManager : MonoBehaviour
     public void SwapImage(Sprite img)
     {
         Spine.Skeleton skeleton = SkeletonAnimationRef.skeleton;
-        Spine.Skin skin = skeleton.Data.DefaultSkin;
+        Spine.Skin skin = new Spine.Skin(gunKey);
         int slotIndex = skeleton.FindSlot(gunSlot).Data.Index;
 
-        Spine.Attachment originalAttachment = skin.GetAttachment(slotIndex, gunKey);
+        Spine.Attachment originalAttachment = skeleton.Data.DefaultSkin.GetAttachment(slotIndex, gunKey);
         Spine.Attachment newAttachment = Spine.Unity.AttachmentTools.AttachmentCloneExtensions.GetRemappedClone(originalAttachment, img, sourceMaterial);
 
         if (newAttachment != null)
         {
             skin.SetAttachment(slotIndex, gunKey, newAttachment);
+            skeleton.SetSkin(skin);
         }
 
         skeleton.SetSlotsToSetupPose();
