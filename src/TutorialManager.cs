@@ -451,7 +451,7 @@ public class TutorialManager : MonoBehaviour
     private IEnumerator ExplainCamera()
     {
         // Show the first indicator next, to explain how to control the camera, under the player character
-        var finalPos = (Vector2)SingletonMonoBehaviour<WorldCameraManager>.Instance.CameraRef.ScreenToWorldPoint((new Vector2(0.5f, 0.4f)));
+        var finalPos = (Vector2)SingletonMonoBehaviour<WorldCameraManager>.Instance.CameraRef.ViewportToWorldPoint((new Vector2(0.5f, 0.4f)));
         object[] data = null;
 
         if (SingletonMonoBehaviour<GameBoot>.Instance.IsGamepadVersion())
@@ -597,7 +597,7 @@ public class TutorialManager : MonoBehaviour
 
     private IEnumerator DefeatEnemiesAndEscape()
     {
-        var finalPos = (Vector2)SingletonMonoBehaviour<WorldCameraManager>.Instance.CameraRef.ScreenToWorldPoint((new Vector2(0.5f, 0.4f)));
+        var finalPos = (Vector2)SingletonMonoBehaviour<WorldCameraManager>.Instance.CameraRef.ViewportToWorldPoint((new Vector2(0.5f, 0.4f)));
 
         string key = "";
 
