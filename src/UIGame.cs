@@ -37,6 +37,7 @@ public class UIGame : SingletonMonoBehaviour<UIGame>
         // between -2 and 2 degrees, each over a 1 s half-cycle.
         float scaleEffect = 0.95f;
         DOTween.To(() => scaleEffect, x => scaleEffect = x, 1.0f, 1.0f)
+        .SetId(this)
         .SetEase(Ease.InOutSine)
         .SetLoops(-1, LoopType.Yoyo)
         .OnUpdate(() =>
@@ -47,6 +48,7 @@ public class UIGame : SingletonMonoBehaviour<UIGame>
 
         float rotationEffect = -2.0f;
         DOTween.To(() => rotationEffect, x => rotationEffect = x, 2.0f, 1.0f)
+        .SetId(this)
         .SetEase(Ease.InOutSine)
         .SetLoops(-1, LoopType.Yoyo)
         .OnUpdate(() =>
@@ -169,6 +171,7 @@ public class UIGame : SingletonMonoBehaviour<UIGame>
     protected override void OnDestroy()
     {
         LocalizationManager.OnLocalizationChanged -= UpdateCachedLocals;
+        DOTween.Kill(this);
         base.OnDestroy();
     }
 
