@@ -23,10 +23,11 @@ public class UIGamepadSelector : MonoBehaviour
             }
         }
 
-        // This only ever activates the object; nothing here deactivates it.
+        // Off the gamepad version the highlight is hidden; the object stays, so SetState can show
+        // it again once a gamepad is chosen.
         if (!SingletonMonoBehaviour<GameBoot>.Instance.IsGamepadVersion())
         {
-            gameObject.SetActive(true);
+            Selector.gameObject.SetActive(false);
         }
     }
 
