@@ -47,6 +47,9 @@ public class UIHeroIcon : UISelectable
         // Outline alpha pulses between 0.3 and 0.9 at 8 radians per second.
         color.a = Mathf.Lerp(0.3f, 0.9f, Mathf.Sin(Time.time * 8f) * 0.5f + 0.5f);
         SelectedOutline.color = color;
+        Color markColor = ExclamentionMark.color;
+        markColor.a = TargetAlpha;
+        ExclamentionMark.color = markColor;
     }
 
     public void ToggleExclamentionMark(bool value)
