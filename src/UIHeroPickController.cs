@@ -249,7 +249,7 @@ public class UIHeroPickController : MonoBehaviour
             {
                 if (_canAdd.Contains(_order[i]))
                 {
-                    _anIcon.ToggleExclamentionMark(false);
+                    _anIcon.ToggleExclamentionMark(true);
                 }
                 else
                 {
