@@ -557,26 +557,25 @@ public class UIHeroScreen : SingletonMonoBehaviour<UIHeroScreen>
                 case DisplayCardType.Hero:
                     GameObject hero = SingletonMonoBehaviour<PrefabLibrary>.Instance.FindCharacter(SelectedHero.GetComponent<GlobalAssetId>().Id);
                     // Starting powers are always listed first. Hero cards are then added only if
-                    // the profile owns them. A hero with no unlocked data fails here because
-                    // heroData is null.
+                    // the profile owns them. A hero with no unlocked data shows no owned cards.
                     foreach (var power in hero.GetComponent<CreatureClothes>().StartingPowers)
                     {
                         powerList.Add(power.GetComponent<BasePower>());
                     }
                     cardsInLibrary.AddRange(hero.GetComponent<CreatureClothes>().HeroCards);
-                    assetList.AddRange(heroData.HeroCards);
+                    if (heroData != null) assetList.AddRange(heroData.HeroCards);
                     break;
                 case DisplayCardType.Potion:
                     cardsInLibrary.AddRange(SingletonMonoBehaviour<PrefabLibrary>.Instance.Potions);
-                    assetList.AddRange(heroData.Potions);
+                    if (heroData != null) assetList.AddRange(heroData.Potions);
                     break;
                 case DisplayCardType.Equipment:
                     cardsInLibrary.AddRange(SingletonMonoBehaviour<PrefabLibrary>.Instance.Equipment);
-                    assetList.AddRange(heroData.Equipment);
+                    if (heroData != null) assetList.AddRange(heroData.Equipment);
                     break;
                 case DisplayCardType.Rune:
                     cardsInLibrary.AddRange(SingletonMonoBehaviour<PrefabLibrary>.Instance.Runes);
-                    assetList.AddRange(heroData.Runes);
+                    if (heroData != null) assetList.AddRange(heroData.Runes);
                     break;
             }
 
