@@ -251,7 +251,7 @@ public class UIPowerManager : SingletonMonoBehaviour<UIPowerManager>
         }
 
         var targetPos = layoutShouldBeVisible? Gamepad_LayoutAtLowPos * Vector2.up : LayoutAtHiddenPos;
-        if (CardsAreInVisiblePosition_Gamepad)
+        if (CardsAreInVisiblePosition_Gamepad && layoutShouldBeVisible)
         {
             // Sends enter/exit only when the highlight changes, so hover effects are not restarted
             // every frame.
