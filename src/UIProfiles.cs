@@ -67,9 +67,8 @@ public class UIProfiles : SingletonMonoBehaviour<UIProfiles>
     {
         // Existing slots load and go to the hero camp; empty ones are created, saved at once and
         // start the intro.
-        if (PlayerProfile.DoesProfileExist(index))
+        if (PlayerProfile.DoesProfileExist(index) && TryLoadProfile(index))
         {
-            SingletonMonoBehaviour<PlayerProfile>.Instance.LoadAndActivate(index);
             Debug.Log("existing profile found");
             SingletonMonoBehaviour<SceneLoader>.Instance.LoadHeroCampFromMenu();
         } else
@@ -79,6 +78,18 @@ public class UIProfiles : SingletonMonoBehaviour<UIProfiles>
 
             IntroManager.DisplayMode = IntroManager.DisplayType.Intro;
             SingletonMonoBehaviour<SceneLoader>.Instance.LoadIntroFromMenu();
+        }
+    }
+
+    private bool TryLoadProfile(int index)
+    {
+        try
+        {
+            SingletonMonoBehaviour<PlayerProfile>.Instance.LoadAndActivate(index);
+            return true;
+        } catch(System.Exception)
+        {
+            return false;
         }
     }
 
