@@ -48,8 +48,8 @@ public class WorldCameraZoomEffect : SingletonMonoBehaviour<WorldCameraZoomEffec
             return _state;
         }
         // Setting a settled state snaps straight to its distance; setting a moving state records
-        // the start value and time for Update to ease from. The far-out states are not handled
-        // here, so no start value or time is recorded for them.
+        // the start value and time for Update to ease from. The far-out states are handled
+        // the same way.
         set
         {
             _state = value;
@@ -63,8 +63,13 @@ public class WorldCameraZoomEffect : SingletonMonoBehaviour<WorldCameraZoomEffec
                     CurrentZoomDistance = ZoomOutDistance;
                     ApplyZoomDistance();
                     break;
+                case StateId.ZoomedOutFar:
+                    CurrentZoomDistance = ZoomOutFarDistance;
+                    ApplyZoomDistance();
+                    break;
                 case StateId.ZoomingIn:
                 case StateId.ZoomingOut:
+                case StateId.ZoomingOutFar:
                     ZoomAmountAtTimeStarted = CurrentZoomDistance;
                     TimeZoomStarted = Time.time;
                     ApplyZoomDistance();
