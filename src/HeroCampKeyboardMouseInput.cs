@@ -176,8 +176,7 @@ public class HeroCampKeyboardMouseInput : SingletonMonoBehaviour<HeroCampKeyboar
         // Starts at float.MaxValue and is overwritten by the point of whichever hit matches. The
         // value is never read afterwards in this class.
         var hitPointA = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-        // RaycastAll does not sort its hits, so "top most" means the first hit in array order
-        // whose parent chain holds a MapObject, not the nearest one.
+        // "Top most" is the nearest hit whose parent chain holds a MapObject.
         var topMostObject = GetFromRaycast<MapObject>(allHits, ref hitPointA);
 
 
@@ -452,11 +451,12 @@ public class HeroCampKeyboardMouseInput : SingletonMonoBehaviour<HeroCampKeyboar
     }
 
     /// <summary>
-    /// Returns the component of the first hit, in array order, that has T on itself or a parent,
-    /// and writes that hit's point. On no match, hitPoint is left unchanged and null is returned.
+    /// Returns the component of the nearest hit that has T on itself or a parent, and writes that
+    /// hit's point. On no match, hitPoint is left unchanged and null is returned.
     /// </summary>
     public T GetFromRaycast<T>(RaycastHit[] allHits, ref Vector3 hitPoint) where T : MonoBehaviour
     {
+        System.Array.Sort(allHits, (a, b) => a.distance.CompareTo(b.distance));
         for (var i = 0; i < allHits.Length; i++)
         {
             var hit = allHits[i];

@@ -1330,12 +1330,12 @@ public class PlayerInput : SingletonMonoBehaviour<PlayerInput>
     }
 
     /// <summary>
-    /// Returns the first hit in array order whose parent chain holds T. RaycastAll does not sort
-    /// hits by distance, so with several matches the chosen one is not always the nearest. hitPoint
-    /// is left unchanged when nothing matches.
+    /// Returns the nearest hit whose parent chain holds T. RaycastAll does not sort hits by
+    /// distance, so they are sorted first. hitPoint is left unchanged when nothing matches.
     /// </summary>
     T GetFromRaycast<T>(RaycastHit[] allHits, ref Vector3 hitPoint, bool withVisibilityCheck = true) where T : MonoBehaviour
     {
+        Array.Sort(allHits, (a, b) => a.distance.CompareTo(b.distance));
         for (int i = 0; i < allHits.Length; i++)
         {
             RaycastHit rhit = allHits[i];
