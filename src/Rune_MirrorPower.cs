@@ -153,7 +153,10 @@ public class Rune_MirrorPower : BasePower
 		}
 		// The configured template is only a source for Spawn and is destroyed afterwards.
 		Object.Destroy(gameObject);
-		newPlayer.AddCreatureToMyCommand(gameObject2.GetComponent<Creature>());
+		if (newPlayer != null)
+		{
+			newPlayer.AddCreatureToMyCommand(gameObject2.GetComponent<Creature>());
+		}
 		gameObject2.GetComponent<Creature>().RegisterWithTurnSystem();
 		SingletonMonoBehaviour<Map>.Instance.MapAreaRef.InsertMapObject(gameObject2.GetComponent<MapObject>());
 		// The copy starts with the source's current health, not its maximum.

@@ -118,7 +118,10 @@ public class SpawnEnemiesPower : BasePower
 				SingletonMonoBehaviour<Map>.Instance.MapAreaRef.InsertMapObject(obj.GetComponent<MapObject>());
 				obj.GetComponent<Creature>().RegisterWithTurnSystem();
 				obj.GetComponent<CreatureAnimations>().SpawnFall();
-				spawner.OwnerRef.GetComponent<Creature>().PlayerOwnerRef.AddCreatureToMyCommand(obj.GetComponent<Creature>());
+				if (spawner.OwnerRef.GetComponent<Creature>().PlayerOwnerRef != null)
+				{
+					spawner.OwnerRef.GetComponent<Creature>().PlayerOwnerRef.AddCreatureToMyCommand(obj.GetComponent<Creature>());
+				}
 				// The spawned creature copies the owner's victory-objective flag so it shares the
 				// same objective role.
 				bool? data_Bool = spawner.OwnerRef.GetComponentInChildren<MapObjectProperties>().GetData_Bool(MapData.StoredPropertyId.IsVictoryObjectiveEnabled_Bool);

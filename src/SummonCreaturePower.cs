@@ -125,7 +125,7 @@ public class SummonCreaturePower : BasePower
         // An uncontrollable summon keeps whatever PlayerOwnerRef the template gave it.
         if (!IsUncontrolable)
         {
-            if (AddToPlayerCommand)
+            if (AddToPlayerCommand && OwnerRef.GetComponent<Creature>().PlayerOwnerRef != null)
             {
                 // AddToPlayerCommand lets the owner's player take the creature through
                 // AddCreatureToMyCommand, instead of setting PlayerOwnerRef on it directly.
