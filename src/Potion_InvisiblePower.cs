@@ -69,7 +69,10 @@ public class Potion_InvisiblePower : BasePower
     {
         SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Add(this);
 
-        // The target comes from TileAt here, not from the ally helper used in validation.
+        // The target comes from TileAt here, not from the ally helper used in validation. A
+        // second use clears the earlier target's state first.
+        if (TargetCreature != null)
+            TargetCreature.RemoveModifiedState(ModifiedStateId.CannotBeTargetedDirectly);
         TargetCreature = SingletonMonoBehaviour<Map>.Instance.MapAreaRef.TileAt<Creature>(args.TargetPosition, false);
         TargetCreature.AddModifiedState(ModifiedStateId.CannotBeTargetedDirectly);
 
