@@ -45,7 +45,9 @@ public class CloneEnemyOnAttackPower : BasePower
             {
                 // The copy joins the owner's player and team, and starts with 1 health.
                 var mirroredImage = Rune_MirrorPower.Duplicate(args.Defenders[i].GetComponent<Creature>(), OwnerRef.GetComponent<Creature>().PlayerOwnerRef, OwnerRef.GetComponent<Creature>().Team,false);
-                mirroredImage.GetComponent<Health>().Set(1);
+                // Duplicate returns null when no cell is free.
+                if (mirroredImage != null)
+                    mirroredImage.GetComponent<Health>().Set(1);
 
                 // Spawns one clone per frame.
                 yield return null;
