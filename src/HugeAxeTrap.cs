@@ -77,7 +77,7 @@ public class HugeAxeTrap : Searchable
         Vector3 damageVisualSource = args.CreatureRef.transform.position;
 
         CreatureClothes clothes = args.CreatureRef.GetComponentInChildren<CreatureClothes>();
-        if (clothes != null)
+        if (clothes != null && clothes.CustomOverheadIconsPosition != null)
         {
             damageVisualSource = clothes.CustomOverheadIconsPosition.transform.position;
         }

@@ -21,7 +21,7 @@ public class SpearTrap : BlackTile
             var pos = args.CreatureRef.transform.position;
             var clothes = args.CreatureRef.GetComponentInChildren<CreatureClothes>();
 
-            if (clothes != null)
+            if (clothes != null && clothes.CustomOverheadIconsPosition != null)
             {
                 // Prefer the clothes' overhead icon anchor so the roll effect sits above the
                 // creature rather than at its feet.
