@@ -155,7 +155,7 @@ public class VisualEffectClientObject : IVisualEffect
     {
         if (isPlaying)
         {
-            CurrentTexture = (Time.time-StartTime) * Framerate;
+            CurrentTexture = (Time.time-StartTime) * Framerate + (RandomStartingFrame ? RandomOffset : 0);
 
             // An ImpactFrame of 0 disables the callback, and random start frames skip it because
             // the elapsed frame count no longer matches the shown frame.
