@@ -10,9 +10,11 @@ public class DamagePotionPower : BasePower
     public int BonusDamage = 5;
     public Color PotionColor = Color.white;
     /// <summary>
-    /// Set on use; each new use overwrites it, so only the latest target gets the bonus.
+    /// Set on use; each new use overwrites it. Every target since the last combat exit is kept in
+    /// TargetCreatureRefs and gets the bonus.
     /// </summary>
     Creature TargetCreatureRef;
+    private List<Creature> TargetCreatureRefs = new List<Creature>();
 
     public override void VerifyCaRun(UsePowerArgs args, List<FunctionResultId> errors)
     {
@@ -38,7 +40,11 @@ public class DamagePotionPower : BasePower
 
     void ExitCombat(EventArguments args)
     {
-        RemoveAsActiveStatusPower(TargetCreatureRef);
+        foreach (Creature target in TargetCreatureRefs)
+        {
+            RemoveAsActiveStatusPower(target);
+        }
+        TargetCreatureRefs.Clear();
         SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
         SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
     }
@@ -56,11 +62,16 @@ public class DamagePotionPower : BasePower
     {
         SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Add(this);
 
-        // Subscribed on use rather than at initialization, and unsubscribed when combat ends.
-        SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
-        SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
+        // Subscribed on the first use in a combat rather than at initialization, and unsubscribed
+        // when combat ends.
+        if (TargetCreatureRefs.Count == 0)
+        {
+            SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
+            SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
+        }
 
         TargetCreatureRef = HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition);
+        TargetCreatureRefs.Add(TargetCreatureRef);
         AddAsActiveStatusPower(TargetCreatureRef);
 
         yield return null;
@@ -80,7 +91,7 @@ public class DamagePotionPower : BasePower
             && source.Attacker.GetComponent<Creature>() != null
             && source.CardUsed != null 
             && source.CardUsed.IsDefaultNormalWeaponCard()
-            && source.Attacker == TargetCreatureRef.AsMapObject)
+            && TargetCreatureRefs.Exists(c => c != null && source.Attacker == c.AsMapObject))
         {
             // A flat bonus added to each qualifying hit.
             source.BonusDamage += BonusDamage;

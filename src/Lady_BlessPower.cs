@@ -10,6 +10,7 @@ public class Lady_BlessPower : BasePower
 	public int BonusDamage = 5;
 	
 	Creature TargetCreatureRef;
+	private List<Creature> TargetCreatureRefs = new List<Creature>();
 	
 	public override void VerifyCaRun(UsePowerArgs args, List<FunctionResultId> errors)
 	{
@@ -34,12 +35,16 @@ public class Lady_BlessPower : BasePower
     }
 	
 	/// <summary>
-	/// Clears the status icon and drops both subscriptions, so each use pairs with exactly one
-	/// exit.
+	/// Clears the status icons of every creature blessed since the last exit and drops both
+	/// subscriptions.
 	/// </summary>
 	void ExitCombat(EventArguments args)
 	{
-		RemoveAsActiveStatusPower(TargetCreatureRef);
+		foreach (Creature target in TargetCreatureRefs)
+		{
+			RemoveAsActiveStatusPower(target);
+		}
+		TargetCreatureRefs.Clear();
 		SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
 		SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
 	}
@@ -57,11 +62,16 @@ public class Lady_BlessPower : BasePower
 	{
 		SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Add(this); // Without this we encounter issues with the master reordering the events.
 		
-		// Subscribed on each use rather than in Initialize, and removed again in ExitCombat.
-		SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
-		SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
+		// Subscribed on the first use in a combat rather than in Initialize, and removed again in
+		// ExitCombat.
+		if (TargetCreatureRefs.Count == 0)
+		{
+			SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
+			SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
+		}
 		
 		TargetCreatureRef = HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition);
+		TargetCreatureRefs.Add(TargetCreatureRef);
 		
 		AddAsActiveStatusPower(TargetCreatureRef);
 		
@@ -95,7 +105,7 @@ public class Lady_BlessPower : BasePower
 
 		if ( consData.Attacker != null && consData.Attacker.GetComponent<Creature>() != null)
 		if (consData.CardUsed != null && consData.CardUsed.IsDefaultNormalWeaponCard())
-		if (consData.Attacker == TargetCreatureRef.AsMapObject)
+		if (TargetCreatureRefs.Exists(c => c != null && consData.Attacker == c.AsMapObject))
 		{
 			consData.BonusDamage += BonusDamage;
 		}

@@ -10,6 +10,7 @@ public class Potion_EnlargePower : BasePower
     public int ExtraActions = 1;
     public Color PotionColor = Color.white;
     private Creature TargetCreatureRef;
+    private List<Creature> TargetCreatureRefs = new List<Creature>();
     public Vector3 MagicValueOffset;
     public float ScaleSize;
 
@@ -50,30 +51,28 @@ public class Potion_EnlargePower : BasePower
     public override void Initialize()
     {
         // The exit handler is subscribed once at initialization rather than per use, so it only
-        // acts while TargetCreatureRef is set.
+        // acts on the creatures in TargetCreatureRefs.
         SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
     }
 
     private void ExitCombat(EventArguments args)
     {
-        if (TargetCreatureRef != null)
+        foreach (Creature target in TargetCreatureRefs)
         {
             // The map object is removed before its Size changes and inserted again afterwards, so
             // the map area registers it with its new footprint.
-            SingletonMonoBehaviour<Map>.Instance.MapAreaRef.RemoveMapObject(TargetCreatureRef.AsMapObject);
-            TargetCreatureRef.AsMapObject.Size -= new Vector2Int(1, 1);
+            SingletonMonoBehaviour<Map>.Instance.MapAreaRef.RemoveMapObject(target.AsMapObject);
+            target.AsMapObject.Size -= new Vector2Int(1, 1);
 
             // Restores unit scale and zero offset outright rather than dividing by ScaleSize.
-            TargetCreatureRef.GetComponent<CreaturePresentation>().SortedRoot.transform.localScale = Vector3.one;
-            TargetCreatureRef.GetComponent<CreaturePresentation>().SortedRoot.transform.localPosition = Vector3.zero;
-            TargetCreatureRef.GetComponent<GlowColorManager>().SetGroundHighlightSize(TargetCreatureRef.AsMapObject.Size.x);
+            target.GetComponent<CreaturePresentation>().SortedRoot.transform.localScale = Vector3.one;
+            target.GetComponent<CreaturePresentation>().SortedRoot.transform.localPosition = Vector3.zero;
+            target.GetComponent<GlowColorManager>().SetGroundHighlightSize(target.AsMapObject.Size.x);
 
-            SingletonMonoBehaviour<Map>.Instance.MapAreaRef.InsertMapObject(TargetCreatureRef.AsMapObject);
-
-            // Clearing the reference keeps a later ExitCombat from shrinking the creature a second
-            // time.
-            TargetCreatureRef = null;
+            SingletonMonoBehaviour<Map>.Instance.MapAreaRef.InsertMapObject(target.AsMapObject);
         }
+        // Clearing the list keeps a later ExitCombat from shrinking the creatures a second time.
+        TargetCreatureRefs.Clear();
     }
 
     protected override IEnumerator UseRoutine(UsePowerArgs args)
@@ -83,6 +82,7 @@ public class Potion_EnlargePower : BasePower
         yield return null;
 
         TargetCreatureRef = HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition);
+        TargetCreatureRefs.Add(TargetCreatureRef);
 
 
         SingletonMonoBehaviour<Map>.Instance.MapAreaRef.RemoveMapObject(TargetCreatureRef.AsMapObject);

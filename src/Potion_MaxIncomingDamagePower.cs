@@ -11,6 +11,7 @@ public class Potion_MaxIncomingDamagePower : BasePower
     public int LimitDamage = 5;
     public Color PotionColor = Color.white;
     private Creature TargetCreatureRef;
+    private List<Creature> TargetCreatureRefs = new List<Creature>();
 
     public override void VerifyCaRun(UsePowerArgs args, List<FunctionResultId> errors)
     {
@@ -32,7 +33,11 @@ public class Potion_MaxIncomingDamagePower : BasePower
 
     private void ExitCombat(EventArguments args)
     {
-        RemoveAsActiveStatusPower(TargetCreatureRef);
+        foreach (Creature target in TargetCreatureRefs)
+        {
+            RemoveAsActiveStatusPower(target);
+        }
+        TargetCreatureRefs.Clear();
         SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
         SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
     }
@@ -51,11 +56,16 @@ public class Potion_MaxIncomingDamagePower : BasePower
     protected override IEnumerator UseRoutine(UsePowerArgs args)
     {
         SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Add(this);
-        // Both handlers are subscribed per use and removed together when combat ends.
-        SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
-        SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
+        // Both handlers are subscribed on the first use in a combat and removed together when
+        // combat ends.
+        if (TargetCreatureRefs.Count == 0)
+        {
+            SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
+            SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
+        }
 
         TargetCreatureRef = HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition);
+        TargetCreatureRefs.Add(TargetCreatureRef);
 
         AddAsActiveStatusPower(TargetCreatureRef);
 
@@ -76,7 +86,7 @@ public class Potion_MaxIncomingDamagePower : BasePower
             && d.Attacker.gameObject.GetComponent<Creature>() != null
              && d.CardUsed != null
               && d.CardUsed.IsDefaultNormalWeaponCard()
-            && d.Defender == TargetCreatureRef.AsMapObject)
+            && TargetCreatureRefs.Exists(c => c != null && d.Defender == c.AsMapObject))
         {
             // Takes the smaller cap, so a lower limit already set by another source is kept; with
             // LimitDamage 5 and an existing 8, the cap becomes 5.

@@ -11,6 +11,7 @@ public class Potion_MovementPower : BasePower
     public int ExtraMovement = 5;
     public Color PotionColor = Color.white;
     private Creature TargetCreatureRef;
+    private List<Creature> TargetCreatureRefs = new List<Creature>();
 
     public override void VerifyCaRun(UsePowerArgs args, List<FunctionResultId> errors)
     {
@@ -32,10 +33,15 @@ public class Potion_MovementPower : BasePower
 
     private void ExitCombat(EventArguments args)
     {
-        RemoveAsActiveStatusPower(TargetCreatureRef);
         SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
-        // Reverses the ExtraMovement added in UseRoutine; the amount must match what was added.
-        TargetCreatureRef.PrimaryActions.MaxSquaresToMovePerAction -= ExtraMovement;
+        // Reverses the ExtraMovement added in UseRoutine for every target since the last exit; the
+        // amount must match what was added.
+        foreach (Creature target in TargetCreatureRefs)
+        {
+            RemoveAsActiveStatusPower(target);
+            target.PrimaryActions.MaxSquaresToMovePerAction -= ExtraMovement;
+        }
+        TargetCreatureRefs.Clear();
         SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
     }
 
@@ -59,6 +65,7 @@ public class Potion_MovementPower : BasePower
         SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
 
         TargetCreatureRef = HelperIsCreatureAndAllyAt(args.Caster, args.TargetPosition);
+        TargetCreatureRefs.Add(TargetCreatureRef);
 
         AddAsActiveStatusPower(TargetCreatureRef);
         // With the default of 5, a creature moving 3 squares per action moves 8.
@@ -74,7 +81,8 @@ public class Potion_MovementPower : BasePower
         SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveEvents.Remove(this);
 
         // The damage handler is subscribed only after the yield, so bonus damage starts a frame
-        // after the movement bonus.
+        // after the movement bonus. It is subscribed once however many targets there are.
+        SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
         SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.OnBeforeApplyDamageSource, OnBeforeApplyDamageSource, this);
     }
     private void OnBeforeApplyDamageSource(EventArguments args)
@@ -85,7 +93,7 @@ public class Potion_MovementPower : BasePower
             && d.Attacker.gameObject.GetComponent<Creature>() != null
              && d.CardUsed != null
               && d.CardUsed.IsDefaultNormalWeaponCard()
-            && d.Attacker == TargetCreatureRef.AsMapObject)
+            && TargetCreatureRefs.Exists(c => c != null && d.Attacker == c.AsMapObject))
         {
             d.BonusDamage += BonusDamage;
 
