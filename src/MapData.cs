@@ -291,7 +291,7 @@ public class MapData
                 if (obj == null)
                     continue;
 
-                MapObjectProperties mapObjProp = obj.GetComponentInChildren<MapObjectProperties>();
+                MapObjectProperties mapObjProp = obj.GetComponentInChildren<MapObjectProperties>(true);
                 if (mapObjProp != null)
                 {
                     if (data.PropertyGroups[roomObjectIndex] == null)
