@@ -201,15 +201,89 @@ namespace GameTests
 
         [Theory]
         [MemberData(nameof(AllPowers))]
-        public void J15_EveryPowerRunsAndTakesEffect(string powerName)
+        public void J15_EveryPowerRunsAndTakesEffect(string powerName) => RunCase(PowerCase.All.Single(p => p.Type.Name == powerName));
+
+        static void RunCase(PowerCase c)
         {
-            var c = PowerCase.All.Single(p => p.Type.Name == powerName);
             CombatWorld();
             var fight = new Fight(c);
             c.Run(fight);
             fight.Settle();
             NoErrors();
             c.Check(fight);
+            NoErrors();
+        }
+
+        // ------------------------------------------------------------------ J15: edge cases
+
+        public static IEnumerable<object[]> TwoAllyPowers() => new[] { "Potion_ArmorPower", "Potion_ResistancePower", "Potion_StoneskinPower",
+            "Potion_MovementPower", "Potion_EnlargePower", "Potion_InvisiblePower", "InvisibilityPower" }.Select(n => new object[] { n });
+
+        [Theory]
+        [MemberData(nameof(TwoAllyPowers))]
+        public void J15_PowerUsedOnTwoAlliesIsUndoneOnBothWhenCombatEnds(string powerName)
+        {
+            CombatWorld();
+            var f = new Fight(PowerCase.All.Single(p => p.Type.Name == powerName));
+            object State(Creature c) => (Attributes(c).BaseDefence, Attributes(c).BaseMagicResistance, c.PrimaryActions.MaxSquaresToMovePerAction, c.AsMapObject.Size, c.CanBeTargetedDirectly());
+            var before = new[] { State(f.Ally), State(f.Hero) };
+            f.Use(Fight.A);
+            f.Use(Fight.H);
+            Assert.NotEqual(before[1], State(f.Hero));
+            f.EndCombat();
+            NoErrors();
+            Assert.Equal(before, new[] { State(f.Ally), State(f.Hero) });
+        }
+
+        static PowerCase Like(string name) => new PowerCase(PowerCase.All.Single(p => p.Type.Name == name));
+
+        static void NoFreeCell() { foreach (var floor in UnityEngine.Object.FindObjectsOfType<Floor>()) floor.gameObject.SetActive(false); }
+
+        static List<FunctionResultId> Verify(Fight f, Vector2Int target)
+        {
+            var errors = new List<FunctionResultId>();
+            f.Power.VerifyCaRun(Args(f.Hero, target, false), errors);
+            return errors;
+        }
+
+        static readonly Dictionary<string, PowerCase> EdgeCases = new Dictionary<string, PowerCase>
+        {
+            ["BreakArmorBelowPenalty"] = new PowerCase(Like("BreakArmorPower")) { Arrange = f => Attributes(f.Hero).BaseDefence = 1,
+                Run = f => { f.Hit(f.Monster, f.Hero); f.EndCombat(); }, Check = f => Assert.Equal(1, Attributes(f.Hero).BaseDefence) },
+            ["OverwhelmByMonster"] = new PowerCase(Like("OverwhelmPower")) { Run = f => f.Use(Fight.H), Check = f => Assert.True(f.Monster.CanBeTargetedDirectly()) },
+            ["SacrificeOnEnemy"] = new PowerCase(Like("Ruine_SacriificeForAttackPower")) { Check = f => Assert.Contains(FunctionResultId.InvalidTarget, Verify(f, Fight.M)) },
+            ["EnlargeAllyWithRoom"] = new PowerCase(Like("Potion_EnlargePower")) { Check = f => Assert.Empty(Verify(f, Fight.A)) },
+            ["MirrorWithNoFreeCell"] = new PowerCase(Like("Rune_MirrorPower")) { Run = f => { NoFreeCell(); f.Use(Fight.H); f.EndCombat(); }, Check = f => Assert.Null(f.NewCreature()) },
+            ["CloneWithNoFreeCell"] = new PowerCase(Like("CloneEnemyOnAttackPower")) { Run = f => { NoFreeCell(); f.Hit(f.Hero, f.Monster); }, Check = f => Assert.Empty(Turns.ActiveEvents) },
+            ["SplitShotAtEmptyCell"] = new PowerCase(Like("SplitShotPower")) { Run = f => f.Use(Fight.M, null, false, new Vector2Int(5, 5)), Check = f => Assert.Empty(Turns.ActiveEvents) },
+        };
+
+        public static IEnumerable<object[]> EdgeCaseNames() => EdgeCases.Keys.Select(k => new object[] { k });
+
+        [Theory]
+        [MemberData(nameof(EdgeCaseNames))]
+        public void J15_PowerEdgeCasesKeepStateAndTurn(string name) => RunCase(EdgeCases[name]);
+
+        [Fact]
+        public void J15_HeroAttackBonusOfTheProfileLeavesMonsterWeapons()
+        {
+            CombatWorld();
+            PlayerProfile.Instance.ActiveProfile.QuestModifiers.HeroBonusAttackModifier = 3;
+            int Damage(Creature c) => c.GetDefaultWeapon().PowerPrefabInstance.GetComponent<Damage>().MinAmount;
+            Assert.Equal((5, 1), (Damage(Barbarian(1, 1)), Damage(MummyBasic(4, 4))));
+        }
+
+        [Fact]
+        public void J15_CreatureWithoutAttributesJoiningCombatDoesNotStallTheTurn()
+        {
+            CombatWorld();
+            Barbarian(1, 1);
+            MummyBasic(2, 1);
+            Assert.True(StartCombat());
+            var skin = MonsterSkin("Blob", PrefabLibrary.SkeletonChickenId);
+            UnityEngine.Object.DestroyImmediate(skin.GetComponent<HeroAttributes>());
+            Spawn(skin, 5, 4, DM);
+            Assert.True(Settle());
             NoErrors();
         }
 
