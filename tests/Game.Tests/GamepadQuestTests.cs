@@ -82,5 +82,30 @@ namespace GameTests
             Assert.True(camera.localPosition.x > x + 1f, "camera " + x + " -> " + camera.localPosition.x);
             Assert.Equal(0, EngineLoop.ExceptionCount);
         }
+
+        [Fact]
+        public void PadHandDropsToItsHiddenPlaceOnAMonstersTurn()
+        {
+            var pad = InputSystem.AddDevice<Gamepad>();
+            var level = new QuestLevel().Room(7, 4).Put(PrefabLibrary.SkeletonChickenId, 6, 2)
+                .Put(Board.StartLocationId, 1, 1).Put(Board.StartLocationId, 1, 2).Put(Board.StartLocationId, 1, 3);
+            Assert.True(PadQuest.Boot(level), EngineLoop.LastException?.ToString());
+            Press(pad.selectButton);
+            Assert.True(EngineLoop.RunUntil(() => GameGamepadInput.Instance.InitFinished && Turns.IsAvaiableForPlayerInput(), 600));
+            var cards = UIPowerManager.Instance;
+            Assert.True(cards.CardsAreInVisiblePosition_Gamepad);
+
+            // The heroes end their turns until the chicken's comes; the raised hand then drops out of sight.
+            Assert.True(EngineLoop.RunUntil(() =>
+            {
+                var active = Turns.ActiveTurnCharacter;
+                if (active?.Team == CreatureTeamId.Heroes && Turns.IsAvaiableForPlayerInput() && !active.PlayerOwnerRef.HasCommandsWaiting())
+                    active.PlayerOwnerRef.CreateCommand(new InputActions.EndTurn_InputCommand());
+                return active?.Team == CreatureTeamId.Monsters;
+            }, 3000), "no monster's turn came");
+            var layout = cards.Layout.GetComponent<RectTransform>();
+            Assert.True(EngineLoop.RunUntil(() => (layout.anchoredPosition - cards.LayoutAtHiddenPos).magnitude < 1f, 60), "the hand stays at " + layout.anchoredPosition);
+            Assert.Equal(0, EngineLoop.ExceptionCount);
+        }
     }
 }

@@ -37,6 +37,7 @@ namespace GameTests
             // A jammed door with no portcullis to shake: it stays shut and the turn goes on.
             Interact(new Vector2Int(1, 1), new Vector2Int(2, 1));
             Assert.Equal(PathBlockingType.Dynamic, At<Door>(2, 1).GetComponent<MapObject>().IsPathBlocker);
+            Assert.False(At<Creature>(1, 1).PrimaryActions.HasActionsLeft, "the interaction spent no action");
 
             // The mechanical door stored as not stuck opens.
             Assert.False(At<MechanicalDoor>(2, 2).IsStuck);

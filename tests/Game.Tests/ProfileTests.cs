@@ -108,7 +108,8 @@ namespace GameTests
         [Theory]
         [InlineData(false, "Intro")]
         [InlineData(true, "HeroCamp")]
-        public void PlayLoadsCampOrCreatesProfileAndStartsIntro(bool existing, string scene)
+        [InlineData(false, "Intro", true)]
+        public void PlayLoadsCampOrCreatesProfileAndStartsIntro(bool existing, string scene, bool corrupt = false)
         {
             var profiles = BootMenu();
             if (existing)
@@ -119,6 +120,9 @@ namespace GameTests
                 profiles.SaveImmediately();
             }
             profiles.NewProfile(2);
+            // A corrupt save shows as an empty slot; playing it starts a new profile.
+            if (corrupt)
+                File.WriteAllBytes(PlayerProfile.GetDirectoryForProfiles("Profile0"), new byte[] { 9, 0, 0, 0, 1, 2 });
             ProfilesUi.Audio();
             ProfilesUi.MessageBox();
             var ui = ProfilesUi.Profiles(3);

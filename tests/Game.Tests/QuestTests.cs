@@ -177,6 +177,24 @@ namespace GameTests
         }
 
         [Fact]
+        public void WinningTheTutorialRecordsTheVictory()
+        {
+            var level = new QuestLevel().Room(7, 4)
+                .Put(Board.StartLocationId, 1, 1).Put(Board.StartLocationId, 1, 2).Put(Board.StartLocationId, 1, 3)
+                .Put(PrefabLibrary.ExitId, 7, 4);
+            Assert.True(QuestScene.BootQuest(level));
+            // The tutorial map has its own entry in the database, outside the quests in order.
+            var profiles = PlayerProfile.Instance;
+            var tutorial = profiles.QuestDatabase_FullGame.TutorialMap = new QuestDatabase.LevelData { UniqueId = new AssetId(999) };
+            profiles.ActiveProfile.AddNewQuestProgress(tutorial);
+            profiles.ActiveProfile.Session.LastQuestId = tutorial.UniqueId;
+
+            Assert.Equal("Victory", Play(new Vector2Int(7, 4)));
+            EngineLoop.Frame();
+            Assert.Equal(1, Saved().QuestProgressList.Find(q => q.Asset_Id.Id == 999).CompletedAttempts);
+        }
+
+        [Fact]
         public void QuestEndsInDefeatWhenAllHeroesFall()
         {
             // The heroes only end their turns.

@@ -140,6 +140,31 @@ namespace GameTests
             Assert.Equal(global::Feast.State.Revealed, Map.Instance.MapAreaRef.TileAt<global::Feast>(new Vector2Int(7, 1)).CurrentState);
         }
 
+        [Fact]
+        public void AFirewallThatEndsTheCombatWhileStillBeingBornGoesOutWhenTheBirthEnds()
+        {
+            QuestTraps.Register();
+            foreach (var name in new[] { "FirewallBorn1", "FirewallBorn2" })
+                Resources.Load<GameObject>("Prefabs/Effects/" + name).GetComponent<VisualEffectClientObject>().Framerate = 1;
+            Assert.True(QuestScene.BootQuest(Room(7).Put(PrefabLibrary.SkeletonChickenId, 4, 2)));
+            Assert.True(Creatures.StartCombat());
+            Creatures.SetSkills(Monsters()[0], 0);
+            var a = HeroAt(1, 1);
+            var power = Creatures.Give<FirewallPower>(a, Creatures.Power<FirewallPower>("Firewall", CardGroupId.AttackCard, PowerTargetAcquireId.CastToPositionWithDirection, PowerCastingTypeId.CastOnGround));
+            power.FirewallPrefab = PowerCase.FirewallPrefab();
+            power.FirewallPrefab.GetComponent<Damage>().MinAmount = power.FirewallPrefab.GetComponent<Damage>().MaxAmount = 5;
+            power.MaxSteps = 1;
+            // The fire on (4,2) kills the only monster; the combat ends while the fire's 3 s birth still plays.
+            power.Use(new UsePowerArgs { Caster = a.AsMapObject, TargetPosition = new Vector2Int(4, 2), Direction = Vector2Int.right, IsPlayerAction = true });
+            Assert.True(EngineLoop.RunUntil(() => power.Spawned.Count == 3, 300));
+            var walls = power.Spawned.ToArray();
+            Assert.True(EngineLoop.RunUntil(() => Turns.State == CharacterTurnSystem.TurnBasedStateId.None || EngineLoop.ExceptionCount > 0, 150));
+            Assert.True(EngineLoop.ExceptionCount == 0, EngineLoop.LastException?.ToString());
+            EngineLoop.RunFrames(240);
+            Assert.All(walls, w => Assert.False(w.activeSelf));
+            Assert.All(walls, w => Assert.Empty(w.GetComponentsInChildren<IVisualEffect>(true)));
+        }
+
         private static Creature[] Monsters() => Object.FindObjectsOfType<Creature>().Where(x => x.Team == CreatureTeamId.Monsters).ToArray();
 
         [Fact]
