@@ -483,7 +483,7 @@ public class CreatorInput : SingletonMonoBehaviour<CreatorInput>
 	/// </summary>
 	bool CreateObjectsInArea()
 	{
-		bool better_head_then_grandma = false;
+		bool anyPlaced = false;
 
 		if (!CreatorCursor.Instance.CursorRoot.activeSelf)
 		{
@@ -529,12 +529,12 @@ public class CreatorInput : SingletonMonoBehaviour<CreatorInput>
 					//map it
 					Map.Instance.MapAreaRef.InsertMapObject(go.GetComponent<MapObject>());
 
-					better_head_then_grandma = true;
+					anyPlaced = true;
 				}
 			}
 		}
 
-		if (better_head_then_grandma)
+		if (anyPlaced)
 		{
 			AudioManager.Instance.PlaySfx(AudioFiles.Instance.UISelectAcceptClip);
 		}
@@ -543,7 +543,7 @@ public class CreatorInput : SingletonMonoBehaviour<CreatorInput>
 			AudioManager.Instance.PlaySfx(AudioFiles.Instance.UIErrorClip);
 		}
 
-		return better_head_then_grandma;
+		return anyPlaced;
 	}
 
 	/// <summary>
