@@ -207,7 +207,7 @@ public class Pouch : SingletonMonoBehaviour<Pouch>
             // skipped so the pouch outline never blocks a click on the coins or the drag area
             // behind it.
             RaycastHit2D[] hit = Physics2D.RaycastAll(worldPos, Vector2.zero, 0, CursorTargetLayer);
-            bool cagegMatchesWhatItalsoHit = false;
+            bool hitHandled = false;
             foreach (var item in hit)
             {
                 if (item.collider != null && item.collider is EdgeCollider2D)
@@ -222,23 +222,23 @@ public class Pouch : SingletonMonoBehaviour<Pouch>
                     {
                         item.collider.GetComponentInParent<UICoin>().DestroyAndReplace();
                         ReplacedCoinsCount++;
-                        cagegMatchesWhatItalsoHit = true;
+                        hitHandled = true;
                     }
                     else if (item.collider != null && item.collider.isTrigger)
                     {
                         CursorDragDestination = worldPos;
                         IsDragging = true;
-                        cagegMatchesWhatItalsoHit = true;
+                        hitHandled = true;
                     }
 
-                    if (cagegMatchesWhatItalsoHit)
+                    if (hitHandled)
                     {
                         break;
                     }
                 }
             }
             // Clicking outside both coins and the pouch trigger closes the pouch.
-            if (!cagegMatchesWhatItalsoHit)
+            if (!hitHandled)
             {
                 Hide();
             }
