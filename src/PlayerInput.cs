@@ -753,9 +753,9 @@ public class PlayerInput : SingletonMonoBehaviour<PlayerInput>
                                     // Swap: the anchor from the first click becomes
                                     // UseFromPosition and the second click becomes the target
                                     // square.
-                                    Vector2Int cecilito = castingDirection.Value;
+                                    Vector2Int secondClickPosition = castingDirection.Value;
                                     castingDirection = PreviousClickGridPosition.Value;
-                                    PreviousClickGridPosition = cecilito;
+                                    PreviousClickGridPosition = secondClickPosition;
                                 }
 
                                 InputActions.UsePower_InputCommand secondCommand = new InputActions.UsePower_InputCommand()
