@@ -161,10 +161,10 @@ public class UIProfiles : SingletonMonoBehaviour<UIProfiles>
                     }
                 }
                 // Completed quests out of a fixed 29, truncated: 14 quests give 48%.
-                int fniPercentage = (int)(questAmount / 29f * 100);
+                int completionPercentage = (int)(questAmount / 29f * 100);
 
                 percentageText.font = SingletonMonoBehaviour<LocalizationController>.Instance.GetFontForCurrentLanguage(FontType.Primary);
-                percentageText.text = $"\n\n<size=220%>{fniPercentage}%</size>";
+                percentageText.text = $"\n\n<size=220%>{completionPercentage}%</size>";
 
                 if(SingletonMonoBehaviour<GameBoot>.Instance.IsGamepadVersion()==false)
                 {
