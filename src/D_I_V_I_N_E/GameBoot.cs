@@ -336,8 +336,8 @@ namespace D_I_V_I_N_E
         public static string GetButtonImageForHotkey(GamepadButtonId id)
         {
             int row = 0;
-            var id2 = SingletonMonoBehaviour<GameBoot>.Instance.ActivePlatform;
-            switch (id2)
+            var platform = SingletonMonoBehaviour<GameBoot>.Instance.ActivePlatform;
+            switch (platform)
             {
                 case PlatformId.Switch:
                     row = 24;
@@ -359,12 +359,12 @@ namespace D_I_V_I_N_E
                             if (gamepad is UnityEngine.InputSystem.DualShock.DualShockGamepad || gamepadName.Contains("DualShock"))
                             {
                                 row = 12;
-                                id2 = PlatformId.PS4;
+                                platform = PlatformId.PS4;
                             }
                             else if (gamepad is UnityEngine.InputSystem.Switch.SwitchProControllerHID || gamepadName.Contains("Nintendo"))
                             {
                                 row = 24;
-                                id2 = PlatformId.Switch;
+                                platform = PlatformId.Switch;
                             }
                         }
                     }
@@ -373,7 +373,7 @@ namespace D_I_V_I_N_E
 
             // Face-button order differs per set; for example B_or_CIRCLE is row+1 on Switch (25),
             // row on PlayStation (12) and row+5 on Xbox (5).
-            switch (id2)
+            switch (platform)
             {
                 case PlatformId.Switch:
                     switch (id)
