@@ -9,9 +9,9 @@ public class DirectionVisual : SingletonMonoBehaviour<DirectionVisual>
         VisualRoot.SetActive(true);
         Vector2Int targetCell = Queries.GetFinalPositionFromDirectionOffset(position, direction); 
         // A grid cell is 2.56 world units, so cell (3, 2) maps to x 7.68 and z 5.12.
-        transform.position = new Vector3(targetCell.x * 2.56f, 0, targetCell.y * 2.56f);
+        transform.position = new Vector3(targetCell.x * MapObject.GridSize, 0, targetCell.y * MapObject.GridSize);
         // This half-cell offset of 1.28 moves the marker from the cell corner to its centre.
-        transform.position += new Vector3(1.28f, 0, 1.28f);
+        transform.position += new Vector3(MapObject.GridHalfSize, 0, MapObject.GridHalfSize);
 
         Transform t = VisualRoot.transform;
         Vector3 rotation = t.localRotation.eulerAngles;
