@@ -486,8 +486,8 @@ public class HeroCampKeyboardMouseInput : SingletonMonoBehaviour<HeroCampKeyboar
             {
                 continue;
             }
-            var presentation4 = LastHitTransparentList[i].GetComponentInParent<CreaturePresentation>();
-            presentation4.BehindCharacterAlpha = 1;
+            var presentation = LastHitTransparentList[i].GetComponentInParent<CreaturePresentation>();
+            presentation.BehindCharacterAlpha = 1;
 
             var glowColor = LastHitTransparentList[i].GetComponentInParent<GlowColorManager>();
 
@@ -500,9 +500,9 @@ public class HeroCampKeyboardMouseInput : SingletonMonoBehaviour<HeroCampKeyboar
             else
             {
                 LastHitTransparentList[i].GetComponentInParent<OverheadIconManager>().Root.SetActive(true);
-                presentation4.Base.SetActive(true);
-                presentation4.HealthBarRoot.SetActive(true);
-                presentation4.UpdateVisuals();
+                presentation.Base.SetActive(true);
+                presentation.HealthBarRoot.SetActive(true);
+                presentation.UpdateVisuals();
                 glowColor.IsBlockingBehind = false;
             }
 
@@ -527,32 +527,32 @@ public class HeroCampKeyboardMouseInput : SingletonMonoBehaviour<HeroCampKeyboar
             screenPosition.z = 0;
 
             var secondRay = SingletonMonoBehaviour<WorldCameraManager>.Instance.CameraRef.ScreenPointToRay(screenPosition);
-            var test = (int)TransparentCollidersLayer;
-            var allHits4 = Physics.RaycastAll(secondRay, float.MaxValue, test);
+            var layerMask = (int)TransparentCollidersLayer;
+            var hits = Physics.RaycastAll(secondRay, float.MaxValue, layerMask);
 
-            for (var i = 0; i < allHits4.Length; i++)
+            for (var i = 0; i < hits.Length; i++)
             {
-                var clothesList = allHits4[i].collider.GetComponentInParent<CreatureClothes>();
+                var clothes = hits[i].collider.GetComponentInParent<CreatureClothes>();
 
-                if (clothesList != null)
+                if (clothes != null)
                 {
-                    var presentation4 = clothesList.GetComponentInParent<CreaturePresentation>();
+                    var presentation = clothes.GetComponentInParent<CreaturePresentation>();
 
-                    var frontCreatureMechanicsScript = clothesList.GetComponentInParent<MapObject>();
+                    var frontCreatureMechanicsScript = clothes.GetComponentInParent<MapObject>();
 
                     // A creature fades only when the hovered one lies to its right, past its
                     // width, or at a lower grid y. The hovered creature fails both tests against
                     // itself, so it is never faded.
                     if (topMostObject.GridPosition.x >= frontCreatureMechanicsScript.GridPosition.x + frontCreatureMechanicsScript.Size.x || topMostObject.GridPosition.y < frontCreatureMechanicsScript.GridPosition.y)
                     {
-                        presentation4.BehindCharacterAlpha = 0.2f;
+                        presentation.BehindCharacterAlpha = 0.2f;
 
-                        LastHitTransparentList.Add(clothesList);
+                        LastHitTransparentList.Add(clothes);
 
-                        clothesList.GetComponentInParent<OverheadIconManager>().Root.SetActive(false);
-                        presentation4.UpdateVisuals();
+                        clothes.GetComponentInParent<OverheadIconManager>().Root.SetActive(false);
+                        presentation.UpdateVisuals();
 
-                        clothesList.GetComponentInParent<GlowColorManager>().IsBlockingBehind = true;
+                        clothes.GetComponentInParent<GlowColorManager>().IsBlockingBehind = true;
                     }
                 }
             }
