@@ -288,8 +288,8 @@ public abstract class BasePower : MonoBehaviour
                 {
                     // A secret door on the cast-from cell rules out the move by returning null,
                     // which callers treat as no path found.
-                    SecretDoor secretDoorPos = SingletonMonoBehaviour<Map>.Instance.MapAreaRef.TileAt<SecretDoor>(usePowerFromTile.Value, true);
-                    if (secretDoorPos != null)
+                    SecretDoor secretDoorOnCastFromCell = SingletonMonoBehaviour<Map>.Instance.MapAreaRef.TileAt<SecretDoor>(usePowerFromTile.Value, true);
+                    if (secretDoorOnCastFromCell != null)
                     {
                         return null;
                     }
@@ -307,8 +307,8 @@ public abstract class BasePower : MonoBehaviour
                 // A cast-from cell the caster cannot stand on falls through to the null return.
                 break;
             case PowerTargetAcquireId.MoveToTargetLocation:
-                SecretDoor secretDoorPos2 = SingletonMonoBehaviour<Map>.Instance.MapAreaRef.TileAt<SecretDoor>(targetLocation, true);
-                if (secretDoorPos2 != null)
+                SecretDoor secretDoorOnTargetLocation = SingletonMonoBehaviour<Map>.Instance.MapAreaRef.TileAt<SecretDoor>(targetLocation, true);
+                if (secretDoorOnTargetLocation != null)
                 {
                     return null;
                 }
@@ -318,8 +318,8 @@ public abstract class BasePower : MonoBehaviour
                 // These modes assume UseFromPosition has a value; reading Value without one
                 // throws.
                 Vector2Int target = usePowerFromTile.Value;
-                SecretDoor secretDoorPos3 = SingletonMonoBehaviour<Map>.Instance.MapAreaRef.TileAt<SecretDoor>(target, true);
-                if (secretDoorPos3 != null)
+                SecretDoor secretDoorOnTarget = SingletonMonoBehaviour<Map>.Instance.MapAreaRef.TileAt<SecretDoor>(target, true);
+                if (secretDoorOnTarget != null)
                 {
                     return null;
                 }
