@@ -49,22 +49,22 @@ public class ChargePower : BasePower
         if (OwnerRef.GetComponent<Health>().IsDead || gameObject.activeInHierarchy == false)
             return;
 
-        CreatureAI component = OwnerRef.GetComponent<CreatureAI>();
-        CreatureAIData component2 = OwnerRef.GetComponent<CreatureAIData>();
+        CreatureAI ai = OwnerRef.GetComponent<CreatureAI>();
+        CreatureAIData aiData = OwnerRef.GetComponent<CreatureAIData>();
 
         // Prepares AI data so the enemy check below sees the current board.
         OwnerRef.GetComponent<CreatureAI>().PrepareDataForStandAloneAction();
 
-        if (component2.HasAtLeastOneEnemyToAttack())
+        if (aiData.HasAtLeastOneEnemyToAttack())
         {
             if (Dice.Roll())
             {
                 var weapons = OwnerRef.GetComponent<Creature>().GetAllWeapons();
                 if (weapons.Count > 0)
                 {
-                    component.PrepareDataForStandAloneAction();
+                    ai.PrepareDataForStandAloneAction();
 
-                    if (component.TryUsePower(weapons[0]))
+                    if (ai.TryUsePower(weapons[0]))
                         SingletonMonoBehaviour<AudioManager>.Instance.PlaySfx(SoundFxGroup1);
                 }
             }
