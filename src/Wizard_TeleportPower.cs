@@ -23,8 +23,8 @@ public class Wizard_TeleportPower : BasePower
         OwnerRef.SetVisualPositionToGridPosition();
         OwnerRef.GetComponent<CreatureAnimations>().SpawnFall();
 
-        MoveStepArgs args2 = new MoveStepArgs();
-        args2.CreatureRef = OwnerRef;
+        MoveStepArgs moveArgs = new MoveStepArgs();
+        moveArgs.CreatureRef = OwnerRef;
         // Covers every cell of a multi-cell creature, e.g. four tiles for a 2x2 owner.
         for (int x = 0; x < OwnerRef.Size.x; x++)
         {
@@ -33,7 +33,7 @@ public class Wizard_TeleportPower : BasePower
                 List<MapObject> mapObjects = Map.Instance.MapAreaRef.TilesAt(OwnerRef.GridPosition + new Vector2Int(x, y));
                 foreach (MapObject mo in mapObjects)
                 {
-                    mo.GetComponent<MapObject>().OnMapObjectMovedOnMe?.Invoke(args2);
+                    mo.GetComponent<MapObject>().OnMapObjectMovedOnMe?.Invoke(moveArgs);
                 }
             }
         }
