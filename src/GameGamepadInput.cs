@@ -655,15 +655,15 @@ public class GameGamepadInput : SingletonMonoBehaviour<GameGamepadInput>
 
 
         // handling analog controls, continuous actions
-        Vector2 leftStickInput2 = CurrentGamepadPlaying.LeftStickWithGameSettingsClamp();
+        Vector2 analogStickInput = CurrentGamepadPlaying.LeftStickWithGameSettingsClamp();
 
         // increase speed if needed
-        if (shouldMoveCards == false && leftStickInput2.magnitude > 0.1f)
+        if (shouldMoveCards == false && analogStickInput.magnitude > 0.1f)
         {
             // Speed builds up while the stick is held and drops to zero as soon as it is let go or
             // cards take over.
             LeftStickTargetSpeed = Mathf.Lerp(LeftStickTargetSpeed, LeftStickInputMaxSpeed, Time.deltaTime * LeftStickInputAcceleration);
-            MoveHandIndicatorTowards(leftStickInput2, LeftStickTargetSpeed);
+            MoveHandIndicatorTowards(analogStickInput, LeftStickTargetSpeed);
         }
         else
         {
