@@ -70,59 +70,59 @@ public class Rune_MirrorPower : BasePower
 	public static Creature Duplicate(Creature sourceCreature, Player newPlayer, CreatureTeamId team, bool copyHeroCards)
 	{
 		Vector2Int gridPosition = sourceCreature.GetComponent<MapObject>().GridPosition;
-		Vector2Int? vector2Int = null;
+		Vector2Int? spawnCell = null;
 		// Searches outward along the adjacent directions at distances 1 to 9, stopping at the
 		// first ring that yields a valid cell.
-		int num;
-		for (num = 1; vector2Int == null && num < 10; num++)
+		int distance;
+		for (distance = 1; spawnCell == null && distance < 10; distance++)
 		{
 			for (int i = 0; i < Queries.AdjacentCells.Length; i++)
 			{
-				Vector2Int vector2Int2 = gridPosition + Queries.AdjacentCells[i] * num;
-				if (SingletonMonoBehaviour<Map>.Instance.MapAreaRef.HasFloorThatIsNotStaticBlockedAndIsExplored(vector2Int2) && !SingletonMonoBehaviour<Map>.Instance.MapAreaRef.HasBlockingDoor(vector2Int2) && !SingletonMonoBehaviour<Map>.Instance.MapAreaRef.TileAt<Creature>(vector2Int2))
+				Vector2Int candidateCell = gridPosition + Queries.AdjacentCells[i] * distance;
+				if (SingletonMonoBehaviour<Map>.Instance.MapAreaRef.HasFloorThatIsNotStaticBlockedAndIsExplored(candidateCell) && !SingletonMonoBehaviour<Map>.Instance.MapAreaRef.HasBlockingDoor(candidateCell) && !SingletonMonoBehaviour<Map>.Instance.MapAreaRef.TileAt<Creature>(candidateCell))
 				{
-					vector2Int = vector2Int2;
+					spawnCell = candidateCell;
 					break;
 				}
 			}
 		}
-		if (!vector2Int.HasValue)
+		if (!spawnCell.HasValue)
 		{
 			Debug.Log("No available position to spawn copy of creature: " + sourceCreature.name);
 			return null;
 		}
 		// A fresh prefab instance is configured before spawning so the spawned creature picks up
 		// the team and category.
-		GameObject gameObject = Object.Instantiate(SingletonMonoBehaviour<PrefabLibrary>.Instance.Find(sourceCreature.GetComponentInChildren<GlobalAssetId>().Id));
-		CreatureClothes componentInChildren = gameObject.GetComponentInChildren<CreatureClothes>();
-		componentInChildren.StartingTeam = team;
+		GameObject template = Object.Instantiate(SingletonMonoBehaviour<PrefabLibrary>.Instance.Find(sourceCreature.GetComponentInChildren<GlobalAssetId>().Id));
+		CreatureClothes templateClothes = template.GetComponentInChildren<CreatureClothes>();
+		templateClothes.StartingTeam = team;
 		// Monster copies become minions without an automatic end-turn card.
 		if (team == CreatureTeamId.Monsters)
 		{
-			componentInChildren.Category = CreatureCategoryId.Minion;
-			componentInChildren.AutoAddEndTurnCard = false;
+			templateClothes.Category = CreatureCategoryId.Minion;
+			templateClothes.AutoAddEndTurnCard = false;
 		}
-		GameObject gameObject2 = SingletonMonoBehaviour<Map>.Instance.MapAreaRef.Spawn(gameObject, vector2Int.Value);
+		GameObject copy = SingletonMonoBehaviour<Map>.Instance.MapAreaRef.Spawn(template, spawnCell.Value);
 		// Powers whose asset id matches this one are never copied onto the clone.
-		AssetId assetId = new AssetId(133944563189153321L);
+		AssetId excludedPowerId = new AssetId(133944563189153321L);
 		for (int j = 0; j < sourceCreature.Powers.Count; j++)
 		{
-			bool flag = false;
+			bool alreadyHasPower = false;
 			AssetId id = sourceCreature.Powers[j].PowerPrefabInstance.GetComponent<GlobalAssetId>().Id;
-			if (id == assetId)
+			if (id == excludedPowerId)
 			{
 				continue;
 			}
 			// Skips powers the spawned creature already has, so none are added twice.
-			for (int k = 0; k < gameObject2.GetComponent<Creature>().Powers.Count; k++)
+			for (int k = 0; k < copy.GetComponent<Creature>().Powers.Count; k++)
 			{
-				if (gameObject2.GetComponent<Creature>().Powers[k].OriginalPrefabRef.GetComponent<GlobalAssetId>().Id == id)
+				if (copy.GetComponent<Creature>().Powers[k].OriginalPrefabRef.GetComponent<GlobalAssetId>().Id == id)
 				{
-					flag = true;
+					alreadyHasPower = true;
 					break;
 				}
 			}
-			if (flag)
+			if (alreadyHasPower)
 			{
 				continue;
 			}
@@ -130,17 +130,17 @@ public class Rune_MirrorPower : BasePower
 			// out.
 			if (!copyHeroCards)
 			{
-				bool flag2 = false;
-				CreatureClothes componentInChildren2 = gameObject2.GetComponentInChildren<CreatureClothes>();
-				for (int l = 0; l < componentInChildren2.HeroCards.Length; l++)
+				bool inCopyHeroCards = false;
+				CreatureClothes copyClothes = copy.GetComponentInChildren<CreatureClothes>();
+				for (int l = 0; l < copyClothes.HeroCards.Length; l++)
 				{
-					if (componentInChildren2.HeroCards[l].GetComponent<GlobalAssetId>().Id == id)
+					if (copyClothes.HeroCards[l].GetComponent<GlobalAssetId>().Id == id)
 					{
-						flag2 = true;
+						inCopyHeroCards = true;
 						break;
 					}
 				}
-				if (flag2)
+				if (inCopyHeroCards)
 				{
 					continue;
 				}
@@ -148,23 +148,23 @@ public class Rune_MirrorPower : BasePower
 			// Only hero and attack cards are copied; other card groups are dropped.
 			if (sourceCreature.Powers[j].PowerPrefabInstance.Group == CardGroupId.HeroCard || sourceCreature.Powers[j].PowerPrefabInstance.Group == CardGroupId.AttackCard)
 			{
-				gameObject2.GetComponent<Creature>().AddNewPower(sourceCreature.Powers[j].OriginalPrefabRef);
+				copy.GetComponent<Creature>().AddNewPower(sourceCreature.Powers[j].OriginalPrefabRef);
 			}
 		}
 		// The configured template is only a source for Spawn and is destroyed afterwards.
-		Object.Destroy(gameObject);
+		Object.Destroy(template);
 		if (newPlayer != null)
 		{
-			newPlayer.AddCreatureToMyCommand(gameObject2.GetComponent<Creature>());
+			newPlayer.AddCreatureToMyCommand(copy.GetComponent<Creature>());
 		}
-		gameObject2.GetComponent<Creature>().RegisterWithTurnSystem();
-		SingletonMonoBehaviour<Map>.Instance.MapAreaRef.InsertMapObject(gameObject2.GetComponent<MapObject>());
+		copy.GetComponent<Creature>().RegisterWithTurnSystem();
+		SingletonMonoBehaviour<Map>.Instance.MapAreaRef.InsertMapObject(copy.GetComponent<MapObject>());
 		// The copy starts with the source's current health, not its maximum.
-		gameObject2.GetComponent<Health>().Set(sourceCreature.GetComponent<Health>().Amount);
-		Mirror.SetGhostMaterial(gameObject2.GetComponentInChildren<CreatureClothes>());
-		gameObject2.GetComponent<CreatureAnimations>().SpawnFall();
-		gameObject2.GetComponentInChildren<CreatureClothes>().IsSummon = true;
+		copy.GetComponent<Health>().Set(sourceCreature.GetComponent<Health>().Amount);
+		Mirror.SetGhostMaterial(copy.GetComponentInChildren<CreatureClothes>());
+		copy.GetComponent<CreatureAnimations>().SpawnFall();
+		copy.GetComponentInChildren<CreatureClothes>().IsSummon = true;
 		SingletonMonoBehaviour<MapEvents>.Instance.RaiseWorldEvent(GameServerObjectEventId.OnSummoned);
-		return gameObject2.GetComponent<Creature>();
+		return copy.GetComponent<Creature>();
 	}
 }
