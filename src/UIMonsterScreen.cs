@@ -156,45 +156,45 @@ public class UIMonsterScreen : SingletonMonoBehaviour<UIMonsterScreen>
 		}
 		// The library prefab is the base that defence, resistances, sanity, saves and initiative
 		// are compared against, to mark values that differ.
-		HeroAttributes component = SingletonMonoBehaviour<PrefabLibrary>.Instance.Find(SelectedMonster.GetComponent<GlobalAssetId>().Id).GetComponent<HeroAttributes>();
-		HeroAttributes component2 = SelectedMonster.GetComponent<HeroAttributes>();
+		HeroAttributes baseAttributes = SingletonMonoBehaviour<PrefabLibrary>.Instance.Find(SelectedMonster.GetComponent<GlobalAssetId>().Id).GetComponent<HeroAttributes>();
+		HeroAttributes monsterAttributes = SelectedMonster.GetComponent<HeroAttributes>();
 		int index = 0;
 		// Health and speed are compared against the creature's own starting maximums instead of
 		// the prefab.
-		int num = SelectedMonster.MaxStartingHealth;
-		int num2 = component2.GetComponentInParent<Health>().Amount;
-		DisplaySkill(Root_Skills.GetChild(index), "Health", num2, ref index, isPercent: false, num != num2);
-		num = SelectedMonster.MaxSquaresToMovePerTurn;
-		num2 = component2.GetComponentInParent<Creature>().PrimaryActions.MaxSquaresToMovePerAction;
-		DisplaySkill(Root_Skills.GetChild(index), "Speed", num2, ref index, isPercent: false, num != num2);
-		num = component.BaseDefence;
-		num2 = component2.BaseDefence;
-		DisplaySkill(Root_Skills.GetChild(index), "Defence", num2, ref index, isPercent: true, num != num2);
-		num = component.BaseMagicResistance;
-		num2 = component2.BaseMagicResistance;
-		DisplaySkill(Root_Skills.GetChild(index), "MagicResistance", num2, ref index, isPercent: true, num != num2);
-		num = component.Sanity;
-		num2 = component2.Sanity;
-		DisplaySkill(Root_Skills.GetChild(index), "Sanity", num2, ref index, isPercent: true, num != num2);
-		num = component.SaveVsDeath;
-		num2 = component2.SaveVsDeath;
-		DisplaySkill(Root_Skills.GetChild(index), "SaveVsDeath", num2, ref index, isPercent: true, num != num2);
-		num = component.SaveVsTraps;
-		num2 = component2.SaveVsTraps;
-		DisplaySkill(Root_Skills.GetChild(index), "SaveVsTraps", num2, ref index, isPercent: true, num != num2);
-		num = component.Initiative;
-		num2 = component2.Initiative;
-		DisplaySkill(Root_Skills.GetChild(index), "Initiative", num2, ref index, isPercent: false, num != num2);
+		int baseValue = SelectedMonster.MaxStartingHealth;
+		int currentValue = monsterAttributes.GetComponentInParent<Health>().Amount;
+		DisplaySkill(Root_Skills.GetChild(index), "Health", currentValue, ref index, isPercent: false, baseValue != currentValue);
+		baseValue = SelectedMonster.MaxSquaresToMovePerTurn;
+		currentValue = monsterAttributes.GetComponentInParent<Creature>().PrimaryActions.MaxSquaresToMovePerAction;
+		DisplaySkill(Root_Skills.GetChild(index), "Speed", currentValue, ref index, isPercent: false, baseValue != currentValue);
+		baseValue = baseAttributes.BaseDefence;
+		currentValue = monsterAttributes.BaseDefence;
+		DisplaySkill(Root_Skills.GetChild(index), "Defence", currentValue, ref index, isPercent: true, baseValue != currentValue);
+		baseValue = baseAttributes.BaseMagicResistance;
+		currentValue = monsterAttributes.BaseMagicResistance;
+		DisplaySkill(Root_Skills.GetChild(index), "MagicResistance", currentValue, ref index, isPercent: true, baseValue != currentValue);
+		baseValue = baseAttributes.Sanity;
+		currentValue = monsterAttributes.Sanity;
+		DisplaySkill(Root_Skills.GetChild(index), "Sanity", currentValue, ref index, isPercent: true, baseValue != currentValue);
+		baseValue = baseAttributes.SaveVsDeath;
+		currentValue = monsterAttributes.SaveVsDeath;
+		DisplaySkill(Root_Skills.GetChild(index), "SaveVsDeath", currentValue, ref index, isPercent: true, baseValue != currentValue);
+		baseValue = baseAttributes.SaveVsTraps;
+		currentValue = monsterAttributes.SaveVsTraps;
+		DisplaySkill(Root_Skills.GetChild(index), "SaveVsTraps", currentValue, ref index, isPercent: true, baseValue != currentValue);
+		baseValue = baseAttributes.Initiative;
+		currentValue = monsterAttributes.Initiative;
+		DisplaySkill(Root_Skills.GetChild(index), "Initiative", currentValue, ref index, isPercent: false, baseValue != currentValue);
 	}
 
 	private void UpdateHeroUI()
 	{
-		SkeletonAnimation componentInChildren = SelectedMonster.GetComponentInChildren<SkeletonAnimation>(includeInactive: true);
-		HeroSpineUI.gameObject.SetActive(componentInChildren);
-		HeroSpriteUI.gameObject.SetActive(!componentInChildren);
-		if ((bool)componentInChildren)
+		SkeletonAnimation skeleton = SelectedMonster.GetComponentInChildren<SkeletonAnimation>(includeInactive: true);
+		HeroSpineUI.gameObject.SetActive(skeleton);
+		HeroSpriteUI.gameObject.SetActive(!skeleton);
+		if ((bool)skeleton)
 		{
-			SingletonMonoBehaviour<UIHeroScreen>.Instance.SetupUICharacterSpine(HeroSpineUI, componentInChildren, SelectedMonster);
+			SingletonMonoBehaviour<UIHeroScreen>.Instance.SetupUICharacterSpine(HeroSpineUI, skeleton, SelectedMonster);
 			return;
 		}
 		// Without a Spine skeleton the first draw sprite is shown, so DrawSprites must contain at
@@ -237,21 +237,21 @@ public class UIMonsterScreen : SingletonMonoBehaviour<UIMonsterScreen>
 	/// </summary>
 	private (List<BasePower> weaponCards, List<BasePower> mainCards) GetCurrentMonsterStartingCardsData()
 	{
-		List<BasePower> list = new List<BasePower>();
-		List<BasePower> list2 = new List<BasePower>();
+		List<BasePower> mainCards = new List<BasePower>();
+		List<BasePower> weaponCards = new List<BasePower>();
 		foreach (PowerSlot power in SelectedMonster.GetComponentInParent<Creature>(includeInactive: true).Powers)
 		{
-			BasePower component = power.PowerPrefabInstance.GetComponent<BasePower>();
-			if (component.IsWeaponCard())
+			BasePower card = power.PowerPrefabInstance.GetComponent<BasePower>();
+			if (card.IsWeaponCard())
 			{
-				list2.Add(component);
+				weaponCards.Add(card);
 			}
 			else
 			{
-				list.Add(component);
+				mainCards.Add(card);
 			}
 		}
-		return (weaponCards: list2, mainCards: list);
+		return (weaponCards: weaponCards, mainCards: mainCards);
 	}
 
 	public void Show_CardsScreen()
@@ -264,33 +264,33 @@ public class UIMonsterScreen : SingletonMonoBehaviour<UIMonsterScreen>
 		// visible.
 		for (int i = 0; i < Root_Cards.childCount; i++)
 		{
-			UICardContainer component = Root_Cards.GetChild(i).GetComponent<UICardContainer>();
-			component.Card.gameObject.SetActive(value: false);
-			component.StoredCardId = AssetId.Nill;
-			component.UpdateIsEquipped(isEquipped: false);
+			UICardContainer slot = Root_Cards.GetChild(i).GetComponent<UICardContainer>();
+			slot.Card.gameObject.SetActive(value: false);
+			slot.StoredCardId = AssetId.Nill;
+			slot.UpdateIsEquipped(isEquipped: false);
 		}
 		(List<BasePower>, List<BasePower>) currentMonsterStartingCardsData = GetCurrentMonsterStartingCardsData();
-		int num = 0;
+		int groupStart = 0;
 		int count = currentMonsterStartingCardsData.Item1.Count;
 		// Weapon cards fill the first slots and main cards follow straight after, so Root_Cards
 		// needs a child for every card.
-		for (int j = num; j < count; j++)
+		for (int j = groupStart; j < count; j++)
 		{
-			UICardContainer component2 = Root_Cards.GetChild(j).GetComponent<UICardContainer>();
-			component2.Card.gameObject.SetActive(value: true);
-			component2.Card.SetupPowerCard(currentMonsterStartingCardsData.Item1[j]);
-			component2.Card.SetGrayscaleFactor(0f);
+			UICardContainer weaponSlot = Root_Cards.GetChild(j).GetComponent<UICardContainer>();
+			weaponSlot.Card.gameObject.SetActive(value: true);
+			weaponSlot.Card.SetupPowerCard(currentMonsterStartingCardsData.Item1[j]);
+			weaponSlot.Card.SetGrayscaleFactor(0f);
 		}
-		int num2 = 0;
-		num += currentMonsterStartingCardsData.Item1.Count;
+		int mainCardIndex = 0;
+		groupStart += currentMonsterStartingCardsData.Item1.Count;
 		count += currentMonsterStartingCardsData.Item2.Count;
-		for (int k = num; k < count; k++)
+		for (int k = groupStart; k < count; k++)
 		{
-			UICardContainer component3 = Root_Cards.GetChild(k).GetComponent<UICardContainer>();
-			component3.Card.gameObject.SetActive(value: true);
-			component3.Card.SetupPowerCard(currentMonsterStartingCardsData.Item2[num2]);
-			component3.Card.SetGrayscaleFactor(0f);
-			num2++;
+			UICardContainer mainSlot = Root_Cards.GetChild(k).GetComponent<UICardContainer>();
+			mainSlot.Card.gameObject.SetActive(value: true);
+			mainSlot.Card.SetupPowerCard(currentMonsterStartingCardsData.Item2[mainCardIndex]);
+			mainSlot.Card.SetGrayscaleFactor(0f);
+			mainCardIndex++;
 		}
 		// Paging then decides which of the filled slots are actually shown.
 		PageController.PrepareAndShow(Root_Cards, TotalNumberOfCards);
