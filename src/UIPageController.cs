@@ -89,10 +89,10 @@ public class UIPageController : MonoBehaviour
 		{
 			ActiveCardRoot.GetChild(i).gameObject.SetActive(value: false);
 		}
-		int num = CurrentPageIndex * MaxCardsPerPage;
+		int firstIndex = CurrentPageIndex * MaxCardsPerPage;
 		// The last index is clamped to the final card, so page 1 with 7 cards shows only index 6.
-		int num2 = Mathf.Min(num + MaxCardsPerPage - 1, CurrentDisplayedCardCount - 1);
-		for (int j = num; j <= num2; j++)
+		int lastIndex = Mathf.Min(firstIndex + MaxCardsPerPage - 1, CurrentDisplayedCardCount - 1);
+		for (int j = firstIndex; j <= lastIndex; j++)
 		{
 			ActiveCardRoot.GetChild(j).gameObject.SetActive(value: true);
 		}
