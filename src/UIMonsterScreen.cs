@@ -114,7 +114,7 @@ public class UIMonsterScreen : SingletonMonoBehaviour<UIMonsterScreen>
 		// A creature found in the prefab library takes its name from its localized class and
 		// passes its localized default name into the description; otherwise the raw default name
 		// is used.
-		if ((bool)SingletonMonoBehaviour<PrefabLibrary>.Instance.FindCharacter(SelectedMonster.GetComponent<GlobalAssetId>().Id))
+		if (SingletonMonoBehaviour<PrefabLibrary>.Instance.FindCharacter(SelectedMonster.GetComponent<GlobalAssetId>().Id))
 		{
 			Name.AppendAdditionalText(LocalizationManager.Localize(SelectedMonster.HeroClass));
 			Description.UpdateTextAndApply(new TextData(SelectedMonster.Description, FontType.Primary, LocalizationManager.Localize(SelectedMonster.DefaultName)));
@@ -192,7 +192,7 @@ public class UIMonsterScreen : SingletonMonoBehaviour<UIMonsterScreen>
 		SkeletonAnimation skeleton = SelectedMonster.GetComponentInChildren<SkeletonAnimation>(includeInactive: true);
 		HeroSpineUI.gameObject.SetActive(skeleton);
 		HeroSpriteUI.gameObject.SetActive(!skeleton);
-		if ((bool)skeleton)
+		if (skeleton)
 		{
 			SingletonMonoBehaviour<UIHeroScreen>.Instance.SetupUICharacterSpine(HeroSpineUI, skeleton, SelectedMonster);
 			return;

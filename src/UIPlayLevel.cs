@@ -52,7 +52,7 @@ public class UIPlayLevel : MonoBehaviour
 
 	public void OnPointerUp()
 	{
-		if ((bool)SingletonMonoBehaviour<AudioManager>.Instance)
+		if (SingletonMonoBehaviour<AudioManager>.Instance)
 		{
 			SingletonMonoBehaviour<AudioManager>.Instance.PlaySfx(SingletonMonoBehaviour<AudioManager>.Instance.UISelectAcceptClip);
 		}

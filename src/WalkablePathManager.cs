@@ -296,7 +296,7 @@ public class WalkablePathManager : SingletonMonoBehaviour<WalkablePathManager>
                 Creature creature = CharacterTurnSystem.Instance.ActiveTurnCharacter;
                 // Hovering any creature previews that creature's reach instead of the active
                 // one's.
-                if ((bool)PlayerInput.Instance.CreatureUnderCursor)
+                if (PlayerInput.Instance.CreatureUnderCursor)
                 {
                     creature = PlayerInput.Instance.CreatureUnderCursor;
                 }

@@ -51,7 +51,7 @@ public class WorldCameraManager : SingletonMonoBehaviour<WorldCameraManager>
     private Transform GetActiveCameraTransform()
     {
         Transform transform = CameraRef.transform;
-        if ((bool)VirtualCameraRef)
+        if (VirtualCameraRef)
         {
             transform = VirtualCameraRef.transform;
         }
