@@ -105,7 +105,7 @@ public class UIPlayLevel : MonoBehaviour
 		yield return www.SendWebRequest();
 		if (www.isNetworkError || www.isHttpError)
 		{
-			Debug.Log((object)www.error);
+			Debug.Log(www.error);
 		}
 		else if (www.isDone)
 		{
