@@ -428,13 +428,13 @@ public class CameraManagement : SingletonMonoBehaviour<CameraManagement>
     [Button]
     void Debug_FocusON()
     {
-        ToggleFocusOnSkullOfFate(true, (Vector2)Queries.GetRenderCoordinatesFromGridCell(((Component)SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveTurnCharacter).GetComponent<MapObject>().GridPosition));
+        ToggleFocusOnSkullOfFate(true, (Vector2)Queries.GetRenderCoordinatesFromGridCell(SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveTurnCharacter.GetComponent<MapObject>().GridPosition));
     }
 
     [Button]
     void Debug_FocusOFF()
     {
-        ToggleFocusOnSkullOfFate(false, (Vector2)Queries.GetRenderCoordinatesFromGridCell(((Component)SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveTurnCharacter).GetComponent<MapObject>().GridPosition));
+        ToggleFocusOnSkullOfFate(false, (Vector2)Queries.GetRenderCoordinatesFromGridCell(SingletonMonoBehaviour<CharacterTurnSystem>.Instance.ActiveTurnCharacter.GetComponent<MapObject>().GridPosition));
     }
 
     /// <summary>
