@@ -123,7 +123,7 @@ public class VisualEffectClientObject : IVisualEffect
         {
             // Shifts the start back by up to TexturesLength/60 seconds so looping copies do not
             // play in sync.
-            StartTime -= UnityEngine.Random.Range(0, TexturesLength)/(float)60;
+            StartTime -= UnityEngine.Random.Range(0, TexturesLength)/60f;
             Framerate *= UnityEngine.Random.Range(0.9f, 1.1f);
         }
 
