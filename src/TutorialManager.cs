@@ -108,7 +108,7 @@ public class TutorialManager : MonoBehaviour
         yield return new WaitForSeconds(0.5f);
 
         // Show indicators above player characters until all have changed position
-        var current = (Transform)null;
+        Transform current = null;
         var charactersThatMovedFromStartingPos = new List<Creature>();
         // The loop ends only once each of the three heroes has left its starting tile at least
         // once. A hero that steps back still counts as moved.
