@@ -90,8 +90,8 @@ public class UICreator : SingletonMonoBehaviour<UICreator>
         string floorText = Assets.SimpleLocalization.Scripts.LocalizationManager.Localize("Menu.Creator.Floor");
         // Floors are a fixed nine options, "Floor 1" to "Floor 9", and the dropdown value is the
         // 0-based area index.
-        string[] floors = new string[9];
-        for (int i = 0; i < 9; i++)
+        string[] floors = new string[Creator.MaxAreas];
+        for (int i = 0; i < Creator.MaxAreas; i++)
         {
             floors[i] = floorText + " " + (i + 1);
         }
