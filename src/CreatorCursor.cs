@@ -171,7 +171,7 @@ public class CreatorCursor : SingletonMonoBehaviour<CreatorCursor>
                 var position = Visuals.transform.position;
                 
                 // Calculate the middle point between the initial position and the max width of the clothes
-                Vector3 offsetPosition = position + Vector3.right * 5.6f * (clothesObject.Size - 1);
+                Vector3 offsetPosition = position + Vector3.right * Queries.GridWidth * (clothesObject.Size - 1);
                 // The pivot is halfway across the piece's width: Size 3 gives an offset of 5.6 * 2
                 // = 11.2 along x, so the pivot sits 5.6 right of Visuals.
                 Vector3 middlePoint = Vector3.Lerp(position, offsetPosition, 0.5f);

@@ -303,7 +303,7 @@ public class Creature : MonoBehaviour
 
         // A creature N tiles wide is moved by (N-1)*5.6/2: 3 tiles moves the point 5.6 right.
         int xTileCount = AsMapObject.Size.x - 1;
-        float gap = 5.6f;
+        float gap = Queries.GridWidth;
         
         pos.x += (xTileCount * gap) / 2f;
 

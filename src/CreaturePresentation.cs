@@ -200,7 +200,7 @@ public class CreaturePresentation : MonoBehaviour
             Vector3 originalGridCoords = Queries.GetRenderCoordinatesFromGridCell(mo.GridPosition); //in terms of render coords
             // The pivot is the middle of the footprint, taking 5.6 render units per cell, so a
             // 2-wide unit turns about a point 2.8 units right of its cell.
-            var endPoint = originalGridCoords + Vector3.right * 5.6f * (mo.Size.x - 1);  //in terms of render coords
+            var endPoint = originalGridCoords + Vector3.right * Queries.GridWidth * (mo.Size.x - 1);  //in terms of render coords
          
             var middleRef = Vector3.Lerp(originalGridCoords, endPoint, 0.5f); //in terms of render coords
 

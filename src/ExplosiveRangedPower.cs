@@ -34,7 +34,7 @@ public class ExplosiveRangedPower : BaseWeaponPower
         Vector3 localCenterA = Queries.GetRenderCoordinatesFromGridCell(mapObj.GridPosition);
         // For a creature N squares wide the projectile starts halfway across it, at 5.6 units per
         // square; width 1 starts on the anchor square.
-        Vector3 localCenterB = localCenterA + (Vector3.right * 5.6f * (mapObj.Size.x - 1));
+        Vector3 localCenterB = localCenterA + (Vector3.right * Queries.GridWidth * (mapObj.Size.x - 1));
         Vector3 SpawnPosition = Vector3.Lerp(localCenterA, localCenterB, 0.5f);
         ProjectileGO.GetComponent<Projectile>()
             .ShootFromTo(SpawnPosition, args.TargetPosition, OnReachedTarget);

@@ -191,7 +191,7 @@ public class Map : SingletonMonoBehaviour<Map>
             // The corners are listed in order so each consecutive pair, wrapping from 3 to 0,
             // forms an edge for ClampInsideEdges.
             cachedBoardEdgesInWorldCoordinates = new Vector2[4]; 
-            Vector3 minusHalf = Vector3.left * 5.6f * 0.5f;
+            Vector3 minusHalf = Vector3.left * Queries.GridWidth * 0.5f;
             // Leftmost corner is not the origin. Needs to be adjusted by half the length of a grid cell cause cells are in the center.
             cachedBoardEdgesInWorldCoordinates[0] = Vector3.zero + minusHalf;
             cachedBoardEdgesInWorldCoordinates[1] = Queries.GetRenderCoordinatesFromGridCell(0, BoardSize.y) + minusHalf;;

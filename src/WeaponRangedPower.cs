@@ -38,7 +38,7 @@ public class WeaponRangedPower : BaseWeaponPower
         // The projectile leaves from the horizontal middle of the owner's footprint. For a
         // creature 3 cells wide the end is 11.2 units right of the start, so it fires from 5.6
         // units right of the start.
-        Vector3 endPos = startPos + Vector3.right * 5.6f * (o.Size.x - 1);
+        Vector3 endPos = startPos + Vector3.right * Queries.GridWidth * (o.Size.x - 1);
         Vector3 realistisStartingPosition = (Vector3.Lerp(startPos, endPos, 0.5f));
         projectile.GetComponent<Projectile>().ShootFromTo(realistisStartingPosition, args.TargetPosition, OnReachedTarget);
     }
