@@ -365,7 +365,7 @@ public class TutorialManager : MonoBehaviour
         var anim = SingletonMonoBehaviour<AreaEffectManager>.Instance.CreateIndicators(start, end, AreaEffectManager.AnimationType.AllTogetherGlow);
 
         // Center position of skull trap
-        var offset = new Vector3(5.6f, 2.8f, 0) * 0.5f;
+        var offset = new Vector3(Queries.GridWidth, Queries.GridHeight, 0) * 0.5f;
         var center = (Vector2)(skullFateTrap.transform.position + offset);
 
         DisplayObjective(ObjectiveIndicators[0], "Tutorial.Instruction.SkullOfFate", center);
@@ -536,7 +536,7 @@ public class TutorialManager : MonoBehaviour
 
 
         // Center position of spear trap
-        var offset = new Vector3(5.6f,-2.8f,0)*0.5f;
+        var offset = new Vector3(Queries.GridWidth,-Queries.GridHeight,0)*0.5f;
         var center = (Vector2)(spearTrap.transform.position + offset);
 
         string key = "";
