@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GameTests
 {
-    /// <summary>J22: achievements unlock once through SteamAchievements; rich presence keys are set.</summary>
+    /// <summary>Achievements unlock once through SteamAchievements; rich presence keys are set.</summary>
     public class AchievementTests : EngineTest
     {
         private static bool OnSteam(Achievement id)

@@ -21,7 +21,7 @@ namespace GameTests
         public void PadHoversSelectsAHeroAndOpensAShop()
         {
             var pad = InputSystem.AddDevice<Gamepad>();
-            Camp2.RegisterPadCamp();
+            PadCamp.RegisterPadCamp();
             var boot = BootScene.Build(GameBoot.GameBootOptions.HeroCamp);
             boot.PcInputPreference = GameBoot.PcUserInputPreference.UseGamepad;
             CampTests.First = null;

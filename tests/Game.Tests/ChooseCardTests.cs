@@ -5,7 +5,7 @@ using static GameTests.Creatures;
 
 namespace GameTests
 {
-    /// <summary>J28 UIChooseCardScreen and J15 Rune_DuplicateCardPower's use, through the commands the game sends.</summary>
+    /// <summary>UIChooseCardScreen and Rune_DuplicateCardPower's use, through the commands the game sends.</summary>
     public class ChooseCardTests : EngineTest
     {
         [Fact]

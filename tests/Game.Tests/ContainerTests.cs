@@ -4,7 +4,7 @@ using Xunit;
 
 namespace GameTests
 {
-    /// <summary>J18's searchables and hidden things in a running quest: a hero walks onto a search tile (or trigger) and the object next to it reacts.</summary>
+    /// <summary>Searchables and hidden things in a running quest: a hero walks onto a search tile (or trigger) and the object next to it reacts.</summary>
     public class ContainerTests : EngineTest
     {
         private static CharacterTurnSystem Turns => CharacterTurnSystem.Instance;

@@ -10,7 +10,7 @@ using static GameTests.EditorDriver;
 
 namespace GameTests
 {
-    /// <summary>J19: the level editor from its entries (boot option, menu screens, mouse and keys, inspector, hero setup).</summary>
+    /// <summary>The level editor from its entries (boot option, menu screens, mouse and keys, inspector, hero setup).</summary>
     public class EditorTests : EngineTest
     {
         private static readonly Vector2Int A = new Vector2Int(2, 2), B = new Vector2Int(3, 3), C = new Vector2Int(4, 4);

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace GameTests
 {
-    /// <summary>J11: a level saved by the editor (src/Resources/Levels/TestQuest.bytes) becomes areas, tiles, walls and objects.</summary>
+    /// <summary>A level saved by the editor (src/Resources/Levels/TestQuest.bytes) becomes areas, tiles, walls and objects.</summary>
     public class LevelLoadTests : EngineTest
     {
         [Fact]

@@ -15,10 +15,10 @@ namespace GameTests
         [Fact]
         public void TheFirstHeroOnTheMarkerGetsOneLevelUpText()
         {
-            Camp2.RegisterLevelUp();
+            PadCamp.RegisterLevelUp();
             var level = new QuestLevel().Room(7, 4)
                 .Put(Board.StartLocationId, 1, 1).Put(Board.StartLocationId, 1, 2).Put(Board.StartLocationId, 1, 3)
-                .Put(Camp2.LevelUpId, 3, 2);
+                .Put(PadCamp.LevelUpId, 3, 2);
             Assert.True(QuestScene.BootQuest(level), "" + EngineLoop.LastException);
 
             Assert.True(EngineLoop.RunUntil(() => Turns.IsAvaiableForPlayerInput(), 600));

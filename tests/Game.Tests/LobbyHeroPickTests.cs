@@ -5,7 +5,7 @@ using Xunit;
 
 namespace GameTests
 {
-    /// <summary>J20: the host's hero pick travels to the other lobby member. The stand-in holds the friend; while it acts
+    /// <summary>The host's hero pick travels to the other lobby member. The stand-in holds the friend; while it acts
     /// as the friend, this game is the friend's client and takes the friend's Steam callbacks.</summary>
     public class LobbyHeroPickTests : EngineTest
     {
@@ -17,7 +17,7 @@ namespace GameTests
             SteamStandIn.Reset();
             SteamStandIn.AddRemoteUser(Friend.m_SteamID, "Friend");
             var me = SteamStandIn.LocalUser;
-            Lobby2.BootCamp();
+            LobbyCamp.BootCamp();
             UISteamLobby.Instance.OnCreateLobby();
             EngineLoop.RunFrames(3);
             var lobbyId = SteamLobby.Instance.myLobbyId;
@@ -28,7 +28,7 @@ namespace GameTests
             Assert.Equal(2, UISteamLobby.Instance.GetTotalPlayers());
 
             // The host clicks the dwarf: a PlayerRequestHero chat entry, which the host (owner) turns into lobby data.
-            Lobby2.ClickHero(PrefabLibrary.DwarfId);
+            LobbyCamp.ClickHero(PrefabLibrary.DwarfId);
             EngineLoop.RunFrames(3);
             Assert.Equal(PrefabLibrary.DwarfId, HeroCamp.SelectedStartingHeroes[0].HeroData.Asset_Id);
 

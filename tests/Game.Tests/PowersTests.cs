@@ -8,14 +8,14 @@ using static GameTests.Creatures;
 namespace GameTests
 {
     /// <summary>
-    /// J14 health and damage, J15 every power class, J16 the monster AI, on creatures built as the prefabs hold them.
+    /// Health and damage, every power class and the monster AI, on creatures built as the prefabs hold them.
     /// </summary>
     public class PowersTests : EngineTest
     {
-        // ------------------------------------------------------------------ J14
+        // ------------------------------------------------------------------ health and damage
 
         [Fact]
-        public void J14_SwordHitReducesHealthAndKills()
+        public void SwordHitReducesHealthAndKills()
         {
             CombatWorld();
             var hero = Barbarian(1, 1);
@@ -36,7 +36,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void J14_BlockResistReductionCheatDeathAndHeal()
+        public void BlockResistReductionCheatDeathAndHeal()
         {
             CombatWorld();
             var hero = Barbarian(1, 1);
@@ -81,10 +81,10 @@ namespace GameTests
             NoErrors();
         }
 
-        // ------------------------------------------------------------------ J15: the pipeline
+        // ------------------------------------------------------------------ the pipeline
 
         [Fact]
-        public void J15_UseWalksToTheTargetAttacksAndSpendsTheAction()
+        public void UseWalksToTheTargetAttacksAndSpendsTheAction()
         {
             CombatWorld();
             var hero = Barbarian(1, 1);
@@ -122,7 +122,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void J15_VerifyCaRunRefusesBadTargets()
+        public void VerifyCaRunRefusesBadTargets()
         {
             CombatWorld();
             var hero = Barbarian(1, 1);
@@ -164,7 +164,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void J15_DamageRunesTheHeroBringsIntoABootedQuestRaiseHisHits()
+        public void DamageRunesTheHeroBringsIntoABootedQuestRaiseHisHits()
         {
             // The profile's first hero holds both runes (+2 body, +1 magic) and a 3-damage fireball card.
             var body = PowerCase.Prefab(typeof(Rune_BodyDamagePower), CardGroupId.RuneCard, PowerTargetAcquireId.None, p => p.GetComponent<Rune_BodyDamagePower>().BonusDamage = 2);
@@ -187,7 +187,7 @@ namespace GameTests
             NoErrors();
         }
 
-        // ------------------------------------------------------------------ J15: every power class
+        // ------------------------------------------------------------------ every power class
 
         public static IEnumerable<object[]> AllPowers() => PowerCase.All.Select(c => new object[] { c.Type.Name });
 
@@ -201,7 +201,7 @@ namespace GameTests
 
         [Theory]
         [MemberData(nameof(AllPowers))]
-        public void J15_EveryPowerRunsAndTakesEffect(string powerName) => RunCase(PowerCase.All.Single(p => p.Type.Name == powerName));
+        public void EveryPowerRunsAndTakesEffect(string powerName) => RunCase(PowerCase.All.Single(p => p.Type.Name == powerName));
 
         static void RunCase(PowerCase c)
         {
@@ -214,14 +214,14 @@ namespace GameTests
             NoErrors();
         }
 
-        // ------------------------------------------------------------------ J15: edge cases
+        // ------------------------------------------------------------------ edge cases
 
         public static IEnumerable<object[]> TwoAllyPowers() => new[] { "Potion_ArmorPower", "Potion_ResistancePower", "Potion_StoneskinPower",
             "Potion_MovementPower", "Potion_EnlargePower", "Potion_InvisiblePower", "InvisibilityPower" }.Select(n => new object[] { n });
 
         [Theory]
         [MemberData(nameof(TwoAllyPowers))]
-        public void J15_PowerUsedOnTwoAlliesIsUndoneOnBothWhenCombatEnds(string powerName)
+        public void PowerUsedOnTwoAlliesIsUndoneOnBothWhenCombatEnds(string powerName)
         {
             CombatWorld();
             var f = new Fight(PowerCase.All.Single(p => p.Type.Name == powerName));
@@ -262,10 +262,10 @@ namespace GameTests
 
         [Theory]
         [MemberData(nameof(EdgeCaseNames))]
-        public void J15_PowerEdgeCasesKeepStateAndTurn(string name) => RunCase(EdgeCases[name]);
+        public void PowerEdgeCasesKeepStateAndTurn(string name) => RunCase(EdgeCases[name]);
 
         [Fact]
-        public void J15_HeroAttackBonusOfTheProfileLeavesMonsterWeapons()
+        public void HeroAttackBonusOfTheProfileLeavesMonsterWeapons()
         {
             CombatWorld();
             PlayerProfile.Instance.ActiveProfile.QuestModifiers.HeroBonusAttackModifier = 3;
@@ -274,7 +274,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void J15_CreatureWithoutAttributesJoiningCombatDoesNotStallTheTurn()
+        public void CreatureWithoutAttributesJoiningCombatDoesNotStallTheTurn()
         {
             CombatWorld();
             Barbarian(1, 1);
@@ -287,10 +287,10 @@ namespace GameTests
             NoErrors();
         }
 
-        // ------------------------------------------------------------------ J16
+        // ------------------------------------------------------------------ the monster AI
 
         [Fact]
-        public void J16_DungeonMasterAttacksAdjacentHeroThenApproachesAndEndsTurn()
+        public void DungeonMasterAttacksAdjacentHeroThenApproachesAndEndsTurn()
         {
             CombatWorld();
             var hero = Spawn(Skin("Barbarian", PrefabLibrary.BarbarianId, CreatureTeamId.Heroes, 10, Sword()), 1, 1, Human);
@@ -308,7 +308,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void J16_AiCastsRandomEnemySpellsAndFirewallWithoutThrowing()
+        public void AiCastsRandomEnemySpellsAndFirewallWithoutThrowing()
         {
             CombatWorld();
             var hero = Barbarian(1, 1);

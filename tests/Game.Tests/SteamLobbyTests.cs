@@ -10,7 +10,7 @@ using static InputActions;
 
 namespace GameTests
 {
-    /// <summary>J20: the game's lobby with a second member that the stand-in holds. The friend's client is the same
+    /// <summary>The game's lobby with a second member that the stand-in holds. The friend's client is the same
     /// game, so the friend speaks through the game's own SteamLobby/SteamP2P encoders while the stand-in acts as them.</summary>
     public class SteamLobbyTests : EngineTest
     {

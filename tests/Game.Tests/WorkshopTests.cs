@@ -8,7 +8,7 @@ using Xunit.Abstractions;
 
 namespace GameTests
 {
-    /// <summary>J21: in the hero camp, a world from Worlds/&lt;name&gt;/ is published, updated, found in the workshop browser,
+    /// <summary>In the hero camp, a world from Worlds/&lt;name&gt;/ is published, updated, found in the workshop browser,
     /// subscribed, downloaded and played, then deleted.</summary>
     public class WorkshopTests : EngineTest
     {

@@ -6,7 +6,7 @@ using static GameTests.Support.CampWiring;
 
 namespace GameTests.Support
 {
-    public static class Camp2
+    public static class PadCamp
     {
         public static readonly AssetId LevelUpId = new AssetId(900000000000000201);
 

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace GameTests.Support
 {
     /// <summary>The hero camp booted for a lobby test (as CampTests boots it), and a world click on a hero.</summary>
-    public static class Lobby2
+    public static class LobbyCamp
     {
         public static void BootCamp()
         {
