@@ -76,7 +76,7 @@ public class UIPlayLevel : MonoBehaviour
 
 	public void Delete()
 	{
-		Debug.Log((object)"delete pop-up should appear");
+		Debug.Log("delete pop-up should appear");
 	}
 
 	public void BeginPreviewFileDownload(string url)
