@@ -448,11 +448,6 @@ namespace Steamworks
             return call;
         }
 
-        public static bool ReleaseQueryUGCRequest(UGCQueryHandle_t handle)
-        {
-            return s_Queries.Remove(handle.m_UGCQueryHandle);
-        }
-
         public static bool GetQueryUGCResult(UGCQueryHandle_t handle, uint index, out SteamUGCDetails_t pDetails)
         {
             Query query;
@@ -487,6 +482,11 @@ namespace Steamworks
             }
             pchURL = string.Empty;
             return false;
+        }
+
+        public static bool ReleaseQueryUGCRequest(UGCQueryHandle_t handle)
+        {
+            return s_Queries.Remove(handle.m_UGCQueryHandle);
         }
 
         // Subscriptions, downloads and votes
