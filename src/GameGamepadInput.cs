@@ -446,7 +446,8 @@ public class GameGamepadInput : SingletonMonoBehaviour<GameGamepadInput>
         RefreshUISpines();
         ShowSelectHeroScreen();
 
-        // After the screen has faded out, each hero jumps in turn, 0.15 s apart.
+        // Once the screen has been shown and starts to fade out, each hero jumps in turn, 0.15 s
+        // apart.
         yield return new WaitUntil(SelectHero_IsVisibleAndInteractive);
         yield return new WaitWhile(SelectHero_IsVisibleAndInteractive);
         yield return new WaitForSeconds(0.35f);

@@ -44,11 +44,12 @@ public class Potion_ArmorPower : BasePower
 
     private void ExitCombat(EventArguments args)
     {
-        RemoveAsActiveStatusPower();
         SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
-        // Undoes the bonus added in UseRoutine for every creature that received it.
+        // Undoes the bonus and the status entry added in UseRoutine for every creature that
+        // received it.
         foreach (Creature target in TargetCreatureRefs)
         {
+            RemoveAsActiveStatusPower();
             target.GetComponentInChildren<HeroAttributes>().BaseDefence -= Amount;
         }
         TargetCreatureRefs.Clear();
@@ -64,8 +65,8 @@ public class Potion_ArmorPower : BasePower
 
         yield return null;
 
-        // The subscription is made per use, and the exit handler unsubscribes itself, so each
-        // drink gets one matching removal.
+        // The subscription is made per use; the exit handler unsubscribes every copy, so it runs
+        // once per exit and undoes each drink since the last one.
         SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
         AddAsActiveStatusPower();
         

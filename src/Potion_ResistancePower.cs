@@ -44,12 +44,14 @@ public class Potion_ResistancePower : BasePower
 
     private void ExitCombat(EventArguments args)
     {
-        RemoveAsActiveStatusPower();
         SingletonMonoBehaviour<MapEvents>.Instance.Unsubscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
-        // Undoes the bonus from UseRoutine for every creature buffed since the last exit; this
-        // handler runs once per exit.
+        // Undoes the bonus and the status entry from UseRoutine for every creature buffed since the
+        // last exit; this handler runs once per exit.
         while (buffedTargets.Count > 0)
+        {
+            RemoveAsActiveStatusPower();
             buffedTargets.Dequeue().GetComponentInChildren<HeroAttributes>().BaseMagicResistance -= Amount;
+        }
     }
 
     protected override IEnumerator UseRoutine(UsePowerArgs args)
@@ -58,7 +60,8 @@ public class Potion_ResistancePower : BasePower
 
         yield return null;
 
-        // Subscribed per use; the exit handler unsubscribes itself so each drink is reversed once.
+        // Subscribed per use; the exit handler unsubscribes every copy, so it runs once per exit and
+        // reverses each drink since the last one.
         SingletonMonoBehaviour<MapEvents>.Instance.Subscribe(GameServerObjectEventId.ExitCombat, ExitCombat, this);
         AddAsActiveStatusPower();
 
