@@ -19,7 +19,7 @@ using UnityEngine;
 public class AbstractStorage
 {
     [NonSerialized]
-    FieldInfo[] MyFields;
+    FieldInfo[] MyFields = new FieldInfo[0];
     [NonSerialized]
     private object ToSerializeAndDeserialize;
 
@@ -263,8 +263,8 @@ public class AbstractStorage
                 }
             case DataTypeId.Char:
                 {
-                    object data = (char)valueBytes[startIndex];
-                    startIndex += sizeof(byte);
+                    object data = BitConverter.ToChar(valueBytes, startIndex);
+                    startIndex += sizeof(char);
                     return data;
                 }
             case DataTypeId.Double:
@@ -380,7 +380,8 @@ public class AbstractStorage
                 {
                     // The count is read before the list is built, but startIndex only moves past
                     // it afterwards. Each element is stored with an int length prefix, and that
-                    // length is passed on as count.
+                    // length is passed on as count and then skipped, so an element that reads back
+                    // as null leaves the next one in place.
                     int count2 = BitConverter.ToInt32(valueBytes, startIndex);
                     IList newList = (IList)typeof(List<>).MakeGenericType(fieldType.GetGenericArguments()[0]).GetConstructor(Type.EmptyTypes).Invoke(null);
                     startIndex += sizeof(int);
@@ -388,7 +389,9 @@ public class AbstractStorage
                     {
                         int arrayValueBytes = BitConverter.ToInt32(valueBytes, startIndex);
                         startIndex += sizeof(int);
-                        object theValue = GetValueFromBytes(valueBytes, GetTypeForType(fieldType.GetGenericArguments()[0]), fieldType.GetGenericArguments()[0], ref startIndex, arrayValueBytes);
+                        int elementIndex = startIndex;
+                        object theValue = arrayValueBytes == 0 ? null : GetValueFromBytes(valueBytes, GetTypeForType(fieldType.GetGenericArguments()[0]), fieldType.GetGenericArguments()[0], ref elementIndex, arrayValueBytes);
+                        startIndex += arrayValueBytes;
                         newList.Add(theValue);
                     }
                     return newList;
@@ -424,7 +427,9 @@ public class AbstractStorage
                             // default value of the element type.
                             if (arrayValueBytes != 0)
                             {
-                                object theValue = GetValueFromBytes(valueBytes, GetTypeForType(fieldType.GetElementType()), fieldType.GetElementType(), ref startIndex, arrayValueBytes);
+                                int elementIndex = startIndex;
+                                object theValue = GetValueFromBytes(valueBytes, GetTypeForType(fieldType.GetElementType()), fieldType.GetElementType(), ref elementIndex, arrayValueBytes);
+                                startIndex += arrayValueBytes;
                                 arrayType.SetValue(theValue, i);
                             }
                         }
@@ -509,7 +514,6 @@ public class AbstractStorage
             case DataTypeId.SByte:
                 bytes = new byte[] { (byte)(sbyte)valueData };
                 break;
-            // This writes 2 bytes, but the Char read takes only the first one as the character.
             case DataTypeId.Char:
                 bytes = BitConverter.GetBytes((char)valueData);
                 break;
@@ -568,9 +572,8 @@ public class AbstractStorage
                 break;
             case DataTypeId.List:
                 {
-                    // An element that fails to encode is dropped, but the count written above
-                    // still includes it. The reader would then expect more elements than are
-                    // present.
+                    // A null element, or one that fails to encode, is written with a zero length
+                    // and reads back as null.
                     IList listData = (IList)valueData as IList;
                     List<byte> listBytes = new List<byte>();
                     listBytes.AddRange(BitConverter.GetBytes(listData.Count));
@@ -585,6 +588,7 @@ public class AbstractStorage
                         }
                         catch (Exception)
                         {
+                            listBytes.AddRange(BitConverter.GetBytes(0));
                         }
                     }
                     bytes = listBytes.ToArray();
@@ -830,18 +834,17 @@ public class AbstractStorage
             return;
         }
 
-        // The lock covers only the creation and start of the thread, not the write inside Save.
-        // Two saves to the same file can still overlap.
-        lock (WriteFileLock)
+        // The lock covers the write inside Save, so two saves to the same file take turns.
+        // Field values are read on the worker thread when it runs, not when SaveAsync is
+        // called.
+        System.Threading.Thread writeFileWorker = new System.Threading.Thread(delegate ()
         {
-            // Field values are read on the worker thread when it runs, not when SaveAsync is
-            // called.
-            System.Threading.Thread writeFileWorker = new System.Threading.Thread(delegate ()
+            lock (WriteFileLock)
             {
                 Save(filename);
-            });
-            writeFileWorker.Start();
-        }
+            }
+        });
+        writeFileWorker.Start();
     }
 
     public static object Load(byte[] bytes)
