@@ -74,6 +74,8 @@ public class UIGlobalMessageBox : SingletonMonoBehaviour<UIGlobalMessageBox>
         SingletonMonoBehaviour<AudioManager>.Instance.PlaySfx(SingletonMonoBehaviour<AudioFiles>.Instance.UISelectAcceptClip);
 
         RootScreen.gameObject.SetActive(true);
+        // Ends a fade-out still running from a Hide, so it can't close this message.
+        RootScreen.GetComponent<UIScreenFader>().StopAllCoroutines();
         RootScreen.GetComponent<UIScreenFader>().PrepareToFadeIn(RootScreen, CachedStoredObjects);
         RootScreen.GetComponent<UIScreenFader>().FadeIn(true);
 
@@ -102,20 +104,20 @@ public class UIGlobalMessageBox : SingletonMonoBehaviour<UIGlobalMessageBox>
 
     public void OnBack()
     {
-        // The callback runs before Hide. A callback that opens another dialog through Show is
-        // therefore faded out by this Hide.
-        OnBackAction?.Invoke();
+        // The callback runs after Hide, so a callback that opens another dialog through Show
+        // keeps it on screen.
         Hide();
+        OnBackAction?.Invoke();
     }
     public void OnYes()
     {
-        OnYesAction?.Invoke();
         Hide();
+        OnYesAction?.Invoke();
     }
     public void OnNo()
     {
-        OnNoAction?.Invoke();
         Hide();
+        OnNoAction?.Invoke();
     }
 
     #region "Gamepad"

@@ -102,6 +102,10 @@ namespace GameTests
             box.OnYes();
             Assert.False(File.Exists(ProfileFile(1)));
             Assert.True(Slot(1).GetChild(1).gameObject.activeSelf);
+            // The refresh after the delete reports slot 3 again, and that notice stays up.
+            EngineLoop.RunFrames(60);
+            Assert.True(box.IsVisible());
+            Assert.Equal("A corrupt save was detected.", box.MessageText.text);
             Assert.Equal(0, EngineLoop.ExceptionCount);
         }
 
